@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.WaitForSeconds (Unity engine): a coroutine yielding it resumes once this much game time has passed.
+namespace UnityEngine
+{
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float m_seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			m_seconds = seconds;
+		}
+	}
+}
