@@ -72,6 +72,18 @@ public partial class Main : MonoBehaviour {
     private readonly static byte[] NXM_ZENMEZO_URL = { 0xAD, 0xB1, 0xB1, 0xB5, 0xFF, 0xEA, 0xEA, 0xF6, 0xF0, 0xEB, 0xF4, 0xF3, 0xF0, 0xEB, 0xF6, 0xF4, 0xEB, 0xF4, 0xF3, 0xFD };
     private readonly static byte[] NXM_BELNOVIK_URL = { 0xAD, 0xB1, 0xB1, 0xB5, 0xFF, 0xEA, 0xEA, 0xF6, 0xF1, 0xEB, 0xF7, 0xF4, 0xF7, 0xEB, 0xF4, 0xF6, 0xF0, 0xEB, 0xF4, 0xF4, 0xF0 };
     private readonly static byte[] NXM_GALVIREN_URL = { 0xAD, 0xB1, 0xB1, 0xB5, 0xFF, 0xEA, 0xEA, 0xF0, 0xF1, 0xEB, 0xF4, 0xFC, 0xF4, 0xEB, 0xF4, 0xF7, 0xFD, 0xEB, 0xF4, 0xF5, 0xFC };
+    private readonly static byte[] NXM_SCOTT_URL = { };
+    private readonly static byte[] NXM_TRISTAN_URL = { };
+    private readonly static byte[] NXM_KAYLA_URL = { };
+    private readonly static byte[] NXM_PISANO_URL = { };
+    private readonly static byte[] NXM_ALEJANDRO_URL = { };
+    private readonly static byte[] NXM_FELICIA_URL = { };
+    private readonly static byte[] NXM_SARAH_URL = { };
+    private readonly static byte[] NXM_KELSEY_URL = { };
+    private readonly static byte[] NXM_MILOTA_URL = { };
+    private readonly static byte[] NXM_REBECCA_URL = { };
+    private readonly static byte[] NXM_FEBLES_URL = { };
+    private readonly static byte[] NXM_FROEHLICH_URL = { };
 
     private readonly static byte[] NXM_LIVE_CHAT_URL = { 0xAD, 0xB1, 0xB1, 0xB5, 0xFF, 0xEA, 0xEA, 0xB5, 0xB7, 0xAA, 0xA1, 0xF7, 0xA6, 0xAD, 0xA4, 0xB1, 0xEB, 0xA1, 0xAA, 0xA8, 0xAC, 0xAB, 0xA4, 0xB1, 0xAC, 0xAA, 0xAB, 0xB6, 0xA2, 0xA4, 0xA8, 0xA0, 0xEB, 0xA6, 0xAA, 0xA8 };
     private readonly static byte[] NXM_QA2_CHAT_URL = { 0xAD, 0xB1, 0xB1, 0xB5, 0xFF, 0xEA, 0xEA, 0xA4, 0xB0, 0xB1, 0xAA, 0xA6, 0xAD, 0xA4, 0xB1, 0xEB, 0xB6, 0xAB, 0xA6, 0xB6, 0xA0, 0xB7, 0xB3, 0xA0, 0xB7, 0xEB, 0xA6, 0xAA, 0xA8 };
@@ -598,7 +610,7 @@ public partial class Main : MonoBehaviour {
             }
             // Disposed at the end of the block, and also on the break taken after a forest is
             // deleted.
-            using (ReleasableList<EntityController> containedList = m_world.GetBuildsInEntityOfType(forest))
+            using (ReleasableList<EntityController> containedList = m_world.GetBuildsInEntityOfType(forest, TagEnum.NULL))
             {
                 bool foundOneToRemove = false;
 
@@ -658,7 +670,7 @@ public partial class Main : MonoBehaviour {
         ProcessAddToSimulationQueueNow();
 
         // Show or hide applies to every expansion entity, not only the 15 added above.
-        List<EntityController> list = GetInstance().tagQuery.Get(TagEnum.expansion);
+        System.Collections.ObjectModel.ReadOnlyCollection<EntityController> list = GetInstance().tagQuery.Get(TagEnum.expansion);
         foreach (EntityController controller in list)
         {
             if (showOuterLayer)

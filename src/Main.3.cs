@@ -14,8 +14,8 @@ public partial class Main : MonoBehaviour {
 	private void InitServer()
 	{
 
-		string baseURL = Util.DecodeString(TELRILIO_BASE_URL);
-		string chatURL = Util.DecodeString(TELRILIO_BASE_URL);
+		string baseURL = Util.DecodeString(NXM_BASE_URL);
+		string chatURL = Util.DecodeString(NXM_BASE_URL);
 		string appURLPrefix = TELRILIO_GAME_NAME_CALLALIO;
 		string wwURL = Util.DecodeString(WW_BASE_URL);
 		string replayURL = Util.DecodeString(REPLAY_LOG_BASE_URL);
@@ -46,7 +46,7 @@ public partial class Main : MonoBehaviour {
 			case BuildVersion.BuildBranch.SixThreeAsia:
 			case BuildVersion.BuildBranch.SixThreeAsiaADK:
 				DBG.Log("Executing client from QA branch", DBG.LogSeverity.INFO, DBG.Category.System);
-					baseURL = Util.DecodeString(TELRILIO_WW_URL);
+					baseURL = Util.DecodeString(NXM_WW_URL);
 					chatURL = baseURL;
 					SaveDataUtil.NEW_DEV_SAVE_VERSION += 20000;
 					break;
@@ -58,7 +58,7 @@ public partial class Main : MonoBehaviour {
 				break;
 			case BuildVersion.BuildBranch.QAADK:
 				DBG.Log("Executing client from QA branch", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_QA_URL);
+				baseURL = Util.DecodeString(NXM_QA_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 20000;
 				break;
@@ -71,13 +71,13 @@ public partial class Main : MonoBehaviour {
 
 			case BuildVersion.BuildBranch.Automation:
 				DBG.Log("Executing client from Automation branch", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_QA2_URL);
-				chatURL = Util.DecodeString(TELRILIO_QA2_CHAT_URL);
+				baseURL = Util.DecodeString(NXM_QA2_URL);
+				chatURL = Util.DecodeString(NXM_QA2_CHAT_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 30000;
 				break;
 			case BuildVersion.BuildBranch.QAPROD:
 				DBG.Log("Executing client from Automation branch", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_QA_PROD_URL);
+				baseURL = Util.DecodeString(NXM_QA_PROD_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 30000;
 				break;
@@ -87,121 +87,121 @@ public partial class Main : MonoBehaviour {
 			case BuildVersion.BuildBranch.LiveAsia:
 			case BuildVersion.BuildBranch.LiveADKAsia:
 				DBG.Log("Executing client from LIVE branch", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_LIVE_SERVER);
-				chatURL = Util.DecodeString(TELRILIO_LIVE_CHAT_URL);
+				baseURL = Util.DecodeString(NXM_LIVE_SERVER);
+				chatURL = Util.DecodeString(NXM_LIVE_CHAT_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 30000;
 				break;
 
 			case BuildVersion.BuildBranch.Stage:
 				DBG.Log("Executing client from STAGE branch", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_STAGE_URL);
-				chatURL = Util.DecodeString(TELRILIO_LIVE_CHAT_URL);
+				baseURL = Util.DecodeString(NXM_STAGE_URL);
+				chatURL = Util.DecodeString(NXM_LIVE_CHAT_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 30000;
 				break;
 			case BuildVersion.BuildBranch.Internal:
 				DBG.Log("Executing client from Internal Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_WW_URL);
+				baseURL = Util.DecodeString(NXM_WW_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 20000;
 				break;
 
-			// This case sets only baseURL, so chatURL keeps the TELRILIO_BASE_URL value. The same
+			// This case sets only baseURL, so chatURL keeps the NXM_BASE_URL value. The same
 			// holds for the other cases here that do not assign chatURL.
 			case BuildVersion.BuildBranch.TagDev:
 				DBG.Log("Executing client from TagDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_TAG_URL);
+				baseURL = Util.DecodeString(NXM_TAG_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 
 			case BuildVersion.BuildBranch.TagNewDev:
 				DBG.Log("Executing client from TagNewDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_TAG_NEW_URL);
+				baseURL = Util.DecodeString(NXM_TAG_NEW_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.DevBox1:
 				DBG.Log("Executing client from DevBox1 Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_DEV_BOX_ONE_URL);
+				baseURL = Util.DecodeString(NXM_DEV_BOX_ONE_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.ScottDev:
 				DBG.Log("Executing client from AveryDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_SCOTT_URL);
+				baseURL = Util.DecodeString(NXM_SCOTT_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 30000;
 				break;
 			case BuildVersion.BuildBranch.TristanDev:
 				DBG.Log("Executing client from BlakeDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_TRISTAN_URL);
+				baseURL = Util.DecodeString(NXM_TRISTAN_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.KaylaDev:
 				DBG.Log("Executing client from CaseyDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_KAYLA_URL);
+				baseURL = Util.DecodeString(NXM_KAYLA_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.PisanoDev:
 				DBG.Log("Executing client from DorianDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_PISANO_URL);
+				baseURL = Util.DecodeString(NXM_PISANO_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 62000;
 				break;
 			case BuildVersion.BuildBranch.AlejandroDev:
 				DBG.Log("Executing client from EllisDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_ALEJANDRO_URL);
+				baseURL = Util.DecodeString(NXM_ALEJANDRO_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.FeliciaDev:
 				DBG.Log("Executing client from FrankieDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_FELICIA_URL);
+				baseURL = Util.DecodeString(NXM_FELICIA_URL);
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.SarahDev:
 				DBG.Log("Executing client from GaleDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_SARAH_URL);
+				baseURL = Util.DecodeString(NXM_SARAH_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.ZackDev:
 				DBG.Log("Executing client from HarperDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_ZACK_URL);
+				baseURL = Util.DecodeString(NXM_ZACK_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.KelseyDev:
 				DBG.Log("Executing client from IndigoDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_KELSEY_URL);
+				baseURL = Util.DecodeString(NXM_KELSEY_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.MooseDev:
 				DBG.Log("Executing client from JulesDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_MOOSE_URL);
+				baseURL = Util.DecodeString(NXM_MOOSE_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.MilotaDev:
 				DBG.Log("Executing client from KitDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_MILOTA_URL);
+				baseURL = Util.DecodeString(NXM_MILOTA_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.RebeccaDev:
 				DBG.Log("Executing client from LaneDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_REBECCA_URL);
+				baseURL = Util.DecodeString(NXM_REBECCA_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.FeblesDev:
 				DBG.Log("Executing client from MorganDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_FEBLES_URL);
+				baseURL = Util.DecodeString(NXM_FEBLES_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;
 			case BuildVersion.BuildBranch.FroehlichDev:
 				DBG.Log("Executing client from NoelDev Pool", DBG.LogSeverity.INFO, DBG.Category.System);
-				baseURL = Util.DecodeString(TELRILIO_FROEHLICH_URL);
+				baseURL = Util.DecodeString(NXM_FROEHLICH_URL);
 				chatURL = baseURL;
 				SaveDataUtil.NEW_DEV_SAVE_VERSION += 50000;
 				break;

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Facebook.Unity;
-using TcpClient;
 using UnityEngine;
 
 public partial class Main : MonoBehaviour {

@@ -7,11 +7,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using Foundation.Tasks;
 using Ionic.Zlib;
-using RenbeLix.Rtm;
-using RenbeLix.Rtm.Ws;
-using TMPro;
 using UnityEngine;
 
 #endregion

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Ionic.Zlib;
-using P31RestKit;
 using Holoville.HOTween;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 
 public partial class Main : MonoBehaviour
 {
@@ -45,7 +42,7 @@ public partial class Main : MonoBehaviour
 
 					string sStat = Tag.GetStringFromTag(stat.Key);
 
-					EntityController armory = instance.tagQuery.GetOne(TagEnum.armory);
+					EntityController armory = m_instance.tagQuery.GetOne(TagEnum.armory);
 
 					if (sStat.Contains("_level"))
 					{
@@ -147,7 +144,7 @@ public partial class Main : MonoBehaviour
 				//have to upgrade with this method so the troop mgr is aware of differences
 				if (packageDealConfig.troops.Count > 0)
 				{
-					EntityController b = instance.tagQuery.GetOne(TagEnum.barracks);
+					EntityController b = m_instance.tagQuery.GetOne(TagEnum.barracks);
 					EntityController spawn = tagQuery.GetOne(TagEnum.emissary_spawn_point);
 					foreach (KeyValuePair<TagEnum, FuzzedInt> troop in packageDealConfig.troops)
 					{
@@ -262,7 +259,7 @@ public partial class Main : MonoBehaviour
 		QuestMgr.instance.Reset();
 		QuestMgr.instance.LoadData(gameState["QuestMgr"]);
 
-		instance.campaignMgr.LoadObject(gameState["campaign"]);
+		m_instance.campaignMgr.LoadObject(gameState["campaign"]);
 
 		//create init queue for deserializing with viewport delay
 		DeserializeEntityJSONObjects(pm, gameState["entities"] as object[], entities => 
@@ -361,7 +358,7 @@ public partial class Main : MonoBehaviour
 						
 					QuestMgr.instance.Start();
 						
-					instance.campaignMgr.ResetCampaigns();
+					m_instance.campaignMgr.ResetCampaigns();
 					
 					if(!skipFtue)
 					{
@@ -415,9 +412,9 @@ public partial class Main : MonoBehaviour
 			pm.InitStartTime();
 			QuestMgr.instance.Start();
 			
-			instance.campaignMgr.ResetCampaigns();
+			m_instance.campaignMgr.ResetCampaigns();
 			
-			instance.SavePlayerModel();	
+			m_instance.SavePlayerModel();	
 		};
 		
 		// Ages 7 to 9 share one map. Any other age loads "startingmap" through the two-argument

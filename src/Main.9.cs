@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using Analytics;
 using com.adjust.sdk;
 
 public partial class Main : MonoBehaviour
@@ -800,7 +799,7 @@ public partial class Main : MonoBehaviour
 
             // Pending payments and a requested player sync are handled only in the default play
             // state.
-            if (m_currentPlayState == GamePlayState.Default)
+            if (m_currentPlayState == GamePlayState.Home)
             {
                 m_purchaseMgr.ProcessPendingPayments();
                 if (requestingPlayerSync)
@@ -933,7 +932,7 @@ public partial class Main : MonoBehaviour
         if (trackingPvpLoadTime)
         {
             int defenderId = battleMgr != null && battleMgr.GetDefenderModel() != null ? battleMgr.GetDefenderModel().GetPlayerID().id : -1;
-            Platform.BattleLoadEvent(currentLoadTimeStat, millis.ToString(), defenderId.ToString(), currentLoadSequence);
+            Analytics.Platform.BattleLoadEvent(currentLoadTimeStat, millis.ToString(), defenderId.ToString(), currentLoadSequence);
         }
 
         currentLoadTimeStat = null;

@@ -1,4 +1,3 @@
-using Facebook.Unity;
 using com.adjust.sdk;
 using Ionic.Zlib;
 using System;

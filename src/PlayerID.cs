@@ -1,5 +1,4 @@
 using UnityEngine;
-using FriendsListLib;
 
 public class PlayerID
 {

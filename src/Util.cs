@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using System;
 using System.Collections.Generic;
-using UnityEngine.UI;
 using System.Linq;
 using System.Security.Cryptography;
 using System.IO.Compression;

@@ -51,8 +51,14 @@ namespace UnityEngine
 			return state != null && state.enabled;
 		}
 
+		/// <summary>Starts the default clip from its beginning.</summary>
+		public bool Play()
+		{
+			return clip != null && Play(clip.name);
+		}
+
 		/// <summary>Starts the named clip from its beginning, stopping the others (all clips share one layer here).</summary>
-		public bool Play(string animation, PlayMode mode)
+		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
 		{
 			AnimationState state = this[animation];
 			if (state == null)

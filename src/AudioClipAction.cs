@@ -1,0 +1,5 @@
+public enum AudioClipAction
+{
+	Place,
+	Attack
+}

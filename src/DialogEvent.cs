@@ -1,0 +1,7 @@
+public class DialogEvent : Analytics.Event
+{
+	public void GlobalMessage(string messageKey)
+	{
+		Send("dialog", "kind", "global_message", "message", messageKey);
+	}
+}

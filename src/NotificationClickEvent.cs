@@ -1,0 +1,7 @@
+public class NotificationClickEvent : Analytics.Event
+{
+	public void ClickNotif(string notificationId, string payload)
+	{
+		Send("notification_click", "id", notificationId, "payload", payload);
+	}
+}

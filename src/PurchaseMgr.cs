@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The purchasing layer over the platform store: connects to the store (raising
+/// Main.initPurchasingComplete once it has answered), registers the configured products, and
+/// finishes the purchases the store reports as paid.
+/// </summary>
+public class PurchaseMgr
+{
+	/// <summary>
+	/// Stand-in for the platform billing store. It answers as an available store where nothing
+	/// has been paid; a purchase is only completed by a direct CompletePurchase call (a test's).
+	/// </summary>
+	public static class Store
+	{
+		private static HashSet<string> m_products = new HashSet<string>();
+		private static List<string> m_completed = new List<string>();
+
+		public static void Connect(Action<bool> answer)
+		{
+			answer(true);
+		}
+
+		public static void RegisterProducts(IEnumerable<string> productIds)
+		{
+			m_products.UnionWith(productIds);
+		}
+
+		public static bool IsRegistered(string productId)
+		{
+			return m_products.Contains(productId);
+		}
+
+		/// <summary>
+		/// Marks a registered product as paid; false for an unknown product.
+		/// </summary>
+		public static bool CompletePurchase(string productId)
+		{
+			if (!m_products.Contains(productId))
+			{
+				return false;
+			}
+			m_completed.Add(productId);
+			return true;
+		}
+
+		public static List<string> TakeCompletedTransactions()
+		{
+			List<string> completed = new List<string>(m_completed);
+			m_completed.Clear();
+			return completed;
+		}
+	}
+
+	private Action m_onInitSuccess;
+	private Action m_onInitFailure;
+	private List<PurchaseItemInit> m_items = new List<PurchaseItemInit>();
+	private List<string> m_pendingPayments = new List<string>();
+	private List<string> m_processedPayments = new List<string>();
+
+	public void Init(Action onSuccess, Action onFailure)
+	{
+		m_onInitSuccess = onSuccess;
+		m_onInitFailure = onFailure;
+		Store.Connect(OnStoreAnswered);
+	}
+
+	private void OnStoreAnswered(bool available)
+	{
+		Main.GetInstance().initPurchasingComplete = true;
+		Action callback = available ? m_onInitSuccess : m_onInitFailure;
+		if (callback != null)
+		{
+			callback();
+		}
+	}
+
+	public void AddPurchasableItem(PurchaseItemInit item)
+	{
+		m_items.Add(item);
+	}
+
+	private static string ProductIdFor(PurchaseItemInit item)
+	{
+		return Application.platform == RuntimePlatform.IPhonePlayer ? item.iTunesProductId : item.googleProductId;
+	}
+
+	/// <summary>
+	/// Registers every added product with the store under this platform's id.
+	/// </summary>
+	public void SetConfigsFinished()
+	{
+		List<string> ids = new List<string>();
+		foreach (PurchaseItemInit item in m_items)
+		{
+			string productId = ProductIdFor(item);
+			if (!string.IsNullOrEmpty(productId))
+			{
+				ids.Add(productId);
+			}
+		}
+		Store.RegisterProducts(ids);
+	}
+
+	/// <summary>
+	/// Picks up purchases the store completed while the app was in the background.
+	/// </summary>
+	public void OnApplicationResume()
+	{
+		m_pendingPayments.AddRange(Store.TakeCompletedTransactions());
+	}
+
+	/// <summary>
+	/// Finishes each paid purchase once and hands it to the special deals waiting to be granted.
+	/// What a product grants is decided by the server from the receipt, and shows in the player's
+	/// stats.
+	/// </summary>
+	public void ProcessPendingPayments()
+	{
+		m_pendingPayments.AddRange(Store.TakeCompletedTransactions());
+		foreach (string productId in m_pendingPayments)
+		{
+			DBG.Log("[IAP] Finished purchase of " + productId, DBG.LogSeverity.INFO);
+			m_processedPayments.Add(productId);
+			SpecialDealMgr.instance.AddPendingPurchaseObject(productId);
+		}
+		m_pendingPayments.Clear();
+	}
+}

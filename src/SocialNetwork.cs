@@ -1,0 +1,4 @@
+public enum SocialNetwork
+{
+	GOOGLEPLAY
+}

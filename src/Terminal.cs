@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The developer terminal window's component.
+/// </summary>
+public class Terminal : MonoBehaviour
+{
+}

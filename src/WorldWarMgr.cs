@@ -1,0 +1,111 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// The alliance's world war: the enemy alliance and the bases ("dots") on the war map, as the
+/// server last sent them.
+/// </summary>
+public class WorldWarMgr
+{
+	/// <summary>
+	/// An alliance at war; info holds its id, name and level.
+	/// </summary>
+	public class WarAlliance
+	{
+		public Clan2 info = new Clan2();
+	}
+
+	private Dictionary<int, WorldWarDotData> m_dots = new Dictionary<int, WorldWarDotData>();
+	private WarAlliance m_badAlliance = new WarAlliance();
+	private bool m_atWar;
+	private bool m_heartbeatRunning;
+
+	public void Init()
+	{
+		Reset();
+	}
+
+	public void Reset()
+	{
+		m_dots.Clear();
+		m_badAlliance = new WarAlliance();
+		m_atWar = false;
+		m_heartbeatRunning = false;
+	}
+
+	public GameConfig.WorldWarConfig GetConfig()
+	{
+		return Main.gameConfig.worldWarConfig;
+	}
+
+	/// <summary>
+	/// The heartbeat would poll the war state; the stand-in server has no war channel, so it only
+	/// marks the war as followed.
+	/// </summary>
+	public void StartWorldWarHeartbeat()
+	{
+		m_heartbeatRunning = true;
+	}
+
+	/// <summary>
+	/// Reads {"enemy": {id, name, level}, "dots": [{playerId, coalitions: {TYPE: level}}]}; null
+	/// (nothing sent yet) keeps what is known.
+	/// </summary>
+	public void ServerLoadData(Dictionary<string, object> data)
+	{
+		if (data == null)
+		{
+			return;
+		}
+		m_atWar = true;
+		Dictionary<string, object> enemy = data.ContainsKey("enemy") ? data["enemy"] as Dictionary<string, object> : null;
+		if (enemy != null)
+		{
+			m_badAlliance = new WarAlliance();
+			m_badAlliance.info.id = Convert.ToInt32(enemy["id"]);
+			m_badAlliance.info.name = Convert.ToString(enemy["name"]);
+			m_badAlliance.info.level = Convert.ToInt32(enemy["level"]);
+		}
+		if (data.ContainsKey("dots"))
+		{
+			m_dots.Clear();
+			foreach (object entry in (IEnumerable)data["dots"])
+			{
+				Dictionary<string, object> dot = (Dictionary<string, object>)entry;
+				WorldWarDotData dotData = new WorldWarDotData();
+				dotData.playerId = Convert.ToInt32(dot["playerId"]);
+				dotData.defensiveCoalitions = StatManager.ReadStats(dot, "coalitions");
+				m_dots[dotData.playerId] = dotData;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A player who leaves the alliance is in no war any more.
+	/// </summary>
+	public void LeaveAlliance()
+	{
+		Reset();
+	}
+
+	public void GoHomeFromWar()
+	{
+		m_atWar = false;
+	}
+
+	/// <summary>
+	/// Null for a player with no base on the war map.
+	/// </summary>
+	public WorldWarDotData GetDot(int playerId)
+	{
+		WorldWarDotData dot;
+		m_dots.TryGetValue(playerId, out dot);
+		return dot;
+	}
+
+	public WarAlliance GetBadAlliance()
+	{
+		return m_badAlliance;
+	}
+}
