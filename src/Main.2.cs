@@ -139,6 +139,7 @@ public partial class Main: MonoBehaviour
             softSplash = Resources.Load("UI/Source/splashScreens/NM_Logo") as Texture2D;
             hardSplash = Resources.Load("UI/Source/splashScreens/LANRATRA_Logo") as Texture2D;
             m_splashSprite = GameObject.Instantiate(Resources.Load("SplashSprite") as GameObject) as GameObject;
+            blackout = m_splashSprite;
             Util.Parent(m_splashSprite, uiRoot);
             m_splashTween = m_splashSprite.GetComponent<TweenAlpha>();
             m_splashTexture = m_splashSprite.GetComponent<UITexture>();

@@ -68,6 +68,11 @@ namespace UnityEngine
 					Engine.Report(e);
 					return;
 				}
+				// The step may have stopped this coroutine, e.g. by switching its own object off.
+				if (m_done)
+				{
+					return;
+				}
 				if (!moved)
 				{
 					m_stack.Pop();
