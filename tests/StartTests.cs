@@ -1,30 +1,20 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 [Collection("engine")]
-public class StartTests : EngineTestBase
+public class StartTests : GameTestBase
 {
 	[Fact]
 	public void DesktopStartPopulatesTheWorldAndTicksTheMapsEntities()
 	{
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid());
-		Main main = Program.BuildScene();
-		while (!main.IsSimulationRunning() && Time.time < 60f)
-		{
-			Engine.RunFrame(1f / 30f);
-		}
+		Main main = StartGame();
 		Assert.True(main.IsSimulationRunning());
 		Assert.True(GlobalVars.isWorldFinishedPopulating);
 
 		int ticksAtStart = main.GetFixedUpdateCount();
-		for (int i = 0; i < 60; i++)
-		{
-			Engine.RunFrame(1f / 30f);
-		}
+		RunFrames(60);
 		Assert.True(main.GetFixedUpdateCount() > ticksAtStart);
 
 		List<string> ids = main.GetObjectsInSimulation().Select(ec => Tag.GetStringFromTag(ec.entityId)).ToList();
