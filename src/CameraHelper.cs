@@ -26,7 +26,18 @@ public class CameraHelper
 
 	public void LateUpdate(float deltaTime)
 	{
-		if (GlobalVars.useWorldWarLayout || Camera.main == null)
+		if (!GlobalVars.useWorldWarLayout)
+		{
+			ClampPan();
+		}
+	}
+
+	/// <summary>
+	/// Keeps the main camera within GlobalVars.CAMERA_MAX_PAN_X/Y of the centre.
+	/// </summary>
+	public static void ClampPan()
+	{
+		if (Camera.main == null)
 		{
 			return;
 		}

@@ -8,14 +8,9 @@ public class WWCameraHelper
 {
 	public void LateUpdate(float deltaTime)
 	{
-		if (!GlobalVars.useWorldWarLayout || Camera.main == null)
+		if (GlobalVars.useWorldWarLayout)
 		{
-			return;
+			CameraHelper.ClampPan();
 		}
-		Transform cameraTransform = Camera.main.transform;
-		Vector3 position = cameraTransform.position;
-		position.x = Mathf.Clamp(position.x, -GlobalVars.CAMERA_MAX_PAN_X, GlobalVars.CAMERA_MAX_PAN_X);
-		position.y = Mathf.Clamp(position.y, -GlobalVars.CAMERA_MAX_PAN_Y, GlobalVars.CAMERA_MAX_PAN_Y);
-		cameraTransform.position = position;
 	}
 }
