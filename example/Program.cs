@@ -18,6 +18,10 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		Resources.root = Path.Combine(AppContext.BaseDirectory, "Resources");
+		// The root profile's auto_login picks Main's path: the desktop path, or with --auto-login
+		// the server path, which ends at the signature check's popup (the host runs to its limit).
+		IOUtil.CreateOrLoadLocalProfile("default");
+		IOUtil.WriteValueToLocalProfile("auto_login", Array.IndexOf(args, "--auto-login") >= 0 ? "true" : "false");
 
 		Main main = BuildScene();
 		while (!main.IsSimulationRunning() && Time.time < START_LIMIT_SECONDS && !Engine.quitRequested)
@@ -107,6 +111,7 @@ public static class Program
 			}
 		}
 		SortedDictionary<string, int> counts = new SortedDictionary<string, int>();
+		List<string> picks = new List<string>();
 		List<EntityController> entities = main.GetObjectsInSimulation();
 		if (entities != null)
 		{
@@ -116,6 +121,8 @@ public static class Program
 				int count;
 				counts.TryGetValue(id, out count);
 				counts[id] = count + 1;
+				Transform pick = ec.transform.Find("GuitarPick");
+				if (pick != null && pick.gameObject.activeSelf) picks.Add(id);
 			}
 		}
 		Console.WriteLine("Entities in the simulation: " + (entities == null ? 0 : entities.Count));
@@ -123,6 +130,7 @@ public static class Program
 		{
 			Console.WriteLine("  " + entry.Key + ": " + entry.Value);
 		}
+		Console.WriteLine("Picks up (something to collect or refill): " + string.Join(", ", picks));
 		PlayerModel pm = main.pm;
 		if (pm != null)
 		{
