@@ -141,13 +141,14 @@ public class ActivationHelper
 		// Totals are read before subtracting, so analytics sees the pre-spend balance.
 		int totalStat = ec.pm.GetTotalStat(resourceKey);
 		int totalMaxStat = ec.pm.GetTotalMaxStat(resourceKey);
+		int costToFill = CostToFill();
 		if (totalStat >= CostToFill())
 		{
 			ec.pm.SimSubtract(resourceKey, CostToFill());
 			m_fillLevel = FuzzedInt.Create(ref activeCoefficients, ec.GetStats().Get(TagEnum.ACTIVATION_COST));
 			m_battleFillLevel = FuzzedInt.Create(ref activeCoefficients, m_fillLevel.Get(ref activeCoefficients));
 			ec.UpdateSecondaryDisplay();
-			Analytics.Platform.SpendEvent("fill", "building", string.Empty, Config().resourceKey, CostToFill(), Convert.ToString(ec.entityId), ec.GetLevel(), 1, totalStat, totalMaxStat, null);
+			Analytics.Platform.SpendEvent("fill", "building", string.Empty, Config().resourceKey, costToFill, Convert.ToString(ec.entityId), ec.GetLevel(), 1, totalStat, totalMaxStat, null);
 			Main.GetInstance().SavePlayerState();
 			Main.GetInstance().UpdateEntity(ec, null);
 		}

@@ -829,7 +829,7 @@ public class World
         }
         else
         {
-            if (entity.GetTagComponent().HasTag(TagEnum.building) || entity.GetTagComponent().HasTag(TagEnum.no_troops_zone))
+            if ((entity.GetTagComponent().HasTag(TagEnum.building) || entity.GetTagComponent().HasTag(TagEnum.no_troops_zone)) && !entity.GetTagComponent().HasTag(TagEnum.CTW_Environment) && !entity.GetTagComponent().HasTag(TagEnum.caravan))
             {
                 Vector3 size = entity.isobody.box + new Vector3(2.0f,2.0f,0.0f);
                 SetNoTroopZoneInArea(entity.isobody.position, size, false);
@@ -882,9 +882,9 @@ public class World
             }
         }
 
-        // The no-troop zone is cleared only at the peaceful home, and its size matches the box
-        // plus 2 used when it was set.
-        if (tag.HasTag(TagEnum.building) || tag.HasTag(TagEnum.no_troops_zone))
+        // The no-troop zone is cleared only at the peaceful home, only where StartObjectBuilding
+        // set one, and its size matches the box plus 2 used when it was set.
+        if ((tag.HasTag(TagEnum.building) || tag.HasTag(TagEnum.no_troops_zone)) && !tag.HasTag(TagEnum.CTW_Environment) && !tag.HasTag(TagEnum.caravan))
         {
             if (Main.GetInstance().IsAtPeacefulHome())
             {
