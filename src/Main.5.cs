@@ -670,15 +670,15 @@ public partial class Main : MonoBehaviour
                                 AskForNotificationPermission();
 
                                 pm.SimAdd(TagEnum.STAT_REGISTER_FOR_LOCAL_NOTIFS, 1); //so we will not ask this again until after STAT_LOCAL_NOTIF_ASK_TIME_DAYS
-                                pm.SimAdd(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS, currentDays); //this is the day it was asked
+                                pm.SimAdd(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS, currentDays - pm.GetTotalStat(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS)); //this is the day it was asked
                                 SavePlayerModel();
                             }
-                            else if(pm.GetTotalStat(TagEnum.STAT_REGISTER_FOR_LOCAL_NOTIFS) == 1 && (pm.GetTotalStat(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS) + GlobalVars.NotificationPromptFirstRescheduleDays >= currentDays) )
+                            else if(pm.GetTotalStat(TagEnum.STAT_REGISTER_FOR_LOCAL_NOTIFS) == 1 && (pm.GetTotalStat(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS) + GlobalVars.NotificationPromptFirstRescheduleDays <= currentDays) )
                             {
                                 AskForNotificationPermission();
 
                                 pm.SimAdd(TagEnum.STAT_REGISTER_FOR_LOCAL_NOTIFS, 1); //so we will not ask this again until after STAT_LOCAL_NOTIF_ASK_TIME_DAYS
-                                pm.SimAdd(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS, currentDays); //this is the day it was asked
+                                pm.SimAdd(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS, currentDays - pm.GetTotalStat(TagEnum.STAT_LOCAL_NOTIF_ASK_TIME_DAYS)); //this is the day it was asked
                                 SavePlayerModel();
                             }
                         }

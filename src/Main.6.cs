@@ -613,7 +613,7 @@ public partial class Main : MonoBehaviour
 		{
 			DBG.Log("Persisting specific player model: " + model.GetPlayerID().id);
 			m_server.UpdatePlayerBlob(model.GetPlayerID(), Player.PlayerBlobType.Model, model.GetSaveData(true, false), delegate { });
-			pm.ClearCloudChunk();
+			model.ClearCloudChunk();
 		}
 	}
 	
@@ -1045,6 +1045,8 @@ public partial class Main : MonoBehaviour
 		m_lastLeagueSpriteName = string.Empty;
 	}
 	
+	private Coroutine m_softResetInit;
+
 	public void ResetForChanges()
 	{
 		if(campaignMgr != null)
@@ -1082,8 +1084,11 @@ public partial class Main : MonoBehaviour
 		EntityController.ResetCountByType();
 		InitCoroutines init = initCoroutines;
 		stuffNeedsHomeReady = false;
-		init.StopCoroutine(InitOtherGameSystemsOnSoftReset());
-		init.StartCoroutine(InitOtherGameSystemsOnSoftReset());
+		if (m_softResetInit != null)
+		{
+			init.StopCoroutine(m_softResetInit);
+		}
+		m_softResetInit = init.StartCoroutine(InitOtherGameSystemsOnSoftReset());
 
 		// These are restarted only if they had completed before and are not already running.
 		if ( controllerPrefabsReady && ! m_initWinControllerPrefabsRunning)
