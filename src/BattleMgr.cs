@@ -259,8 +259,9 @@ public class BattleMgr
 		m_raging = true;
 		m_finishing = false;
 		m_battleTicks = 0;
-		m_buildingsAtStart = CountDefenderBuildings(TagEnum.building);
-		m_townHallAtStart = CountDefenderBuildings(TagEnum.town_hall) > 0;
+		// Counted with the fallen: the cast that starts a battle has already hit.
+		m_buildingsAtStart = CountDefenderBuildings(TagEnum.building, true);
+		m_townHallAtStart = CountDefenderBuildings(TagEnum.town_hall, true) > 0;
 	}
 
 	public void SetPlayerStartAttack()
@@ -300,7 +301,8 @@ public class BattleMgr
 
 	/// <summary>
 	/// The battle clock: deterministic waits, the results while combat runs, the end when every
-	/// defender building is down, and the completion after the post-battle phase.
+	/// defender building is down or BATTLE_DURATION has run, and the completion after the
+	/// post-battle phase.
 	/// </summary>
 	public void FixedUpdate()
 	{
@@ -325,7 +327,7 @@ public class BattleMgr
 		{
 			m_battleTicks++;
 			UpdateResults();
-			if (m_buildingsAtStart > 0 && m_destroyedPercent >= 100)
+			if ((m_buildingsAtStart > 0 && m_destroyedPercent >= 100) || m_battleTicks * Time.fixedDeltaTime >= GlobalVars.BATTLE_DURATION)
 			{
 				EndBattle();
 			}
@@ -358,19 +360,19 @@ public class BattleMgr
 	/// </summary>
 	private void UpdateResults()
 	{
-		int remaining = CountDefenderBuildings(TagEnum.building);
+		int remaining = CountDefenderBuildings(TagEnum.building, false);
 		m_destroyedPercent = m_buildingsAtStart > 0 ? (m_buildingsAtStart - remaining) * 100 / m_buildingsAtStart : 0;
-		m_townHallDestroyed = m_townHallAtStart && CountDefenderBuildings(TagEnum.town_hall) == 0;
+		m_townHallDestroyed = m_townHallAtStart && CountDefenderBuildings(TagEnum.town_hall, false) == 0;
 		m_victoryCount = (m_destroyedPercent >= 50 ? 1 : 0) + (m_townHallDestroyed ? 1 : 0) + (m_destroyedPercent >= 100 ? 1 : 0);
 	}
 
-	private int CountDefenderBuildings(TagEnum tag)
+	private int CountDefenderBuildings(TagEnum tag, bool withFallen)
 	{
 		PlayerModel defender = GetDefenderModel();
 		int count = 0;
 		foreach (EntityController ec in Main.GetInstance().GetObjectsInSimulation())
 		{
-			if (ec != null && ec.pm == defender && Tag.HasTag(ec, tag))
+			if (ec != null && ec.pm == defender && (withFallen || !ec.IsDead()) && Tag.HasTag(ec, tag))
 			{
 				count++;
 			}

@@ -104,6 +104,7 @@ public static class GlobalVars
 
 	// Battle.
 	public static float POST_BATTLE_DURATION = 3f;
+	public static float BATTLE_DURATION = 180f;
 	public static float TROOP_SPREAD = 1f;
 	public static bool FIGHT_SPEEDUP_ENABLED = true;
 	public static int ReplayDataVersion = 1;

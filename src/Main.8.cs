@@ -550,11 +550,6 @@ public partial class Main : MonoBehaviour
                                         {
                                             if ( battleMgr.GetBattleState() == GamePlayState.Attack_Multi_Player )
                                             {
-                                                if ( battleMgr.IsWorldWar() )
-                                                {
-                                                    QuestMgr.AddLifetimeStat( TagEnum.event_star_count, battleMgr.GetVictoryCount() );
-                                                }
-
                                                 QuestMgr.AddLifetimeStat( TagEnum.multiplayer_victory, 1 );
                                                 QuestMgr.AddLifetimeStat( TagEnum.event_multiplayer_victory, 1 );
                                                 QuestMgr.AddLifetimeStat( TagEnum.mp_star_count, battleMgr.GetVictoryCount() );

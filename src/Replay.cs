@@ -99,20 +99,28 @@ public class Replay
 			m_initialWorldObjects.Clear();
 			foreach (EntityController ec in worldObjects)
 			{
-				m_initialWorldObjects.Add(Util.GameObjectToDictionary(ec));
+				m_initialWorldObjects.Add(Snapshot(Util.GameObjectToDictionary(ec)));
 			}
 		}
 
 		public void SetAttackerModelSnapshot(Dictionary<string, object> snapshot)
 		{
-			m_attackerSnapshot = snapshot;
+			m_attackerSnapshot = Snapshot(snapshot);
 			m_attackerModel = null;
 		}
 
 		public void SetDefenderModelSnapshot(Dictionary<string, object> snapshot)
 		{
-			m_defenderSnapshot = snapshot;
+			m_defenderSnapshot = Snapshot(snapshot);
 			m_defenderModel = null;
+		}
+
+		/// <summary>
+		/// A copy in the form the data has once stored (JSON), untouched by later changes.
+		/// </summary>
+		private static Dictionary<string, object> Snapshot(Dictionary<string, object> data)
+		{
+			return Util.JsonDeserialize<Dictionary<string, object>>(Util.JsonSerialize(data));
 		}
 
 		public void SetAttackerMasteryData(Dictionary<string, object> data)

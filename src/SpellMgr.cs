@@ -30,7 +30,16 @@ public class SpellMgr
 	public bool OnCooldown(TagEnum spell)
 	{
 		double readyTime;
-		return m_readyTimes.TryGetValue(spell, out readyTime) && Main.getTime() < readyTime;
+		return m_readyTimes.TryGetValue(spell, out readyTime) && BattleTime() < readyTime;
+	}
+
+	/// <summary>
+	/// Cooldowns run on the world's fixed-update clock, so a replay refuses and allows the same
+	/// casts on the same ticks as the battle it shows.
+	/// </summary>
+	private static double BattleTime()
+	{
+		return Main.GetInstance().GetFixedUpdateCount() * (double)Time.fixedDeltaTime;
 	}
 
 	/// <summary>
@@ -77,7 +86,7 @@ public class SpellMgr
 				Util.DoAoeDamage(effect, spell, effect.amount, config.radius, position, attacker);
 			}
 		}
-		m_readyTimes[spell] = Main.getTime() + config.cooldown;
+		m_readyTimes[spell] = BattleTime() + config.cooldown;
 		return true;
 	}
 }

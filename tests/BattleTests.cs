@@ -1,0 +1,154 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class BattleTests : GameTestBase
+{
+	/// <summary>
+	/// The desktop home base, logged in as LoadPlayer leaves it just before the signature check:
+	/// the player known to the server stand-in and the model carrying the player's id.
+	/// </summary>
+	private Main StartLoggedIn()
+	{
+		Main main = StartGame();
+		main.player.id.id = InProcessGameServer.instance.CreateUser("attacker").id;
+		main.pm.id = main.player.id;
+		typeof(Main).GetField("m_isPlayerLoaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, true);
+		return main;
+	}
+
+	/// <summary>
+	/// A player saved on the server: a town hall and, out of the artillery's reach, a house.
+	/// </summary>
+	private static PlayerID SaveDefender()
+	{
+		InProcessGameServer server = InProcessGameServer.instance;
+		PlayerID id = new PlayerID { id = server.CreateUser("defender").id, name = "Rival" };
+		server.SetBlob(id.id, "model", "{\"id\":" + id.id + ",\"name\":\"Rival\",\"nation\":\"DEFAULT\"}");
+		server.PutObject(id.id, 1, "{\"entityId\":\"town_hall\",\"uniqueId\":1,\"level\":1,\"x\":0,\"y\":0}");
+		server.PutObject(id.id, 2, "{\"entityId\":\"house\",\"uniqueId\":2,\"level\":1,\"x\":12,\"y\":0}");
+		return id;
+	}
+
+	/// <summary>
+	/// Deploys a ninja, then shells the town hall; the house stands, so the clock ends the battle.
+	/// </summary>
+	private static void Fight(Main main)
+	{
+		GlobalVars.BATTLE_DURATION = 2f;
+		RunFrames(10);
+		main.QueueTroopRequest(new TroopRequest { model = new TroopModel(TagEnum.event_ninja, 1, TagEnum.DEFAULT, 1, 0, -1), position = new Vector3(-10, 0, 0) });
+		RunFrames(5);
+		main.QueueSpellCast(TagEnum.artillery, Vector3.zero, null, false);
+		RunFrames(200);
+	}
+
+	private static List<string> HomeIds(Main main)
+	{
+		return main.GetObjectsInSimulation().Select(ec => Tag.GetStringFromTag(ec.entityId)).OrderBy(s => s).ToList();
+	}
+
+	[Fact]
+	public void PredefinedMapAttackRunsToItsEndAndThePlayerIsHomeWithTheResults()
+	{
+		Main main = StartLoggedIn();
+		List<string> home = HomeIds(main);
+		int victories = main.pm.GetTotalStat(TagEnum.CAMPAIGN_VICTORIES);
+		main.StartPredefinedMapAttack("outpostMap");
+		Fight(main);
+		Assert.True(GlobalVars.isInBattleCompletion);
+		Assert.Equal(2, main.battleMgr.GetVictoryCount());
+		Assert.True(main.battleMgr.DidTownHallGetDestroyed());
+
+		main.GoHomeFromBattle();
+		RunFrames(30);
+		Assert.Equal(Main.GamePlayState.Home, main.State);
+		Assert.Equal(home, HomeIds(main));
+		Assert.Equal(1, main.pm.GetLifetimeQuestStat(TagEnum.campaign_victory));
+		Assert.Equal(victories + 1, main.pm.GetTotalStat(TagEnum.CAMPAIGN_VICTORIES));
+		Assert.Null(main.battleMgr.GetBattleConfig());
+	}
+
+	[Fact]
+	public void AnAttackIsRecordedUploadedAndReplaysToTheSameResult()
+	{
+		Main main = StartLoggedIn();
+		main.StartPlayerAttack(SaveDefender());
+		Fight(main);
+		RunFrames(5);
+		InProcessGameServer.HistoryEntry saved = InProcessGameServer.instance.attackHistory.Single();
+		Assert.Equal(2, saved.replay.summary.victoryCount);
+		main.GoHomeFromBattle();
+		RunFrames(30);
+
+		main.StartReplay(saved.replay, saved.data);
+		RunFrames(200);
+		Assert.Equal(Main.GamePlayState.Replay, main.State);
+		Replay.Summary replayed = new Replay.Summary();
+		main.battleMgr.FillInReplaySummary(replayed);
+		Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(saved.replay.summary), Newtonsoft.Json.JsonConvert.SerializeObject(replayed));
+	}
+
+	[Fact]
+	public void ASecondStartWhileOneIsStartingIsRefused()
+	{
+		Main main = StartLoggedIn();
+		PlayerID rival = SaveDefender();
+		main.StartPlayerAttack(rival);
+		BattleConfig starting = main.battleMgr.GetBattleConfig();
+		main.StartPlayerVisit(rival);
+		main.StartWorldWarPlayerAttack(rival);
+		Assert.Same(starting, main.battleMgr.GetBattleConfig());
+		RunFrames(10);
+		Assert.Equal(Main.GamePlayState.Attack_Multi_Player, main.State);
+		Assert.False(GlobalVars.inStartPlayerAttack);
+		Assert.Equal(new[] { "house", "town_hall" }, HomeIds(main));
+	}
+
+	[Fact]
+	public void ASpellOnCooldownIsRefusedUntilItsCooldownHasRun()
+	{
+		Main main = StartLoggedIn();
+		main.StartPredefinedMapAttack("outpostMap");
+		RunFrames(10);
+		main.QueueSpellCast(TagEnum.artillery, Vector3.zero, null, false);
+		RunFrames(5);
+		main.QueueSpellCast(TagEnum.artillery, new Vector3(12, 0, 0), null, false);
+		RunFrames(5);
+		Assert.Equal(2, main.battleMgr.GetVictoryCount());
+		RunFrames(150);
+		main.QueueSpellCast(TagEnum.artillery, new Vector3(12, 0, 0), null, false);
+		RunFrames(5);
+		Assert.Equal(3, main.battleMgr.GetVictoryCount());
+	}
+
+	[Fact]
+	public void TheHomeBaseCachedBeforeABattleIsTheOneRestoredEvenAfterAnotherMap()
+	{
+		Main main = StartLoggedIn();
+		List<string> home = HomeIds(main);
+		main.StartPredefinedMapAttack("outpostMap");
+		RunFrames(10);
+		main.StartPredefinedMapAttack("outpostMap");
+		RunFrames(10);
+		Assert.Equal(new[] { "house", "town_hall" }, HomeIds(main));
+		main.GoHomeFromBattle();
+		RunFrames(30);
+		Assert.Equal(home, HomeIds(main));
+	}
+
+	[Fact]
+	public void AWorldWarVictoryAddsItsStarsToTheEventCountOnce()
+	{
+		Main main = StartLoggedIn();
+		main.StartWorldWarPlayerAttack(SaveDefender());
+		Fight(main);
+		main.GoHomeFromBattle();
+		RunFrames(30);
+		Assert.Equal(2, main.pm.GetLifetimeQuestStat(TagEnum.mp_star_count));
+		Assert.Equal(2, main.pm.GetLifetimeQuestStat(TagEnum.event_star_count));
+	}
+}
