@@ -118,8 +118,8 @@ public class ArtifactSelectWinController : MonoBehaviour
 			infScroller.Update(true);
         });
 
-		// Set the default artifact to be the first result and update
-		SetSelected(GetArtifacts()[0]);
+		// Set the default artifact to be the first result, if any, and update
+		SetSelected(artifacts.Count > 0 ? artifacts[0] : null);
 
         //show some celebration of any upgraded artifacts
         if (Main.GetInstance().pm.sm.GetUpgradedArtifacts().Count > 0)

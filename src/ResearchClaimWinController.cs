@@ -49,9 +49,8 @@ public class ResearchClaimWinController : MonoBehaviour
 					this.closeButton.SetActive(true);
 				}
 			}
-			// Only this check has an else branch, so the continue callback runs only when the
-			// library animation is not playing.
-			if (this.libraryClaimAnim.isPlaying)
+			// The continue callback runs only when neither reveal is playing.
+			else if (this.libraryClaimAnim.isPlaying)
 			{
 				foreach (object animState in this.libraryClaimAnim)
 				{
@@ -327,9 +326,7 @@ public class ResearchClaimWinController : MonoBehaviour
 			int deployedUnitLevel = TroopConfig.GetDeployedUnitLevel(type, nation, troopLevel);
 			string deployedUnitName = TroopConfig.GetDisplayName(deployedUnit, deployedUnitLevel);
 			int unitsPerUse = TroopConfig.HomeCallOnly_GetNumUnitsDeployedPerUseWithBonuses(type, nation, troopLevel);
-			// This queries troopLevel - 1 even at level 1. The row still shows then, because the
-			// level-1 test passes.
-			int prevUnitsPerUse = TroopConfig.HomeCallOnly_GetNumUnitsDeployedPerUseWithBonuses(type, nation, troopLevel - 1);
+			int prevUnitsPerUse = (troopLevel <= 1) ? unitsPerUse : TroopConfig.HomeCallOnly_GetNumUnitsDeployedPerUseWithBonuses(type, nation, troopLevel - 1);
 			if (troopLevel <= 1 || unitsPerUse - prevUnitsPerUse > 0)
 			{
 				ResearchClaimSlotController unitsPerUseSlot = this.GetSlotController(slotIndex);
