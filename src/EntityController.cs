@@ -490,6 +490,11 @@ public class EntityController : MonoBehaviour
 		{
 			pm.SimSubtract(c.costType, resourceCost);
 		}
+		// A bought building that is not in the world yet enters it now.
+		if (!isMove && !InSimulation)
+		{
+			Main.GetInstance().AddToSimulation(this);
+		}
 		if (!isMove)
 		{
 			LevelUp(instant, save, true, true, true);

@@ -425,6 +425,7 @@ public partial class Main : MonoBehaviour {
 							catch (Exception bxmlException)
 							{
 								DBG.Log("[BXML] Failed to load stream via cache successfully with Exception: " + bxmlException, DBG.LogSeverity.SEVERE);
+								bxmlDoc = null;
 								WinMgr.GetInstance().ShowConfirmPopup(GetInstance().miscMessagesMgr.GetWithLoc("error_connection_title"), GetInstance().miscMessagesMgr.GetWithLoc("error_connection_body") + "\n" + GetInstance().miscMessagesMgr.GetWithLoc("settings_win_player_id") + GetInstance().pid, new Action(GetInstance().SoftReset), GetInstance().miscMessagesMgr.GetWithLoc("action_try_again"));
 								GlobalVars.inPersistenceError = true;
 							}
@@ -524,6 +525,7 @@ public partial class Main : MonoBehaviour {
 					catch (Exception bxmlException)
 					{
 						DBG.Log("[BXML] Failed to load stream via DownloadConfig with Exception: " + bxmlException, DBG.LogSeverity.SEVERE);
+						serverXmlContent = null;
 						WinMgr.GetInstance().ShowConfirmPopup(GetInstance().miscMessagesMgr.GetWithLoc("error_connection_title"), GetInstance().miscMessagesMgr.GetWithLoc("error_connection_body") + "\n" + GetInstance().miscMessagesMgr.GetWithLoc("settings_win_player_id") + GetInstance().pid, new Action(GetInstance().SoftReset), GetInstance().miscMessagesMgr.GetWithLoc("action_try_again"));
 						GlobalVars.inPersistenceError = true;
 					}

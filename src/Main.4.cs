@@ -122,7 +122,7 @@ public partial class Main : MonoBehaviour {
 				WinMgr.GetInstance().SetLoadingGlobeWinActive(true);
 			}
 			int downloaded, total;
-			var where = showLoadingWin ? BundleConfig.LoadingGate.install : BundleConfig.LoadingGate.off_rails;
+			var where = showLoadingWin ? BundleConfig.LoadingGate.off_rails : BundleConfig.LoadingGate.install;
 			BundleMgr.GetProgress(where, out downloaded, out total);
 
 			if (total > 0) {

@@ -9,51 +9,6 @@ using UnityEngine;
 /// </summary>
 public class PurchaseMgr
 {
-	/// <summary>
-	/// Stand-in for the platform billing store. It answers as an available store where nothing
-	/// has been paid; a purchase is only completed by a direct CompletePurchase call (a test's).
-	/// </summary>
-	public static class Store
-	{
-		private static HashSet<string> m_products = new HashSet<string>();
-		private static List<string> m_completed = new List<string>();
-
-		public static void Connect(Action<bool> answer)
-		{
-			answer(true);
-		}
-
-		public static void RegisterProducts(IEnumerable<string> productIds)
-		{
-			m_products.UnionWith(productIds);
-		}
-
-		public static bool IsRegistered(string productId)
-		{
-			return m_products.Contains(productId);
-		}
-
-		/// <summary>
-		/// Marks a registered product as paid; false for an unknown product.
-		/// </summary>
-		public static bool CompletePurchase(string productId)
-		{
-			if (!m_products.Contains(productId))
-			{
-				return false;
-			}
-			m_completed.Add(productId);
-			return true;
-		}
-
-		public static List<string> TakeCompletedTransactions()
-		{
-			List<string> completed = new List<string>(m_completed);
-			m_completed.Clear();
-			return completed;
-		}
-	}
-
 	private Action m_onInitSuccess;
 	private Action m_onInitFailure;
 	private List<PurchaseItemInit> m_items = new List<PurchaseItemInit>();
@@ -64,7 +19,7 @@ public class PurchaseMgr
 	{
 		m_onInitSuccess = onSuccess;
 		m_onInitFailure = onFailure;
-		Store.Connect(OnStoreAnswered);
+		BillingStore.Connect(OnStoreAnswered);
 	}
 
 	private void OnStoreAnswered(bool available)
@@ -101,7 +56,7 @@ public class PurchaseMgr
 				ids.Add(productId);
 			}
 		}
-		Store.RegisterProducts(ids);
+		BillingStore.RegisterProducts(ids);
 	}
 
 	/// <summary>
@@ -109,7 +64,7 @@ public class PurchaseMgr
 	/// </summary>
 	public void OnApplicationResume()
 	{
-		m_pendingPayments.AddRange(Store.TakeCompletedTransactions());
+		m_pendingPayments.AddRange(BillingStore.TakeCompletedTransactions());
 	}
 
 	/// <summary>
@@ -119,7 +74,7 @@ public class PurchaseMgr
 	/// </summary>
 	public void ProcessPendingPayments()
 	{
-		m_pendingPayments.AddRange(Store.TakeCompletedTransactions());
+		m_pendingPayments.AddRange(BillingStore.TakeCompletedTransactions());
 		foreach (string productId in m_pendingPayments)
 		{
 			DBG.Log("[IAP] Finished purchase of " + productId, DBG.LogSeverity.INFO);

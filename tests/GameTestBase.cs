@@ -7,23 +7,24 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// A fresh process for each test, as far as the game can tell: the engine emptied, the game's
-/// static state (its singletons, GlobalVars, the in-process server) back to its initial values and
-/// its local files in a new folder. StartGame runs the desktop start to the living home base.
+/// A fresh process for each test, as far as the game can tell: the engine emptied, the static
+/// state of the game (its singletons, GlobalVars, the in-process server) and of the plug-in
+/// stand-ins back to its initial values and its local files in a new folder. StartGame runs the desktop start to the living home base.
 /// </summary>
 public abstract class GameTestBase : EngineTestBase
 {
 	private static readonly Dictionary<FieldInfo, object> s_initialStatics = new Dictionary<FieldInfo, object>();
 
 	/// <summary>
-	/// Notes the initial value of every static field of the game (reading one runs its type's
-	/// initializer); collections are noted by their items, since the game fills them in place.
+	/// Notes the initial value of every static field of the game and the plug-ins (reading one
+	/// runs its type's initializer); collections are noted by their items, since they are filled
+	/// in place. The engine's own state is Engine.Reset's.
 	/// </summary>
 	static GameTestBase()
 	{
-		foreach (Type type in typeof(Main).Assembly.GetTypes())
+		foreach (Type type in typeof(Main).Assembly.GetTypes().Concat(typeof(Engine).Assembly.GetTypes()))
 		{
-			if (type.ContainsGenericParameters)
+			if (type.ContainsGenericParameters || type.Namespace == "UnityEngine")
 			{
 				continue;
 			}
