@@ -657,7 +657,10 @@ public partial class Main : MonoBehaviour {
 			WinMgr.GetInstance().StartLoadingBarStep("loadPlayer", 4.0f);
 			
 			ResetEverything();
-			ResetForNewWorldLoad();
+			// A login keep keeps the current world, as ResetEverything does.
+			if (!isInLoginKeep) {
+				ResetForNewWorldLoad();
+			}
 
 			// This check comes after the resets but before isLoadingPlayer is set, so a second
 			// load that is already in progress stops here.

@@ -254,6 +254,7 @@ public class SessionTests : GameTestBase
 		RunFrames(2);
 		Assert.Equal(3, main.pm.id.id);
 		Assert.Equal(4321, SavedStat(3, "GOLD"));
+		Assert.Equal(new[] { "tilesetter", "town_hall" }, Ids(main.GetObjectsInSimulation()));
 		Assert.False((bool)Field(main, "isInLoginKeep"));
 	}
 
