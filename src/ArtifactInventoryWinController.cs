@@ -56,11 +56,6 @@ public class ArtifactInventoryWinController : MonoBehaviour
 		m_sort = sort;
 	}
 
-	public int GetSort()
-	{
-		return m_sort;
-	}
-
 	public void UpdateUI()
 	{
 		sortLabel.text = Main.GetInstance().miscMessagesMgr.GetWithLoc(SORT_NAMES[m_sort]);

@@ -16,7 +16,7 @@ public class BXmlDocument
 
 	public void Load(XmlDocument document)
 	{
-		m_root = new BXmlNode(document.DocumentElement, null);
+		m_root = new BXmlNode(document.DocumentElement);
 	}
 
 	public void Load(Stream stream)

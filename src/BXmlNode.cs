@@ -29,14 +29,12 @@ public class BXmlNode
 
 	private string m_name;
 	private string m_value;
-	private BXmlNode m_parent;
 	private BXmlAttributes m_attributes = new BXmlAttributes();
 	private List<BXmlNode> m_children = new List<BXmlNode>();
 
-	public BXmlNode(XmlElement element, BXmlNode parent)
+	public BXmlNode(XmlElement element)
 	{
 		m_name = element.Name;
-		m_parent = parent;
 		StringBuilder text = new StringBuilder();
 		foreach (XmlAttribute attribute in element.Attributes)
 		{
@@ -47,7 +45,7 @@ public class BXmlNode
 			XmlElement childElement = child as XmlElement;
 			if (childElement != null)
 			{
-				m_children.Add(new BXmlNode(childElement, this));
+				m_children.Add(new BXmlNode(childElement));
 			}
 			else if (child is XmlText || child is XmlCDataSection)
 			{
@@ -55,11 +53,6 @@ public class BXmlNode
 			}
 		}
 		m_value = text.ToString();
-	}
-
-	public string Name
-	{
-		get { return m_name; }
 	}
 
 	/// <summary>
@@ -70,19 +63,9 @@ public class BXmlNode
 		get { return m_value; }
 	}
 
-	public BXmlNode Parent
-	{
-		get { return m_parent; }
-	}
-
 	public BXmlAttributes Attributes
 	{
 		get { return m_attributes; }
-	}
-
-	public List<BXmlNode> Children
-	{
-		get { return m_children; }
 	}
 
 	public bool HasAttribute(string name)

@@ -13,16 +13,6 @@ public class BXmlNodeCollection : IEnumerable<BXmlNode>
 		m_nodes = nodes;
 	}
 
-	public int Count
-	{
-		get { return m_nodes.Count; }
-	}
-
-	public BXmlNode this[int index]
-	{
-		get { return m_nodes[index]; }
-	}
-
 	public IEnumerator<BXmlNode> GetEnumerator()
 	{
 		return m_nodes.GetEnumerator();

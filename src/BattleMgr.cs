@@ -76,8 +76,6 @@ public class BattleMgr
 	public Matchmaker matchmaker;
 
 	private BattleConfig m_config;
-	private PlayerStatusModel m_defenderStatus;
-	private AttackHistoryData m_history;
 	private bool m_raging;
 	private bool m_finishing;
 	private int m_finishTicksLeft;
@@ -124,8 +122,6 @@ public class BattleMgr
 		m_battleLifetimeStat = TagEnum.none;
 		m_bonusCollectible = default(KeyValuePair<TagEnum, int>);
 		m_waits.Clear();
-		m_defenderStatus = null;
-		m_history = null;
 	}
 
 	public void ResetBattleConfig()
@@ -146,8 +142,6 @@ public class BattleMgr
 		main.CacheHomeObjects();
 		Reset();
 		m_config = config;
-		m_defenderStatus = defenderStatus;
-		m_history = history;
 		GlobalVars.noOpponentFound = false;
 		if (config.isAttackingRealPerson)
 		{
@@ -351,7 +345,7 @@ public class BattleMgr
 		if (!main.IsInReplay() && main.GetReplay() != null)
 		{
 			main.EndLocalReplayRecording(true);
-			main.SaveReplay(ahd => { m_history = ahd; });
+			main.SaveReplay(ahd => { });
 		}
 	}
 

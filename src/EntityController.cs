@@ -32,7 +32,6 @@ public class EntityController : MonoBehaviour
 	public class GroupChild
 	{
 		public bool isChild;
-		public EntityController parent;
 	}
 
 	/// <summary>
@@ -149,7 +148,6 @@ public class EntityController : MonoBehaviour
 	public void AddGroupChild(EntityController child, Vector3 offset)
 	{
 		child.m_groupChild.isChild = true;
-		child.m_groupChild.parent = this;
 		m_groupObjects.Add(child);
 		m_groupPositions[child] = offset;
 	}
@@ -818,11 +816,6 @@ public class EntityController : MonoBehaviour
 		return newCitizens;
 	}
 
-	public bool IsConnectedToTownHall()
-	{
-		return m_connectedToTownHall;
-	}
-
 	/// <summary>
 	/// Called on the town hall: floods out from its footprint along road cells and marks every
 	/// entity touching the flood as connected, the others as not. With updateDisplays the entities
@@ -907,11 +900,6 @@ public class EntityController : MonoBehaviour
 		m_ftueReady = true;
 	}
 
-	public bool IsFTUEReady()
-	{
-		return m_ftueReady;
-	}
-
 	public bool IsBoosted()
 	{
 		return (m_vaultHelper != null && m_vaultHelper.IsBoosted()) || (m_activationHelper != null && m_activationHelper.GetBattleFill() > 0);
@@ -940,11 +928,6 @@ public class EntityController : MonoBehaviour
 	public ParatrooperTroopUnitHelper GetParatrooperHelper()
 	{
 		return m_paratrooperHelper;
-	}
-
-	public TurtleShipHelper GetTurtleShipHelper()
-	{
-		return m_turtleShipHelper;
 	}
 
 	public Overlay GetOverlayComponent()
@@ -988,11 +971,6 @@ public class EntityController : MonoBehaviour
 		{
 			m_direction = direction.normalized;
 		}
-	}
-
-	public Vector3 GetDirection()
-	{
-		return m_direction;
 	}
 
 	public bool IsPositionValid()
@@ -1205,11 +1183,6 @@ public class EntityController : MonoBehaviour
 		m_tileset = tileset;
 		InvalidateCachedArtset();
 		UpdateDisplay(true);
-	}
-
-	public string GetTileset()
-	{
-		return m_tileset;
 	}
 
 	public void ShowOuterLayer()

@@ -11,7 +11,6 @@ public class GameInputArbitrator
 	private WWCameraHelper m_wwCameraHelper;
 	private EntityController m_selected;
 	private bool m_inputEnabled;
-	private bool m_cameraDampening;
 
 	public void Init()
 	{
@@ -30,16 +29,6 @@ public class GameInputArbitrator
 	public WWCameraHelper GetWWCameraHelper()
 	{
 		return m_wwCameraHelper;
-	}
-
-	public bool IsInputEnabled()
-	{
-		return m_inputEnabled;
-	}
-
-	public bool IsCameraDampening()
-	{
-		return m_cameraDampening;
 	}
 
 	/// <summary>
@@ -67,17 +56,17 @@ public class GameInputArbitrator
 	{
 		DoUnselect(false);
 		m_inputEnabled = true;
-		m_cameraDampening = true;
 	}
 
+	/// <summary>
+	/// Nothing in this client reads the camera dampening, so switching it has no effect.
+	/// </summary>
 	public void EnableCameraDampening()
 	{
-		m_cameraDampening = true;
 	}
 
 	public void DisableCameraDampening()
 	{
-		m_cameraDampening = false;
 	}
 
 	public EntityController GetSelected()

@@ -12,7 +12,6 @@ public class IsoBody
 	public float fallSpeed;
 	private bool m_hasVerifiedPosition;
 	private Vector3 m_verifiedPosition;
-	private Vector3 m_persistedPosition;
 
 	public Bounds GetBounds()
 	{
@@ -37,13 +36,7 @@ public class IsoBody
 
 	public void MarkPositionSafeForPersistence()
 	{
-		m_persistedPosition = position;
 		m_verifiedPosition = position;
 		m_hasVerifiedPosition = true;
-	}
-
-	public Vector3 GetPersistedPosition()
-	{
-		return m_persistedPosition;
 	}
 }

@@ -30,7 +30,6 @@ public class Player
 
 	private PlayerStatusModel m_statusModel;
 	private bool m_preloadGranted;
-	private bool m_heartbeatRunning;
 
 	public string ServerIdString { get; private set; }
 
@@ -124,6 +123,5 @@ public class Player
 	public void StartPlayerStatusModelHeartbeat(PlayerStatusModel psm)
 	{
 		m_statusModel = psm;
-		m_heartbeatRunning = true;
 	}
 }

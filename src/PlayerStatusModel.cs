@@ -45,16 +45,4 @@ public class PlayerStatusModel
 			isActuallyUnderAttack = Convert.ToBoolean(value);
 		}
 	}
-
-	public Dictionary<string, object> ToSerializable()
-	{
-		return new Dictionary<string, object>
-		{
-			["rating"] = rating,
-			["shieldEndTime"] = shieldEndTime,
-			["shieldHidden"] = shieldHidden,
-			["currentAttackerTime"] = currentAttackerTime,
-			["underAttack"] = isActuallyUnderAttack
-		};
-	}
 }

@@ -12,7 +12,6 @@ public class Projectile : MonoBehaviour
 
 	private static List<Projectile> s_active = new List<Projectile>();
 
-	public TagEnum animation;
 	private Vector3 m_position;
 	private Vector3 m_target;
 	private Action m_onHit;
@@ -21,7 +20,6 @@ public class Projectile : MonoBehaviour
 	{
 		GameObject go = new GameObject(Tag.GetStringFromTag(animation));
 		Projectile projectile = go.AddComponent<Projectile>();
-		projectile.animation = animation;
 		projectile.m_position = start;
 		projectile.m_target = target;
 		projectile.m_onHit = onHit;

@@ -5,12 +5,10 @@ using System.Collections.Generic;
 /// </summary>
 public class RecipeConfig
 {
-	public string id;
 	private Dictionary<int, List<DeltaConfig>> m_inputs = new Dictionary<int, List<DeltaConfig>>();
 
 	public RecipeConfig(BXmlNode node)
 	{
-		id = EntityConfig.ReadString(node, "id", string.Empty);
 		foreach (BXmlNode level in node.FindChildren("level"))
 		{
 			List<DeltaConfig> inputs = new List<DeltaConfig>();

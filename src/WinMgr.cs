@@ -42,7 +42,6 @@ public class WinMgr : MonoBehaviour
 	public const string PROMO_WIN = "PromoWin";
 	public const string DAILY_VIDEO_WIN = "DailyVideoWin";
 	public const string RETRAIN_ARMY_WIN = "RetrainArmyWin";
-	public const string ALLIANCE_LEVEL_UP_WIN = "AllianceLevelUpWin";
 
 	public enum UIMode
 	{
@@ -67,7 +66,6 @@ public class WinMgr : MonoBehaviour
 	private readonly HashSet<string> m_missingPrefabs = new HashSet<string>();
 	private readonly List<GameObject> m_openedWindows = new List<GameObject>();
 	private readonly HashSet<string> m_initializedWindows = new HashSet<string>();
-	private UIMode m_uiMode = UIMode.InitialLogin;
 	private DownloadBundleWinController m_bareDownloadBundleWin;
 
 	private float m_loadingBarTotal;
@@ -609,11 +607,6 @@ public class WinMgr : MonoBehaviour
 		UpdateLoadingBar();
 	}
 
-	public float GetLoadingProgress()
-	{
-		return LoadingProgress();
-	}
-
 	public void StartLoadingBarStep(string step, float weight = 1f)
 	{
 		m_loadingSteps[step] = weight;
@@ -674,14 +667,8 @@ public class WinMgr : MonoBehaviour
 
 	#region UI modes and resets
 
-	public UIMode GetUIMode()
-	{
-		return m_uiMode;
-	}
-
 	private void SetUIMode(UIMode mode)
 	{
-		m_uiMode = mode;
 		HudWinController hud = hudWin;
 		if (hud != null)
 		{
@@ -774,7 +761,6 @@ public class WinMgr : MonoBehaviour
 		m_openedWindows.Clear();
 		m_loadingSteps.Clear();
 		m_loadingBarDone = 0f;
-		m_uiMode = UIMode.InitialLogin;
 	}
 
 	/// <summary>

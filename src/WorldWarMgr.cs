@@ -18,8 +18,6 @@ public class WorldWarMgr
 
 	private Dictionary<int, WorldWarDotData> m_dots = new Dictionary<int, WorldWarDotData>();
 	private WarAlliance m_badAlliance = new WarAlliance();
-	private bool m_atWar;
-	private bool m_heartbeatRunning;
 
 	public void Init()
 	{
@@ -30,8 +28,6 @@ public class WorldWarMgr
 	{
 		m_dots.Clear();
 		m_badAlliance = new WarAlliance();
-		m_atWar = false;
-		m_heartbeatRunning = false;
 	}
 
 	public GameConfig.WorldWarConfig GetConfig()
@@ -40,12 +36,11 @@ public class WorldWarMgr
 	}
 
 	/// <summary>
-	/// The heartbeat would poll the war state; the stand-in server has no war channel, so it only
-	/// marks the war as followed.
+	/// The heartbeat would poll the war state; the stand-in server has no war channel, so there is
+	/// nothing to poll.
 	/// </summary>
 	public void StartWorldWarHeartbeat()
 	{
-		m_heartbeatRunning = true;
 	}
 
 	/// <summary>
@@ -58,7 +53,6 @@ public class WorldWarMgr
 		{
 			return;
 		}
-		m_atWar = true;
 		Dictionary<string, object> enemy = data.ContainsKey("enemy") ? data["enemy"] as Dictionary<string, object> : null;
 		if (enemy != null)
 		{
@@ -91,7 +85,6 @@ public class WorldWarMgr
 
 	public void GoHomeFromWar()
 	{
-		m_atWar = false;
 	}
 
 	/// <summary>

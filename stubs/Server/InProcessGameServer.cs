@@ -75,14 +75,6 @@ public class InProcessGameServer
 		}
 	}
 
-	/// <summary>
-	/// Drops the whole store (a fresh server).
-	/// </summary>
-	public static void ResetInstance()
-	{
-		s_instance = null;
-	}
-
 	public long NowMillis()
 	{
 		return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + clockOffsetMillis;

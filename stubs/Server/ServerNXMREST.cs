@@ -24,7 +24,6 @@ public class ServerNXMREST
 	private const int LATENCY_SAMPLES = 32;
 
 	private InProcessGameServer m_server;
-	private ServerInitValues m_initValues;
 	private bool m_closed;
 	private int m_loggedInUserId = -1;
 
@@ -42,7 +41,6 @@ public class ServerNXMREST
 
 	public void Init(ServerInitValues initValues)
 	{
-		m_initValues = initValues;
 		m_server = InProcessGameServer.instance;
 		m_closed = false;
 	}

@@ -8,17 +8,8 @@ namespace UnityEngine
 {
 	static class Cloner
 	{
-		internal static Transform TransformOf(Object obj)
-		{
-			if (obj is GameObject go)
-			{
-				return go.transform;
-			}
-			return obj is Component c ? c.transform : null;
-		}
-
 		/// <summary>Copies a GameObject (or a component's GameObject) with all its children; fields of the copied components that point into the original hierarchy point to the copies.</summary>
-		internal static Object Clone(Object original, Transform parent)
+		internal static Object Clone(Object original)
 		{
 			if (original == null)
 			{
@@ -41,10 +32,6 @@ namespace UnityEngine
 			bool active = copy.m_activeSelf;
 			copy.m_activeSelf = false;
 			copy.name = source.name + "(Clone)";
-			if (parent != null)
-			{
-				copy.transform.SetParent(parent, false);
-			}
 			copy.SetActive(active);
 			return map[original];
 		}

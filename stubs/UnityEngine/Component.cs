@@ -37,10 +37,5 @@ namespace UnityEngine
 		{
 			return m_gameObject.GetComponent(type);
 		}
-
-		public T GetComponentInParent<T>()
-		{
-			return m_gameObject.GetComponentInParent<T>();
-		}
 	}
 }

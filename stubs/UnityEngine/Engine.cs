@@ -19,8 +19,7 @@ namespace UnityEngine
 		static readonly List<GameObject> s_objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> s_startPending = new List<MonoBehaviour>();
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-		static readonly List<KeyValuePair<Object, double>> s_pendingDestroy = new List<KeyValuePair<Object, double>>();
-		static readonly HashSet<Object> s_keptOnLoad = new HashSet<Object>(ReferenceEqualityComparer.Instance);
+		static readonly List<Object> s_pendingDestroy = new List<Object>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_messages = new Dictionary<(Type, string, int), MethodInfo>();
 		internal static bool s_inFixedStep;
 		internal static bool s_buildingAsset;
@@ -92,23 +91,11 @@ namespace UnityEngine
 			s_startPending.Clear();
 			s_coroutines.Clear();
 			s_pendingDestroy.Clear();
-			s_keptOnLoad.Clear();
 			s_inFixedStep = false;
 			quitRequested = false;
 			Time.Reset();
 			Random.Reset();
 			Resources.Reset();
-		}
-
-		/// <summary>There is one scene and it is never unloaded; Object.DontDestroyOnLoad only records its objects here.</summary>
-		public static bool IsKeptOnLoad(Object obj)
-		{
-			return s_keptOnLoad.Contains(obj);
-		}
-
-		internal static void MarkDontDestroyOnLoad(Object obj)
-		{
-			s_keptOnLoad.Add(obj);
 		}
 
 		internal static void Register(GameObject go)
@@ -210,11 +197,11 @@ namespace UnityEngine
 			coroutine.Step();
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in s_coroutines)
 			{
-				if (c.m_owner == (object)owner && match(c))
+				if (c.m_owner == (object)owner)
 				{
 					c.Stop();
 				}
@@ -294,7 +281,7 @@ namespace UnityEngine
 				else
 				{
 					Deactivate(mb);
-					StopCoroutines(mb, c => true);
+					StopCoroutines(mb);
 				}
 			}
 		}
@@ -319,26 +306,18 @@ namespace UnityEngine
 
 		// Destroy ------------------------------------------------------------------------------
 
-		internal static void ScheduleDestroy(Object obj, float delay = 0f)
+		internal static void ScheduleDestroy(Object obj)
 		{
 			if (obj != null)
 			{
-				s_pendingDestroy.Add(new KeyValuePair<Object, double>(obj, Time.s_time + delay));
+				s_pendingDestroy.Add(obj);
 			}
 		}
 
 		static void RunDestroys()
 		{
-			List<Object> due = new List<Object>();
-			s_pendingDestroy.RemoveAll(p =>
-			{
-				if (p.Value <= Time.s_time)
-				{
-					due.Add(p.Key);
-					return true;
-				}
-				return false;
-			});
+			List<Object> due = new List<Object>(s_pendingDestroy);
+			s_pendingDestroy.Clear();
 			foreach (Object obj in due)
 			{
 				DestroyNow(obj);
@@ -399,7 +378,7 @@ namespace UnityEngine
 				return;
 			}
 			Deactivate(mb);
-			StopCoroutines(mb, c => true);
+			StopCoroutines(mb);
 			if (mb.m_awoken)
 			{
 				Send(mb, "OnDestroy");

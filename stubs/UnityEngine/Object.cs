@@ -61,24 +61,9 @@ namespace UnityEngine
 			return ReferenceEquals(o, null) || o.m_destroyed;
 		}
 
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Clone(original, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Cloner.Clone(original, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent);
+			return (T)Cloner.Clone(original);
 		}
 
 		public static void Destroy(Object obj)
@@ -86,19 +71,14 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj);
 		}
 
-		public static void Destroy(Object obj, float delay)
-		{
-			Engine.ScheduleDestroy(obj, delay);
-		}
-
 		public static void DestroyImmediate(Object obj)
 		{
 			Engine.DestroyNow(obj);
 		}
 
+		/// <summary>There is one scene and it is never unloaded: nothing to keep.</summary>
 		public static void DontDestroyOnLoad(Object target)
 		{
-			Engine.MarkDontDestroyOnLoad(target);
 		}
 
 		public static Object FindObjectOfType(Type type)

@@ -11,12 +11,6 @@ namespace UnityEngine
 			return max <= min ? min : s_random.Next(min, max);
 		}
 
-		/// <summary>A float from min to max, both inclusive.</summary>
-		public static float Range(float min, float max)
-		{
-			return min + (float)s_random.NextDouble() * (max - min);
-		}
-
 		internal static void Reset()
 		{
 			s_random = new System.Random(0);

@@ -16,11 +16,6 @@ namespace UnityEngine
 			m_bytes = bytes;
 		}
 
-		public byte[] bytes
-		{
-			get { return m_bytes; }
-		}
-
 		public string text
 		{
 			get { return new UTF8Encoding(false).GetString(m_bytes).TrimStart('\uFEFF'); }

@@ -69,11 +69,6 @@ namespace UnityEngine
 			return a * d;
 		}
 
-		public static Vector2 operator /(Vector2 a, float d)
-		{
-			return new Vector2(a.x / d, a.y / d);
-		}
-
 		/// <summary>Unity compares vectors approximately: equal when the distance is below 1e-5.</summary>
 		public static bool operator ==(Vector2 a, Vector2 b)
 		{
