@@ -25,8 +25,6 @@ public static class AdMgr
 
 	private static string m_currentPlacement = string.Empty;
 
-	private static bool m_paused = false;
-
 	public static void InitPlayer(int userId)
 	{
 		m_userId = userId;
@@ -56,7 +54,6 @@ public static class AdMgr
 
 	public static void Pause(bool isPause)
 	{
-		m_paused = isPause;
 	}
 
 	public static void Close()

@@ -1,14 +1,9 @@
-using System.Collections.Generic;
-
 /// <summary>
-/// The advisor's memory of which tips it has given this session.
+/// The advisor's session state. No tips are tracked, so a reset has nothing to clear.
 /// </summary>
 public class AdvisorModel
 {
-	private HashSet<string> m_tipsGiven = new HashSet<string>();
-
 	public void Reset()
 	{
-		m_tipsGiven.Clear();
 	}
 }

@@ -11,8 +11,6 @@ public class AndroidWhitelist
 
 	private bool m_waitingForServer = false;
 
-	private bool m_waitingOnInput = false;
-
 	private bool m_whitelisted = false;
 
 	private string m_key;
@@ -46,7 +44,7 @@ public class AndroidWhitelist
 
 	public bool IsWhiteListCheckWaitingOnInput()
 	{
-		return m_waitingOnInput;
+		return false;
 	}
 
 	public bool CheckIfWhitelisted()

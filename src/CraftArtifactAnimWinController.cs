@@ -149,7 +149,7 @@ public class CraftArtifactAnimWinController : MonoBehaviour
         for (int i = 0; i < artifact.modifiers.Count; i++)
         {
             ArtifactModifier curModifier = artifact.modifiers[i];
-            ArtifactModifierConfig artifactModifierConfig = Main.gameConfig.artifactModifierConfigs[curModifier.modifierId];
+            ArtifactModifierConfig artifactModifierConfig = Main.gameConfig.artifactModifierConfigs.GetValueOrDefault(curModifier.modifierId);
             if (artifactModifierConfig != null)
             {
                 string prefix = artifactModifierConfig.GetPrefix();

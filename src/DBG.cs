@@ -143,12 +143,12 @@ public static class DBG
 	}
 
 	/// <summary>
-	/// A category without settings logs to the console and the file.
+	/// A category without settings (Server) logs to the console, the file and the server batch.
 	/// </summary>
 	public static void Log(string message, LogSeverity severity = LogSeverity.INFO, Category category = Category.Main)
 	{
 		int slot = Math.Min((int)severity, 2);
-		DebugLogSettings settings = new DebugLogSettings { ShouldLogToFile = true, ShouldLogToOutput = true };
+		DebugLogSettings settings = new DebugLogSettings { ShouldLogToFile = true, ShouldLogToOutput = true, ShouldLogToServer = true };
 		string line = "[" + severity + "][" + category + "] " + message;
 		lock (s_lock)
 		{

@@ -250,6 +250,10 @@ public class EntityController : MonoBehaviour
 				return;
 			}
 		}
+		if (!main.IsAtPeacefulHome())
+		{
+			TakeAttackSpot(main);
+		}
 		MoveTowardTarget();
 		if (c.aoeDamagePerSecond > 0f)
 		{
@@ -287,8 +291,12 @@ public class EntityController : MonoBehaviour
 		display.Show();
 	}
 
+	/// <summary>
+	/// Tapping a ninja camp whose pick is up collects it first, so its cooldown bar shows.
+	/// </summary>
 	public void Select()
 	{
+		if (m_ninjaCampHelper != null && m_ninjaCampHelper.ShouldHarvestOnTap()) m_ninjaCampHelper.CollectHireTroop();
 		if (m_ninjaCampHelper != null) m_ninjaCampHelper.Select();
 	}
 
@@ -920,14 +928,9 @@ public class EntityController : MonoBehaviour
 		return m_activationHelper;
 	}
 
-	public NinjaCampHelper GetNinjaCampHelper()
+	public TurtleShipHelper GetTurtleShipHelper()
 	{
-		return m_ninjaCampHelper;
-	}
-
-	public ParatrooperTroopUnitHelper GetParatrooperHelper()
-	{
-		return m_paratrooperHelper;
+		return m_turtleShipHelper;
 	}
 
 	public Overlay GetOverlayComponent()
@@ -1036,6 +1039,34 @@ public class EntityController : MonoBehaviour
 		}
 		ForceDirection(toTarget);
 		UpdatePositionAndWorldGrid(isobody.position + toTarget.normalized * step);
+	}
+
+	/// <summary>
+	/// A deployed attacker that stands still with no standing target takes the nearest standing
+	/// building of another owner and heads for the spot the spreader hands out around it (an air
+	/// unit its hover spot), at its attack range.
+	/// </summary>
+	private void TakeAttackSpot(Main main)
+	{
+		EntityController target = m_troopHelper.target;
+		if (!HasTag(TagEnum.player_troop) || m_troopHelper.hasTargetLocation || (target != null && target.InSimulation && !target.IsDead()) || (m_paratrooperHelper != null && m_paratrooperHelper.IsFalling()))
+		{
+			return;
+		}
+		target = null;
+		foreach (EntityController ec in main.GetObjectsInSimulation())
+		{
+			if (ec.pm != pm && ec.HasTag(TagEnum.building) && !ec.IsDead() && (target == null || Vector3.Distance(ec.isobody.position, isobody.position) < Vector3.Distance(target.isobody.position, isobody.position)))
+			{
+				target = ec;
+			}
+		}
+		m_troopHelper.target = target;
+		if (target != null)
+		{
+			float range = TroopConfig.GetAttackRadiusWithBonuses(entityId, m_level);
+			SetTargetLocation(HasTag(TagEnum.air_unit) ? TroopSpreader.RequestPositionAirHover(this, target, isobody.position, range) : TroopSpreader.RequestPosition(this, target, isobody.position, range));
+		}
 	}
 
 	private void AddAoe()

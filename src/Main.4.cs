@@ -591,6 +591,7 @@ public partial class Main : MonoBehaviour {
             SaveWorld();
             RailsMgr.Instance.persistenceEnabledThisStep = prev;
             isInLoginKeep = false;
+            GlobalVars.isWorldFinishedPopulating = true;
         });
     }
 	

@@ -450,9 +450,16 @@ public partial class Main : MonoBehaviour
                 }
 				else // go home normally after a completed battle
 				{
+					// Only a battle that gathers the home troops spends from the home army: the
+					// troops spent leave the home camps and are the army to retrain.
+					Dictionary<TagEnum, int> spentTroops = null;
 					if(GetInstance().ShouldSaveInBattle())
 					{
-						GetInstance().pm.SetRetrainArmy( GetInstance().troopMgr.GetCurrentTroops(), GetInstance().troopMgr.GetSpentTroops() );
+						if (m_currentBattleConfig.gatherHomeTroops)
+						{
+							spentTroops = troopMgr.GetSpentTroops();
+							GetInstance().pm.SetRetrainArmy( GetInstance().troopMgr.GetCurrentTroops(), spentTroops );
+						}
 						GetInstance().pm.SetRetrainSpells();
 						GetInstance().SavePlayerModel();
 					}
@@ -477,7 +484,7 @@ public partial class Main : MonoBehaviour
 						GetInstance().pm.TryLoadCommandPostLoot();
                         GetInstance().worldWarMgr.GoHomeFromWar();
                         OnComplete();
-                        }
+                        }, spentTroops
 					);
 				}
 			}
@@ -489,7 +496,7 @@ public partial class Main : MonoBehaviour
 	}
 	
 	//moved this out of GoHomeFromBattle to make this a little easier to understand
-	private void GoBackHome( Action OnComplete )
+	private void GoBackHome( Action OnComplete, Dictionary<TagEnum, int> spentTroops = null )
 	{
         // Without a login the home world comes from a local map file instead of the server.
         if (!IsLoggedIn())
@@ -532,6 +539,10 @@ public partial class Main : MonoBehaviour
                 ResetForNewWorldLoad();
                 RestoreHomeObjects( ( List<EntityController> worldObjects ) =>
                     {
+                        if ( spentTroops != null )
+                        {
+                            TroopMgr.SpendFromCamps( worldObjects, spentTroops );
+                        }
                         InitializeNewWorld( pm, worldObjects, () =>
                             {
                                 if ( previousState != GamePlayState.Replay && previousState != GamePlayState.Visit )

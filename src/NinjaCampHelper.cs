@@ -292,7 +292,7 @@ public class NinjaCampHelper
 	{
 		InfoBarData c;
 		c = new InfoBarData();
-		c.subtitle = Config().description;
+		c.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc(Config().description);
 		c.title = UIMarkup.GetTimeString (Config().duration, false);
 		c.spriteId = "icon_action_duration";
 		infoBarDataList.Add (c);

@@ -2,10 +2,14 @@ using UnityEngine;
 
 /// <summary>
 /// The marker of one registered entity. It lives in the default bounds panel, and in the
-/// selected bounds panel while its entity is the selected one.
+/// selected bounds panel while its entity is the selected one. Its icon shows only while the
+/// entity is off screen, at the edge of the panel's bounds on the line from the screen centre
+/// toward the entity.
 /// </summary>
 public class OffScreenNotifController : MonoBehaviour
 {
+	public GameObject icon;
+
 	private GameObject m_target;
 	private EntityController m_targetEntity;
 	private UIPanel m_defaultPanel;
@@ -51,6 +55,18 @@ public class OffScreenNotifController : MonoBehaviour
 		}
 		GameInputArbitrator input = Main.GetInstance().inputHandler;
 		bool selected = input != null && input.GetSelected() == m_targetEntity;
-		SetPanel(selected ? m_selectedPanel : m_defaultPanel);
+		UIPanel panel = selected ? m_selectedPanel : m_defaultPanel;
+		SetPanel(panel);
+		// The entity's offset from the screen centre in the panel's units, and the factor that
+		// brings it onto the bounds' edge (infinite along an axis with no offset).
+		Vector3 viewport = Camera.main.WorldToViewportPoint(m_target.transform.position);
+		Vector2 size = panel.GetViewSize();
+		Vector2 offset = new Vector2((viewport.x - 0.5f) * size.x, (viewport.y - 0.5f) * size.y);
+		float toEdge = Mathf.Min(size.x * 0.5f / Mathf.Abs(offset.x), size.y * 0.5f / Mathf.Abs(offset.y));
+		icon.SetActive(toEdge < 1f);
+		if (toEdge < 1f)
+		{
+			transform.localPosition = offset * toEdge;
+		}
 	}
 }

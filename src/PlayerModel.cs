@@ -31,11 +31,18 @@ public class PlayerModel
 		public Dictionary<TagEnum, int> defensiveCoalitions = new Dictionary<TagEnum, int>();
 		private bool m_chatUpdating;
 		private bool m_chatConnected;
+		private int m_allianceId;
 
-		public void StartUpdates()
+		public void StartUpdates(int allianceId)
 		{
-			// The chat service is not reachable from here, so the connection is never made.
 			m_chatUpdating = true;
+			m_allianceId = allianceId;
+			m_chatConnected = Cyletix.Chat.CTChat.Connect(allianceId);
+		}
+
+		public void PostMessage(string message)
+		{
+			Cyletix.Chat.CTChat.Post(m_allianceId, message);
 		}
 
 		public bool IsChatConnected()
@@ -465,6 +472,16 @@ public class PlayerModel
 		m_retrainArmy = new Dictionary<TagEnum, int>(spentTroops);
 	}
 
+	/// <summary>
+	/// The army to retrain, handed over once: the list is empty after.
+	/// </summary>
+	public Dictionary<TagEnum, int> TakeRetrainArmy()
+	{
+		Dictionary<TagEnum, int> army = m_retrainArmy;
+		m_retrainArmy = new Dictionary<TagEnum, int>();
+		return army;
+	}
+
 	public void SetRetrainSpells()
 	{
 		m_retrainSpells = new Dictionary<TagEnum, int>(m_spellsSpent);
@@ -589,7 +606,7 @@ public class PlayerModel
 
 	public void StartChatUpdates()
 	{
-		cm.StartUpdates();
+		cm.StartUpdates(GetClanId2());
 	}
 
 	public League GetLeague()
@@ -738,9 +755,9 @@ public class PlayerModel
 			if (!m_conditionals.TryGetValue(sale.id, out info))
 			{
 				info = new ConditionalInfo();
-				info.SetFromServer(sale.conditions);
 				m_conditionals[sale.id] = info;
 			}
+			info.SetFromServer(sale.conditions);
 			if (info.HasMetConditionals())
 			{
 				Main.gameConfig.saleConfigs[sale.id] = sale;

@@ -13,7 +13,6 @@ public class PurchaseMgr
 	private Action m_onInitFailure;
 	private List<PurchaseItemInit> m_items = new List<PurchaseItemInit>();
 	private List<string> m_pendingPayments = new List<string>();
-	private List<string> m_processedPayments = new List<string>();
 
 	public void Init(Action onSuccess, Action onFailure)
 	{
@@ -68,9 +67,8 @@ public class PurchaseMgr
 	}
 
 	/// <summary>
-	/// Finishes each paid purchase once and hands it to the special deals waiting to be granted.
-	/// What a product grants is decided by the server from the receipt, and shows in the player's
-	/// stats.
+	/// Finishes each paid purchase once. What a product grants is decided by the server from the
+	/// receipt, and shows in the player's stats.
 	/// </summary>
 	public void ProcessPendingPayments()
 	{
@@ -78,8 +76,6 @@ public class PurchaseMgr
 		foreach (string productId in m_pendingPayments)
 		{
 			DBG.Log("[IAP] Finished purchase of " + productId, DBG.LogSeverity.INFO);
-			m_processedPayments.Add(productId);
-			SpecialDealMgr.instance.AddPendingPurchaseObject(productId);
 		}
 		m_pendingPayments.Clear();
 	}

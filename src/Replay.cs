@@ -32,10 +32,6 @@ public class Replay
 		private Dictionary<string, object> m_defenderSnapshot;
 		private PlayerModel m_attackerModel;
 		private PlayerModel m_defenderModel;
-		private Dictionary<string, object> m_attackerMastery;
-		private Dictionary<string, object> m_attackerMuseum;
-		private Dictionary<string, object> m_defenderMastery;
-		private Dictionary<string, object> m_defenderMuseum;
 		private int m_startingRandomSeed;
 		private bool m_friendlyChallenge;
 
@@ -123,24 +119,23 @@ public class Replay
 			return Util.JsonDeserialize<Dictionary<string, object>>(Util.JsonSerialize(data));
 		}
 
+		/// <summary>
+		/// Mastery and museum are kept by the model snapshots.
+		/// </summary>
 		public void SetAttackerMasteryData(Dictionary<string, object> data)
 		{
-			m_attackerMastery = data;
 		}
 
 		public void SetAttackerMuseumData(Dictionary<string, object> data)
 		{
-			m_attackerMuseum = data;
 		}
 
 		public void SetDefenderMasteryData(Dictionary<string, object> data)
 		{
-			m_defenderMastery = data;
 		}
 
 		public void SetDefenderMuseumData(Dictionary<string, object> data)
 		{
-			m_defenderMuseum = data;
 		}
 
 		public void SetStartingRandomSeed(int seed)

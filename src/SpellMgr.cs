@@ -53,9 +53,9 @@ public class SpellMgr
 
 	/// <summary>
 	/// Casts the spell at the caster's level of it (the attacker's when no caster is given):
-	/// damage effects hurt the area, summon effects deploy their troops there. Fails for an
-	/// unknown spell, one on cooldown (unless ignoreCooldown), or a level with no effects. The
-	/// cooldown starts on success.
+	/// damage effects hurt the area, summon effects deploy their troops there; a turtle ship as
+	/// caster fires it from its cannons. Fails for an unknown spell, one on cooldown (unless
+	/// ignoreCooldown), or a level with no effects. The cooldown starts on success.
 	/// </summary>
 	public bool CastSpell(TagEnum spell, Vector3 position, EntityController caster, bool ignoreCooldown)
 	{
@@ -72,18 +72,26 @@ public class SpellMgr
 		{
 			return false;
 		}
-		foreach (SpellEffectConfig effect in effects)
+		// A turtle ship casting fires the spell from its cannons instead.
+		if (caster != null && caster.GetTurtleShipHelper() != null)
 		{
-			if (effect.troopType != TagEnum.NULL)
+			caster.GetTurtleShipHelper().PerformSpellAttack(config, level, position);
+		}
+		else
+		{
+			foreach (SpellEffectConfig effect in effects)
 			{
-				for (int i = 0; i < effect.amount; i++)
+				if (effect.troopType != TagEnum.NULL)
 				{
-					main.DeployTroopByModel(new TroopModel(effect.troopType, level, attacker.GetNation(), 1, 0, -1), position, attacker, caster);
+					for (int i = 0; i < effect.amount; i++)
+					{
+						main.DeployTroopByModel(new TroopModel(effect.troopType, level, attacker.GetNation(), 1, 0, -1), position, attacker, caster);
+					}
 				}
-			}
-			else if (effect.type == "damage")
-			{
-				Util.DoAoeDamage(effect, spell, effect.amount, config.radius, position, attacker);
+				else if (effect.type == "damage")
+				{
+					Util.DoAoeDamage(effect, spell, effect.amount, config.radius, position, attacker);
+				}
 			}
 		}
 		m_readyTimes[spell] = BattleTime() + config.cooldown;

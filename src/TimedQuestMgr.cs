@@ -7,10 +7,7 @@ public class TimedQuestMgr
 {
 	public static TimedQuestMgr instance;
 
-	private List<QuestMgr.QuestConfig> m_quests = new List<QuestMgr.QuestConfig>();
-
 	public void Init(List<QuestMgr.QuestConfig> quests)
 	{
-		m_quests = quests;
 	}
 }

@@ -10,6 +10,7 @@ public class TroopHelper
 	public bool attackMode;
 	public bool hasTargetLocation;
 	public Vector3 targetLocation;
+	public EntityController target;
 	public EntityController master;
 	public EntityController creatingFactory;
 	public int summoningEntity;

@@ -99,6 +99,29 @@ public class TroopMgr
 		return troops;
 	}
 
+	/// <summary>
+	/// The home camps, restored as they were when the battle began, give up the troops spent in it.
+	/// </summary>
+	public static void SpendFromCamps(List<EntityController> entities, Dictionary<TagEnum, int> spent)
+	{
+		Dictionary<TagEnum, int> left = new Dictionary<TagEnum, int>(spent);
+		foreach (EntityController factory in entities.FindAll(ec => ec.HasTag(TagEnum.troop_factory)))
+		{
+			foreach (TroopModel troop in new List<TroopModel>(factory.GetTroops()))
+			{
+				int used;
+				left.TryGetValue(troop.troopType, out used);
+				int taken = System.Math.Min(used, troop.numTroops);
+				left[troop.troopType] = used - taken;
+				troop.numTroops -= taken;
+				if (troop.numTroops == 0)
+				{
+					factory.GetTroops().Remove(troop);
+				}
+			}
+		}
+	}
+
 	private static List<EntityController> HomeFactories()
 	{
 		List<EntityController> factories = new List<EntityController>();

@@ -455,7 +455,7 @@ public static partial class Util
 		{
 			return;
 		}
-		foreach (KeyValuePair<TagEnum, int> spent in Main.GetInstance().troopMgr.GetSpentTroops())
+		foreach (KeyValuePair<TagEnum, int> spent in pm.TakeRetrainArmy())
 		{
 			for (int i = 0; i < spent.Value; i++)
 			{

@@ -34,7 +34,6 @@ public class WinMgr : MonoBehaviour
 	public const string CRAFT_ARTIFACT_ANIM_WIN = "CraftArtifactAnimWin";
 	public const string RESEARCH_CLAIM_WIN = "ResearchClaimWin";
 	public const string VAULT_WIN = "VaultWin";
-	public const string RESOURCE_BUY_WIN = "ResourceBuyWin";
 	public const string CHAT_WIN = "ChatWin";
 	public const string CLAN_CHAT_NOTIF = "ClanChatNotif";
 	public const string LEADERBOARD_WIN = "LeaderboardWin";
@@ -167,7 +166,8 @@ public class WinMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Builds the window if needed, shows it, and runs init on its controller the first time.
+	/// Builds the window if needed, runs init on its controller the first time, and shows it; init
+	/// runs first so the window's OnEnable finds it initialised.
 	/// </summary>
 	private T ShowWin<T>(string name, Action<T> init) where T : Component
 	{
@@ -176,11 +176,11 @@ public class WinMgr : MonoBehaviour
 		{
 			return null;
 		}
-		controller.gameObject.SetActive(true);
 		if (m_initializedWindows.Add(name))
 		{
 			init(controller);
 		}
+		controller.gameObject.SetActive(true);
 		return controller;
 	}
 
@@ -307,6 +307,7 @@ public class WinMgr : MonoBehaviour
 	public void HideArtifactSwapWin() { SetWinActive(ARTIFACT_SWAP_WIN, false); }
 	public void HideCraftArtifactAnimWin() { SetWinActive(CRAFT_ARTIFACT_ANIM_WIN, false); }
 	public void HideResearchClaim() { SetWinActive(RESEARCH_CLAIM_WIN, false); }
+	public void HideVaultWin() { SetWinActive(VAULT_WIN, false); }
 
 	public void HideAndResetUnseenClanChatNotifcation()
 	{
@@ -469,20 +470,39 @@ public class WinMgr : MonoBehaviour
 		return win;
 	}
 
-	/// <summary>
-	/// The vault window's controller comes with its prefab; here the window is opened for the
-	/// vault entity it shows.
-	/// </summary>
 	public void ShowVaultWin(EntityController vault)
 	{
-		DBG.Log("[WinMgr] vault window for entity " + vault.entityId);
-		SetWinActive(VAULT_WIN, true);
+		VaultWinController win = ShowWin<VaultWinController>(VAULT_WIN, w => w.Init());
+		if (win != null)
+		{
+			win.Show(vault);
+		}
 	}
 
+	/// <summary>
+	/// Offers the missing amount for gems at the buyout rate: ok pays the gems, adds the resource
+	/// (its paid part counted) and runs onBought; with too few gems ok only says so; cancel changes
+	/// nothing.
+	/// </summary>
 	public void ShowResourceBuyPopup(int amount, TagEnum resource, string source, string sourceId, int sourceLevel, Action onBought)
 	{
 		DBG.Log("[WinMgr] resource buy popup: " + amount + " " + resource + " for " + source + " " + sourceId + " level " + sourceLevel);
-		SetWinActive(RESOURCE_BUY_WIN, true);
+		MiscMessageMgr loc = Main.GetInstance().miscMessagesMgr;
+		int gems = BuyoutCalculator.ConvertResourcesToBaselineCostGems(resource, amount);
+		string body = string.Format(loc.GetWithLoc("resource_buy_body"), amount.ToDelimitedString() + UIMarkup.GetResourceTextIcon(resource), gems.ToDelimitedString() + UIMarkup.GetResourceTextIcon(TagEnum.GEMS));
+		ShowOkCancelPopup(loc.GetWithLoc("resource_buy_title"), body, () =>
+		{
+			PlayerModel pm = Main.GetInstance().pm;
+			if (pm.GetTotalStat(TagEnum.GEMS) < gems)
+			{
+				ShowConfirmPopup(loc.GetWithLoc("resource_buy_title"), loc.GetWithLoc("resource_buy_no_gems"), null, loc.GetWithLoc("popup_ok"));
+				return;
+			}
+			Main.GetInstance().IncrementPaidResourceTotal(resource, gems, amount);
+			pm.SimSubtract(TagEnum.GEMS, gems);
+			pm.SimAdd(resource, amount);
+			onBought();
+		}, null);
 	}
 
 	public void TryAllianceLevelUpWin()
@@ -498,6 +518,7 @@ public class WinMgr : MonoBehaviour
 	public void SendReplayMessage(AttackHistoryData ahd, string replayVersion)
 	{
 		DBG.Log("[WinMgr] replay shared to chat: " + ahd.replayUrl + " version " + replayVersion);
+		Main.GetInstance().pm.cm.PostMessage(Newtonsoft.Json.JsonConvert.SerializeObject(ahd));
 	}
 
 	#endregion

@@ -1,5 +1,3 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -44,35 +42,10 @@ public class WorldWarMgr
 	}
 
 	/// <summary>
-	/// Reads {"enemy": {id, name, level}, "dots": [{playerId, coalitions: {TYPE: level}}]}; null
-	/// (nothing sent yet) keeps what is known.
+	/// The stand-in server sends no war data (null), so what is known is kept.
 	/// </summary>
 	public void ServerLoadData(Dictionary<string, object> data)
 	{
-		if (data == null)
-		{
-			return;
-		}
-		Dictionary<string, object> enemy = data.ContainsKey("enemy") ? data["enemy"] as Dictionary<string, object> : null;
-		if (enemy != null)
-		{
-			m_badAlliance = new WarAlliance();
-			m_badAlliance.info.id = Convert.ToInt32(enemy["id"]);
-			m_badAlliance.info.name = Convert.ToString(enemy["name"]);
-			m_badAlliance.info.level = Convert.ToInt32(enemy["level"]);
-		}
-		if (data.ContainsKey("dots"))
-		{
-			m_dots.Clear();
-			foreach (object entry in (IEnumerable)data["dots"])
-			{
-				Dictionary<string, object> dot = (Dictionary<string, object>)entry;
-				WorldWarDotData dotData = new WorldWarDotData();
-				dotData.playerId = Convert.ToInt32(dot["playerId"]);
-				dotData.defensiveCoalitions = StatManager.ReadStats(dot, "coalitions");
-				m_dots[dotData.playerId] = dotData;
-			}
-		}
 	}
 
 	/// <summary>

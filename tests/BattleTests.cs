@@ -151,4 +151,70 @@ public class BattleTests : GameTestBase
 		Assert.Equal(2, main.pm.GetLifetimeQuestStat(TagEnum.mp_star_count));
 		Assert.Equal(2, main.pm.GetLifetimeQuestStat(TagEnum.event_star_count));
 	}
+
+	/// <summary>
+	/// The dev map's barracks holds 3 ninjas; Fight deploys one. A battle that gathers the home
+	/// troops spends it from the home army (the camps and the server's barracks); the instant
+	/// retrain brings it back once. A battle with troops of its own leaves the home army as it was.
+	/// </summary>
+	[Theory]
+	[InlineData(true, 2)]
+	[InlineData(false, 3)]
+	public void TroopsSpentFromTheHomeArmyAreGoneAtHomeUntilRetrainedOnce(bool gatherHomeTroops, int left)
+	{
+		Main main = StartLoggedIn();
+		if (gatherHomeTroops)
+		{
+			main.StartPlayerAttack(SaveDefender());
+		}
+		else
+		{
+			main.StartPredefinedSingleplayMapAttack_PredefinedTroops("outpostMap");
+		}
+		Fight(main);
+		main.GoHomeFromBattle();
+		RunFrames((int)(GlobalVars.FLUSH_TIME_SEC * 30) + 30);
+		Assert.Equal(left, main.troopMgr.GetCurrentTroops()[TagEnum.event_ninja]);
+		Assert.Contains("\"amount\":" + left, (string)InProcessGameServer.instance.GetObjects(main.pm.id.id)["6"]);
+		for (int i = 0; i < 2; i++)
+		{
+			main.InstantRetrainPending = true;
+			RunFrames(2);
+			Assert.Equal(3, main.troopMgr.GetCurrentTroops()[TagEnum.event_ninja]);
+		}
+	}
+
+	[Fact]
+	public void AReplaySharedToTheAllianceChannelStartsTheCooldownAndTheNextShareWaits()
+	{
+		Main main = StartLoggedIn();
+		main.pm.Alliance = new Clan2 { id = 7, name = "Allies" };
+		RunFrames(2);
+		AttackHistoryData ahd = new AttackHistoryData { replayUrl = "replays/1", replayVer = 1 };
+		Assert.True(main.TryShareReplay(ahd));
+		Assert.Contains("replays/1", Cyletix.Chat.CTChat.allianceChannels[7].Single());
+		Assert.False(main.TryShareReplay(ahd));
+		Assert.Single(Cyletix.Chat.CTChat.allianceChannels[7]);
+		DBG.Update();
+		Assert.Contains(System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")), l => l.Contains("You can share another replay in"));
+	}
+
+	/// <summary>
+	/// A turtle ship casting artillery fires its cannons: the town hall falls half a second later.
+	/// </summary>
+	[Fact]
+	public void ATurtleShipCastingASpellFiresItFromItsCannons()
+	{
+		Main main = StartLoggedIn();
+		main.StartPredefinedMapAttack("outpostMap");
+		RunFrames(10);
+		EntityController ship = GameObjectFactory.CreateEntityByConfig(TagEnum.trade_turtle_boat, main.pm);
+		ship.ForcePosition(new Vector3(-20f, 20f, 0f));
+		main.AddToSimulation(ship);
+		EntityController townHall = main.GetObjectsInSimulation().Single(e => e.entityId == TagEnum.town_hall);
+		Assert.True(SpellMgr.instance.CastSpell(TagEnum.artillery, Vector3.zero, ship, false));
+		Assert.False(townHall.IsDead());
+		RunFrames(20);
+		Assert.True(townHall.IsDead());
+	}
 }

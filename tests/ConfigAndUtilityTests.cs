@@ -155,6 +155,8 @@ public class ConfigAndUtilityTests : GameTestBase
 
 		string saved = Util.JsonSerialize(pm.GetSaveData(true, false));
 		pm.LoadData(Util.JsonDeserialize<Dictionary<string, object>>(saved));
+		pm.CheckConditionalSaleStatus();
+		Assert.False(Main.gameConfig.saleConfigs.ContainsKey("comeback_sale"));
 		pm.UpdateConditional(ConditionalID.Login, 1, string.Empty);
 		pm.CheckConditionalSaleStatus();
 		Assert.True(Main.gameConfig.saleConfigs.ContainsKey("comeback_sale"));

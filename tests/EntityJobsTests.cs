@@ -89,32 +89,40 @@ public class EntityJobsTests : GameTestBase
 	}
 
 	[Fact]
-	public void VaultPaysInterestOnlyAfterTheWithdrawalTime()
+	public void VaultWindowWithdrawsDepositsAndPaysInterestOnlyAfterTheWithdrawalTime()
 	{
 		Main main = StartGame();
 		EntityController vault = One(main, TagEnum.vault);
-		VaultHelper vh = vault.GetVaultHelper();
 		Ticks(1);
-		Assert.True(vh.CanHarvest() && PickShown(vault));
-		vh.Withdraw();
+		Assert.True(PickShown(vault));
+		Icon(vault, "action_vault").action();
+		VaultWinController win = Object.FindObjectOfType<VaultWinController>();
+		Assert.Equal("1,000[gold]", win.storedLabel.text);
+		Assert.False(win.depositGoldButton.activeSelf);
+		UIEventListener.Get(win.withdrawButton).OnClick();
 		Assert.Equal(7000, Gold(main));
+		Assert.Equal("The vault is empty.", win.storedLabel.text);
+		Assert.False(win.depositOilButton.activeSelf);
 
-		vh.Deposit(TagEnum.GOLD, 2000);
 		main.pm.SimAdd(TagEnum.TECH_VAULT_INTEREST, 10);
+		UIEventListener.Get(win.depositGoldButton).OnClick();
 		Ticks(1);
-		Assert.Equal(5000, Gold(main));
-		Assert.Equal(2000, vh.GetAmountAfterInterest());
-		Assert.False(vh.CanHarvest() || PickShown(vault));
+		Assert.Equal(2000, Gold(main));
+		Assert.Equal("5,000[gold]", win.storedLabel.text);
+		Assert.False(win.depositFoodButton.activeSelf || win.withdrawButton.activeSelf || PickShown(vault));
 
 		main.TimeWarp(3601);
 		Ticks(1);
-		Assert.Equal(2200, vh.GetAmountAfterInterest());
-		Assert.True(vh.CanHarvest() && PickShown(vault));
-		EntityController copy = GameObjectFactory.CreateEntityByConfig(TagEnum.vault, main.pm, vault.GetSaveObject());
-		Assert.Equal(2200, copy.GetVaultHelper().GetStoredAmount(TagEnum.GOLD));
-		vh.Withdraw();
-		Assert.Equal(7200, Gold(main));
-		Assert.Equal(TagEnum.NULL, vh.GetStoredKey());
+		Assert.True(PickShown(vault));
+		vault.DoDoubleTapAction();
+		Assert.Equal("5,500[gold]", win.storedLabel.text);
+		Assert.Equal("Interest: 10%", win.interestLabel.text);
+		List<InfoBarData> info = new List<InfoBarData>();
+		GameObjectFactory.CreateEntityByConfig(TagEnum.vault, main.pm, vault.GetSaveObject()).FillInfoBarDataList(info);
+		Assert.EndsWith("5,500[gold]", info[0].title);
+		UIEventListener.Get(win.withdrawButton).OnClick();
+		Assert.Equal(7500, Gold(main));
+		Assert.Equal("The vault is empty.", win.storedLabel.text);
 	}
 
 	[Fact]
@@ -143,14 +151,26 @@ public class EntityJobsTests : GameTestBase
 	}
 
 	[Fact]
-	public void TrapFillIsRefusedWhenGoldIsShort()
+	public void TrapFillShortOfGoldBuysTheRestWithGems()
 	{
 		Main main = StartGame();
 		EntityController trap = One(main, TagEnum.trap);
 		main.pm.SimSubtract(TagEnum.GOLD, 5950);
+		main.pm.SimSubtract(TagEnum.GEMS, 496);
+		main.pm.SimAdd(TagEnum.PAID_JP_GEMS, 3);
 		Icon(trap, "action_boost").action();
-		Assert.Equal(50, Gold(main));
-		Assert.Equal(0, trap.GetActivationHelper().GetFillLevel());
+		PopupWinController popup = WinMgr.GetInstance().GetOpenPopup();
+		Assert.Equal("Buy the missing 50[gold] for 5[gems]?", popup.bodyLabel.text);
+		UIEventListener.Get(popup.okButton).OnClick();
+		Assert.Equal("You do not have enough gems.", popup.bodyLabel.text);
+		main.pm.SimAdd(TagEnum.GEMS, 496);
+		Icon(trap, "action_boost").action();
+		UIEventListener.Get(popup.cancelButton).OnClick();
+		Assert.True(Gold(main) == 50 && main.pm.GetTotalStat(TagEnum.GEMS) == 500 && trap.GetActivationHelper().GetFillLevel() == 0);
+		Icon(trap, "action_boost").action();
+		UIEventListener.Get(popup.okButton).OnClick();
+		Assert.True(Gold(main) == 0 && main.pm.GetTotalStat(TagEnum.GEMS) == 495 && trap.GetActivationHelper().GetFillLevel() == 100);
+		Assert.Equal(30, main.pm.GetTotalStat(TagEnum.PAID_GOLD));
 	}
 
 	[Fact]
@@ -168,28 +188,42 @@ public class EntityJobsTests : GameTestBase
 	}
 
 	[Fact]
-	public void NinjaCampGrantsTroopsWhenOffCooldownAndThereIsRoom()
+	public void TappingAReadyNinjaCampCollectsItsTroops()
 	{
 		Main main = StartGame();
 		EntityController camp = One(main, TagEnum.event_ninja_camp);
 		EntityController barracks = One(main, TagEnum.barracks);
-		NinjaCampHelper nh = camp.GetNinjaCampHelper();
 		Ticks(1);
-		Assert.True(nh.CanHarvest());
-		nh.CollectHireTroop();
-		Assert.Equal(5, barracks.GetTroopCount());
-		Ticks(1);
-		Assert.Equal(2, main.GetObjectsInSimulation().Count(e => e.entityId == TagEnum.event_ninja));
-		Assert.False(nh.CanHarvest());
+		Assert.True(PickShown(camp));
 		main.inputHandler.DoSelect(camp, false);
+		Assert.Equal(5, barracks.GetTroopCount());
 		RunFrames(1);
 		Overlay overlay = camp.GetOverlayComponent();
 		Assert.True(overlay.progressBarActive && overlay.progressBarValue < 0.01f);
+		Ticks(1);
+		Assert.Equal(2, main.GetObjectsInSimulation().Count(e => e.entityId == TagEnum.event_ninja));
+		Assert.False(PickShown(camp));
 		main.inputHandler.DoUnselect(false);
 		Assert.False(overlay.progressBarActive);
 		main.TimeWarp(3600);
 		Ticks(1);
-		Assert.True(nh.CanHarvest());
+		Assert.True(PickShown(camp));
+		List<InfoBarData> info = new List<InfoBarData>();
+		camp.FillInfoBarDataList(info);
+		Assert.Equal("Ninjas join your army when the camp is ready.", info[0].subtitle);
+	}
+
+	[Fact]
+	public void TappingANinjaCampWithNoRoomOnlySaysSo()
+	{
+		Main main = StartGame();
+		EntityController barracks = One(main, TagEnum.barracks);
+		barracks.GetTroops()[0].numTroops = 19;
+		Ticks(1);
+		main.inputHandler.DoSelect(One(main, TagEnum.event_ninja_camp), false);
+		Assert.Equal(19, barracks.GetTroopCount());
+		DBG.Update();
+		Assert.Contains(System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")), l => l.Contains("Not enough room in your barracks for 2 troops."));
 	}
 
 	[Fact]
@@ -216,10 +250,9 @@ public class EntityJobsTests : GameTestBase
 		main.SetCurrentPlayState(Main.GamePlayState.Attack_Single_Player);
 		EntityController para = Add(main, TagEnum.paratrooper, 10f, 10f);
 		para.SwitchToDefense();
-		Assert.True(para.GetParatrooperHelper().IsFalling() && para.isobody.position.z < -3f);
+		Assert.True(para.isobody.position.z < -3f);
 		Assert.Equal("jump", para.display.state);
 		RunFrames(60);
-		Assert.False(para.GetParatrooperHelper().IsFalling());
 		Assert.Equal(new Vector3(10f, 10f, 0f), para.isobody.position);
 		Assert.Equal("idle", para.display.state);
 	}
@@ -254,25 +287,28 @@ public class EntityJobsTests : GameTestBase
 		Assert.True(world.IsNoTroopZone(34, 24));
 	}
 
+	/// <summary>
+	/// Three ninjas dropped west of the outpost's town hall (4 wide) walk to the spots the spreader
+	/// hands out: apart, at its edge plus their range of 1, on the side they came from.
+	/// </summary>
 	[Fact]
-	public void TroopSpreaderFansAttackersAroundTheTarget()
+	public void AttackersTakeTheirSpotsAroundTheTargetFromTheSpreader()
 	{
 		Main main = StartGame();
-		EntityController vault = One(main, TagEnum.vault);
-		EntityController ninja = Add(main, TagEnum.event_ninja, 6f, -8f);
+		main.StartPredefinedMapAttack("outpostMap");
+		Ticks(3);
 		for (int i = 0; i < 3; i++)
 		{
-			Vector2 spot = TroopSpreader.RequestPosition(ninja, vault, ninja.isobody.position, 1f);
-			Vector2 fromTarget = spot - new Vector2(0f, -8f);
-			Assert.InRange(fromTarget.magnitude, 2.5f, 1f + 1.5f * 1.415f);
-			Assert.InRange(Mathf.Abs(Mathf.Atan2(fromTarget.y, fromTarget.x)), 0f, 0.3f);
+			main.QueueTroopRequest(new TroopRequest { model = new TroopModel(TagEnum.event_ninja, 1, TagEnum.DEFAULT, 1, 0, -1), position = new Vector3(-10f, 0f, 0f) });
 		}
-		TroopSpreader.FreeTarget(vault);
-		Vector2 left = TroopSpreader.RequestPositionAirHover(ninja, vault, ninja.isobody.position, 2f);
-		Vector2 right = TroopSpreader.RequestPositionAirHover(ninja, vault, ninja.isobody.position, 2f);
-		float step = Mathf.PI / 32f;
-		Assert.Equal(new Vector2(0f, -8f) + 2f * new Vector2(Mathf.Cos(-step), Mathf.Sin(-step)), left);
-		Assert.Equal(new Vector2(0f, -8f) + 2f * new Vector2(Mathf.Cos(2f * step), Mathf.Sin(2f * step)), right);
+		Ticks(45);
+		List<Vector2> spots = main.GetObjectsInSimulation().Where(e => e.entityId == TagEnum.event_ninja).Select(e => (Vector2)e.isobody.position).ToList();
+		Assert.Equal(3, spots.Distinct().Count());
+		foreach (Vector2 spot in spots)
+		{
+			Assert.InRange(spot.magnitude, 3f, 1f + 2f * 1.415f);
+			Assert.InRange(Mathf.Abs(Mathf.Atan2(spot.y, spot.x)), Mathf.PI - 0.3f, Mathf.PI);
+		}
 	}
 
 	[Fact]
@@ -284,6 +320,14 @@ public class EntityJobsTests : GameTestBase
 		Assert.Contains(TagEnum.vault, marked);
 		Assert.DoesNotContain(TagEnum.tilesetter, marked);
 		Assert.DoesNotContain(TagEnum.trade_turtle_boat, marked);
+		OffScreenNotifController marker = Object.FindObjectsOfType<OffScreenNotifController>().First(n => n.GetTarget() == One(main, TagEnum.vault).gameObject);
+		Util.LookAt(One(main, TagEnum.vault));
+		CameraHelper.OrthographicSize = 10f;
+		RunFrames(1);
+		Assert.False(marker.icon.activeSelf);
+		Camera.main.transform.position += new Vector3(20f, 10f, 0f);
+		RunFrames(1);
+		Assert.True(marker.icon.activeSelf && (marker.transform.localPosition - new Vector3(-640f, -320f, 0f)).magnitude < 0.01f);
 		main.SetCurrentPlayState(Main.GamePlayState.Attack_Single_Player);
 		Ticks(1);
 		Assert.Empty(Object.FindObjectsOfType<OffScreenNotifController>());

@@ -256,6 +256,10 @@ public class SessionTests : GameTestBase
 		Assert.Equal(4321, SavedStat(3, "GOLD"));
 		Assert.Equal(new[] { "tilesetter", "town_hall" }, Ids(main.GetObjectsInSimulation()));
 		Assert.False((bool)Field(main, "isInLoginKeep"));
+		int steps = main.GetFixedUpdateCount();
+		RunFrames(30);
+		Assert.True(main.IsSimulationRunning());
+		Assert.True(main.GetFixedUpdateCount() > steps);
 	}
 
 	[Fact]
@@ -302,6 +306,37 @@ public class SessionTests : GameTestBase
 		Assert.False(main.IsLoggedIn());
 		Assert.False(main.IsSimulationRunning());
 		Assert.NotNull(WinMgr.GetInstance().GetOpenPopup());
+	}
+
+	[Fact]
+	public void AMapEditLeftOpenIsSavedOnCloseAndOkResumesItAfterTheNextLogin()
+	{
+		Main main = NewPlayerBehindCheck();
+		RunFrames((int)(GlobalVars.FLUSH_TIME_SEC * 30) + 2);
+		EntityController house = main.tagQuery.GetOne(TagEnum.house);
+		WinMgr.GetInstance().mapEditorWin.GetComponent<MapEditorWinController>().StartMapEditorMode(false);
+		Vector3 moved = house.isobody.position + new Vector3(2, 1, 0);
+		house.isobody.ForcePosition2(moved);
+		main.SoftReset();
+		Assert.False(GlobalVars.inMapEditorMode);
+		RunUntil(AtCheck);
+		RunBehindCheck(main, false);
+		WinMgr.GetInstance().GetOpenPopup().DoAndHide();
+		Assert.True(GlobalVars.inMapEditorMode);
+		Assert.Equal(moved, main.GetObjectByUniqueId(house.uniqueId).isobody.position);
+		Assert.Equal(0, IOUtil.ReadIntValueFromLocalProfile(GlobalVars.MAP_EDIT_KEY));
+	}
+
+	[Fact]
+	public void ForcedServerLogsReachTheServerBatchAndAreFlushed()
+	{
+		Func<string[]> log = () => { DBG.Update(); return System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")); };
+		LoginToCheck();
+		Assert.Contains("[Splunk batch of 1]", log());
+		Util.ForceSplunkLog("forced", false);
+		Assert.DoesNotContain("  [INFO][Server] forced", log());
+		RunFrames(3 * 30 + 2);
+		Assert.Contains("  [INFO][Server] forced", log());
 	}
 
 	[Fact]

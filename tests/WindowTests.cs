@@ -69,6 +69,9 @@ public class WindowTests : GameTestBase
 		AchievementSlotController slot = win.achievementSlotContainer.transform.Find("campaign_victor").GetComponent<AchievementSlotController>();
 		Assert.Equal("Win 1 campaign battles.", slot.descLabel.text);
 		Assert.True(slot.claimButton.activeSelf);
+		Assert.Equal("1/6", win.completedLabel.text);
+		// Two slots: the window's clamp to (2 - 3) rows moves the list up one row.
+		Assert.Equal(-120f, win.achievementSlotContainer.transform.parent.localPosition.y);
 
 		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
 		Tap(slot.claimButton);
@@ -162,6 +165,15 @@ public class WindowTests : GameTestBase
 		Assert.Equal(new[] { 2, 0 }, shown.Select(a => a == null ? 0 : a.id));
 		Assert.False(win.gameObject.activeSelf);
 
+		WinMgr.GetInstance().ShowArtifactWin(Statues, MuseumWing.PEACE);
+		Transform grid = UnityEngine.Object.FindObjectOfType<ArtifactInventoryWinController>().artifactGrid.transform;
+		Tap(grid.GetChild(2).gameObject);
+		Tap(win.secondExhibit.gameObject);
+		Assert.False(win.gameObject.activeSelf);
+		Assert.True(grid.GetChild(2).GetComponent<ArtifactInventorySlotController>().onShowBadge.activeSelf);
+		Analytics.Entry equip = Analytics.queue.Concat(Analytics.dispatched).Last(e => e.name == "museum_equip");
+		Assert.Equal(new object[] { "equip", 1 }, new[] { equip.fields["action"], equip.fields["artifact"] });
+
 		StatManager reloaded = new StatManager(main.pm);
 		reloaded.LoadMuseumData(main.pm.GetMuseumData());
 		Assert.Equal(2, reloaded.GetActiveArtifacts(MuseumWing.PEACE, Statues, ArtifactRegion.ALL)[0].id);
@@ -195,7 +207,9 @@ public class WindowTests : GameTestBase
 	public void CraftWindowRevealsAChainWithEachQualityAnimation()
 	{
 		StartGame();
-		List<Artifact> artifacts = new[] { Art(1, 1, 1), Art(2, 3, 1) }.Select(Artifact.FromData).ToList();
+		Dictionary<string, object> unknownModifier = Art(2, 3, 1);
+		unknownModifier["modifiers"] = new List<object> { new Dictionary<string, object> { ["id"] = "no_such_modifier", ["amount"] = 5 } };
+		List<Artifact> artifacts = new[] { Art(1, 1, 1), unknownModifier }.Select(Artifact.FromData).ToList();
 		bool done = false;
 		WinMgr.GetInstance().ShowCraftArtifactAnimWin(artifacts, () => done = true);
 		CraftArtifactAnimWinController win = UnityEngine.Object.FindObjectOfType<CraftArtifactAnimWinController>();

@@ -16,7 +16,6 @@ public class InProcessGameServer
 	{
 		public int id;
 		public string deviceId;
-		public long createdMillis;
 		public long lastSyncMillis;
 		public bool notificationsApproved;
 		// Blob server string (ServerDataTransferNXMREST.BlobTypeToServerString) -> JSON text.
@@ -108,7 +107,6 @@ public class InProcessGameServer
 		User user = new User();
 		user.id = m_nextUserId++;
 		user.deviceId = deviceId;
-		user.createdMillis = NowMillis();
 		users[user.id] = user;
 		return user;
 	}

@@ -27,12 +27,4 @@ public static class EtceteraAndroidManager
 			alertCancelledEvent();
 		}
 	}
-
-	public static void notificationReceived(string extraData)
-	{
-		if (notificationReceivedEvent != null)
-		{
-			notificationReceivedEvent(extraData);
-		}
-	}
 }

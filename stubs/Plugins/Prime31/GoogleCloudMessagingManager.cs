@@ -19,13 +19,5 @@ namespace Prime31
 				registrationSucceededEvent(registrationId);
 			}
 		}
-
-		public static void registrationFailed(string error)
-		{
-			if (registrationFailedEvent != null)
-			{
-				registrationFailedEvent(error);
-			}
-		}
 	}
 }
