@@ -195,8 +195,7 @@ public class BattleTests : GameTestBase
 		Assert.Contains("replays/1", Cyletix.Chat.CTChat.allianceChannels[7].Single());
 		Assert.False(main.TryShareReplay(ahd));
 		Assert.Single(Cyletix.Chat.CTChat.allianceChannels[7]);
-		DBG.Update();
-		Assert.Contains(System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")), l => l.Contains("You can share another replay in"));
+		Assert.Contains(LogLines(), l => l.Contains("You can share another replay in"));
 	}
 
 	/// <summary>

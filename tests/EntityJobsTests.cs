@@ -222,8 +222,7 @@ public class EntityJobsTests : GameTestBase
 		Ticks(1);
 		main.inputHandler.DoSelect(One(main, TagEnum.event_ninja_camp), false);
 		Assert.Equal(19, barracks.GetTroopCount());
-		DBG.Update();
-		Assert.Contains(System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")), l => l.Contains("Not enough room in your barracks for 2 troops."));
+		Assert.Contains(LogLines(), l => l.Contains("Not enough room in your barracks for 2 troops."));
 	}
 
 	[Fact]

@@ -108,4 +108,13 @@ public abstract class GameTestBase : EngineTestBase
 			Engine.RunFrame(1f / 30f);
 		}
 	}
+
+	/// <summary>
+	/// The game's log file, written out first.
+	/// </summary>
+	protected static string[] LogLines()
+	{
+		DBG.Update();
+		return File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs"));
+	}
 }

@@ -202,7 +202,7 @@ public class SessionTests : GameTestBase
 	public void ResetForChangesRunsOneSoftResetInitHowEverOftenItIsCalled()
 	{
 		Main main = NewPlayerBehindCheck();
-		Func<int> runs = () => { DBG.Update(); return System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")).Count(l => l.Contains("InitOtherGameSystemsOnSoftReset took")); };
+		Func<int> runs = () => LogLines().Count(l => l.Contains("InitOtherGameSystemsOnSoftReset took"));
 		int before = runs();
 		SetField(main, "initLocComplete", false);
 		main.ResetForChanges();
@@ -330,13 +330,12 @@ public class SessionTests : GameTestBase
 	[Fact]
 	public void ForcedServerLogsReachTheServerBatchAndAreFlushed()
 	{
-		Func<string[]> log = () => { DBG.Update(); return System.IO.File.ReadAllLines(IOUtil.GetLocalFilePath("log.txt", "Logs")); };
 		LoginToCheck();
-		Assert.Contains("[Splunk batch of 1]", log());
+		Assert.Contains("[Splunk batch of 1]", LogLines());
 		Util.ForceSplunkLog("forced", false);
-		Assert.DoesNotContain("  [INFO][Server] forced", log());
+		Assert.DoesNotContain("  [INFO][Server] forced", LogLines());
 		RunFrames(3 * 30 + 2);
-		Assert.Contains("  [INFO][Server] forced", log());
+		Assert.Contains("  [INFO][Server] forced", LogLines());
 	}
 
 	[Fact]
