@@ -57,6 +57,7 @@ public class EntityController : MonoBehaviour
 	private TagEnum m_nationOverride = TagEnum.NULL;
 	private float m_health;
 	private bool m_killed;
+	private float m_hitCooldown;
 	private Vector3 m_direction = Vector3.right;
 	private string m_tileset = string.Empty;
 	private bool m_ftueReady;
@@ -220,8 +221,8 @@ public class EntityController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// One fixed step: timers that ended complete, a unit walks toward its target, an AoE source
-	/// hurts the units registered with it, and the helpers tick.
+	/// One fixed step: timers that ended complete, a living unit walks toward its target and hits
+	/// it, an AoE source hurts the units registered with it, and the helpers tick.
 	/// </summary>
 	public void SimTick()
 	{
@@ -250,11 +251,16 @@ public class EntityController : MonoBehaviour
 				return;
 			}
 		}
-		if (!main.IsAtPeacefulHome())
+		if (!m_killed)
 		{
-			TakeAttackSpot(main);
+			if (!main.IsAtPeacefulHome())
+			{
+				TakeAttackSpot(main);
+				TakeDefenseTarget(main);
+			}
+			MoveTowardTarget();
+			HitTarget();
 		}
-		MoveTowardTarget();
 		if (c.aoeDamagePerSecond > 0f)
 		{
 			foreach (EntityController receiver in main.aoeManager.GetReceivers(this))
@@ -1053,20 +1059,62 @@ public class EntityController : MonoBehaviour
 		{
 			return;
 		}
-		target = null;
-		foreach (EntityController ec in main.GetObjectsInSimulation())
-		{
-			if (ec.pm != pm && ec.HasTag(TagEnum.building) && !ec.IsDead() && (target == null || Vector3.Distance(ec.isobody.position, isobody.position) < Vector3.Distance(target.isobody.position, isobody.position)))
-			{
-				target = ec;
-			}
-		}
+		target = NearestStanding(main, ec => ec.pm != pm && ec.HasTag(TagEnum.building));
 		m_troopHelper.target = target;
 		if (target != null)
 		{
 			float range = TroopConfig.GetAttackRadiusWithBonuses(entityId, m_level);
 			SetTargetLocation(HasTag(TagEnum.air_unit) ? TroopSpreader.RequestPositionAirHover(this, target, isobody.position, range) : TroopSpreader.RequestPosition(this, target, isobody.position, range));
 		}
+	}
+
+	/// <summary>
+	/// A troop on defense in attack mode takes the nearest standing player troop and walks toward
+	/// it until it is within its attack radius.
+	/// </summary>
+	private void TakeDefenseTarget(Main main)
+	{
+		if (!HasTag(TagEnum.defender) || !m_troopHelper.attackMode || TroopConfig.Get(entityId) == null || (m_paratrooperHelper != null && m_paratrooperHelper.IsFalling()))
+		{
+			return;
+		}
+		EntityController target = NearestStanding(main, ec => ec.HasTag(TagEnum.player_troop));
+		m_troopHelper.target = target;
+		Bounds bounds = target != null ? target.GetAttackBounds() : default(Bounds);
+		m_troopHelper.hasTargetLocation = target != null && Util.GetDistanceFromObjectBoundry(bounds.extents.x, bounds.center, isobody.position) > TroopConfig.GetAttackRadiusWithBonuses(entityId, m_level);
+		m_troopHelper.targetLocation = bounds.center;
+	}
+
+	private EntityController NearestStanding(Main main, Func<EntityController, bool> match)
+	{
+		EntityController nearest = null;
+		foreach (EntityController ec in main.GetObjectsInSimulation())
+		{
+			if (match(ec) && !ec.IsDead() && (nearest == null || Vector3.Distance(ec.isobody.position, isobody.position) < Vector3.Distance(nearest.isobody.position, isobody.position)))
+			{
+				nearest = ec;
+			}
+		}
+		return nearest;
+	}
+
+	/// <summary>
+	/// A unit in attack mode with nowhere left to walk (at its spot, or with its target in reach)
+	/// hits its standing target with its troop damage every attack-speed seconds.
+	/// </summary>
+	private void HitTarget()
+	{
+		EntityController target = m_troopHelper.target;
+		if (m_hitCooldown > 0f)
+		{
+			m_hitCooldown -= Time.fixedDeltaTime;
+		}
+		if (!m_troopHelper.attackMode || m_troopHelper.hasTargetLocation || target == null || !target.InSimulation || target.IsDead() || m_hitCooldown > 0f)
+		{
+			return;
+		}
+		m_hitCooldown += TroopConfig.GetAttackSpeedWithBonuses(entityId, GetNation(), m_level);
+		target.TakeDamage(TroopConfig.GetDamageWithBonuses(entityId, GetNation(), m_level));
 	}
 
 	private void AddAoe()

@@ -92,6 +92,43 @@ public class BattleTests : GameTestBase
 		Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(saved.replay.summary), Newtonsoft.Json.JsonConvert.SerializeObject(replayed));
 	}
 
+	/// <summary>
+	/// Five ninjas and no spell: they bring the farm down, its partisans hit back, and the replay
+	/// of the battle reaches the same result.
+	/// </summary>
+	[Fact]
+	public void TroopsInAttackModeBringABuildingDownAndItsPartisansHitBack()
+	{
+		Main main = StartLoggedIn();
+		PlayerID defender = SaveDefender();
+		InProcessGameServer.instance.PutObject(defender.id, 3, "{\"entityId\":\"food_mine\",\"uniqueId\":3,\"level\":1,\"x\":-12,\"y\":0}");
+		main.StartPlayerAttack(defender);
+		GlobalVars.BATTLE_DURATION = 10f;
+		RunFrames(10);
+		for (int i = 0; i < 5; i++)
+		{
+			main.QueueTroopRequest(new TroopRequest { model = new TroopModel(TagEnum.event_ninja, 1, TagEnum.DEFAULT, 1, 0, -1), position = new Vector3(-16, 0, 0) });
+		}
+		EntityController farm = main.GetObjectsInSimulation().Single(e => e.entityId == TagEnum.food_mine);
+		RunFrames(60);
+		Assert.True(farm.GetHealth() < farm.GetMaxHealth() && !farm.IsDead());
+		RunFrames(240);
+		Assert.True(farm.IsDead());
+		List<EntityController> ninjas = main.GetObjectsInSimulation().Where(e => e.entityId == TagEnum.event_ninja).ToList();
+		Assert.Contains(ninjas, n => n.GetHealth() < n.GetMaxHealth());
+		RunFrames(150);
+		InProcessGameServer.HistoryEntry saved = InProcessGameServer.instance.attackHistory.Single();
+		Assert.Equal(33, saved.replay.summary.destroyedPercent);
+		main.GoHomeFromBattle();
+		RunFrames(30);
+
+		main.StartReplay(saved.replay, saved.data);
+		RunFrames(420);
+		Replay.Summary replayed = new Replay.Summary();
+		main.battleMgr.FillInReplaySummary(replayed);
+		Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(saved.replay.summary), Newtonsoft.Json.JsonConvert.SerializeObject(replayed));
+	}
+
 	[Fact]
 	public void ASecondStartWhileOneIsStartingIsRefused()
 	{

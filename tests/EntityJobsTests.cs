@@ -301,13 +301,20 @@ public class EntityJobsTests : GameTestBase
 			main.QueueTroopRequest(new TroopRequest { model = new TroopModel(TagEnum.event_ninja, 1, TagEnum.DEFAULT, 1, 0, -1), position = new Vector3(-10f, 0f, 0f) });
 		}
 		Ticks(45);
-		List<Vector2> spots = main.GetObjectsInSimulation().Where(e => e.entityId == TagEnum.event_ninja).Select(e => (Vector2)e.isobody.position).ToList();
+		List<EntityController> ninjas = main.GetObjectsInSimulation().Where(e => e.entityId == TagEnum.event_ninja).ToList();
+		List<Vector2> spots = ninjas.Select(e => (Vector2)e.isobody.position).ToList();
 		Assert.Equal(3, spots.Distinct().Count());
 		foreach (Vector2 spot in spots)
 		{
 			Assert.InRange(spot.magnitude, 3f, 1f + 2f * 1.415f);
 			Assert.InRange(Mathf.Abs(Mathf.Atan2(spot.y, spot.x)), Mathf.PI - 0.3f, Mathf.PI);
 		}
+		// Once the hall falls the living take spots at the house; a killed one stays where it fell.
+		ninjas[0].TakeDamage(ninjas[0].GetMaxHealth());
+		One(main, TagEnum.town_hall).TakeDamage(1e6f);
+		Ticks(10);
+		Assert.Equal(spots[0], (Vector2)ninjas[0].isobody.position);
+		Assert.All(ninjas.Skip(1), n => Assert.True(n.isobody.position.x > spots.Max(s => s.x)));
 	}
 
 	[Fact]
