@@ -81,11 +81,18 @@ public class BattleTests : GameTestBase
 		RunFrames(5);
 		InProcessGameServer.HistoryEntry saved = InProcessGameServer.instance.attackHistory.Single();
 		Assert.Equal(2, saved.replay.summary.victoryCount);
+		ReplayReachesTheSavedSummary(main, saved, 200);
+	}
+
+	/// <summary>
+	/// Back home, the attack the server recorded is replayed and ends with the summary it saved.
+	/// </summary>
+	private static void ReplayReachesTheSavedSummary(Main main, InProcessGameServer.HistoryEntry saved, int frames)
+	{
 		main.GoHomeFromBattle();
 		RunFrames(30);
-
 		main.StartReplay(saved.replay, saved.data);
-		RunFrames(200);
+		RunFrames(frames);
 		Assert.Equal(Main.GamePlayState.Replay, main.State);
 		Replay.Summary replayed = new Replay.Summary();
 		main.battleMgr.FillInReplaySummary(replayed);
@@ -119,14 +126,7 @@ public class BattleTests : GameTestBase
 		RunFrames(150);
 		InProcessGameServer.HistoryEntry saved = InProcessGameServer.instance.attackHistory.Single();
 		Assert.Equal(33, saved.replay.summary.destroyedPercent);
-		main.GoHomeFromBattle();
-		RunFrames(30);
-
-		main.StartReplay(saved.replay, saved.data);
-		RunFrames(420);
-		Replay.Summary replayed = new Replay.Summary();
-		main.battleMgr.FillInReplaySummary(replayed);
-		Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(saved.replay.summary), Newtonsoft.Json.JsonConvert.SerializeObject(replayed));
+		ReplayReachesTheSavedSummary(main, saved, 420);
 	}
 
 	[Fact]
