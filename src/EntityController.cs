@@ -1080,9 +1080,15 @@ public class EntityController : MonoBehaviour
 		}
 		EntityController target = NearestStanding(main, ec => ec.HasTag(TagEnum.player_troop));
 		m_troopHelper.target = target;
-		Bounds bounds = target != null ? target.GetAttackBounds() : default(Bounds);
-		m_troopHelper.hasTargetLocation = target != null && Util.GetDistanceFromObjectBoundry(bounds.extents.x, bounds.center, isobody.position) > TroopConfig.GetAttackRadiusWithBonuses(entityId, m_level);
-		m_troopHelper.targetLocation = bounds.center;
+		m_troopHelper.hasTargetLocation = false;
+		if (target != null)
+		{
+			Bounds bounds = target.GetAttackBounds();
+			if (Util.GetDistanceFromObjectBoundry(bounds.extents.x, bounds.center, isobody.position) > TroopConfig.GetAttackRadiusWithBonuses(entityId, m_level))
+			{
+				SetTargetLocation(bounds.center);
+			}
+		}
 	}
 
 	private EntityController NearestStanding(Main main, Func<EntityController, bool> match)
