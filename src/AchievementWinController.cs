@@ -178,18 +178,19 @@ public class AchievementWinController : MonoBehaviour
 		try {
 			this.completedLabel.text = AchievementMgr.instance.GetNumCompleted().ToString() + "/" + AchievementMgr.instance.GetTotalAvailable();
 			float scrollDepth = 0;
-			// Assumes three rows are visible. With fewer than three slots this goes negative,
-			// which makes the clamp below push the scroll upward.
-			float scrollMax = (m_slotControllers.Count-3)*this.achievementSlotContainer.GetComponent<UIGrid>().cellHeight;
+			bool foundClaimable = false;
+			// Assumes three rows are visible. With fewer than three slots there is nothing to
+			// scroll, so the clamp below keeps the top position.
+			float scrollMax = Mathf.Max(0, (m_slotControllers.Count-3)*this.achievementSlotContainer.GetComponent<UIGrid>().cellHeight);
 			foreach (AchievementSlotController slotCon in m_slotControllers)
 			{
 				slotCon.UpdateUI();
 				if (slotCon.claimButton.activeSelf || slotCon.claimOilButton.activeSelf)
 				{
-					// Scrolls to the first claimable slot. A claimable slot at index 0 also leaves
-					// this at 0, so later slots can overwrite it.
-					if (scrollDepth == 0)
+					// Scrolls to the first claimable slot, index 0 included.
+					if (!foundClaimable)
 					{				
+						foundClaimable = true;
 						scrollDepth = m_slotControllers.IndexOf(slotCon)*this.achievementSlotContainer.GetComponent<UIGrid>().cellHeight;
 					}
 				}

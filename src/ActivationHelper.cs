@@ -70,8 +70,9 @@ public class ActivationHelper
 
 	public void OnRemovedFromSimulation()
 	{
-		// Drops the reference so a new pick is attached the next time one is needed.
+		// Drops the reference so a new pick is attached and shown the next time one is needed.
 		m_guitarPick = null;
+		m_guitarPickVisible = false;
 	}
 
 	public void FixedUpdate()

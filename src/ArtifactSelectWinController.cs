@@ -236,23 +236,26 @@ public class ArtifactSelectWinController : MonoBehaviour
 
 			m_requestInFlight = true;
 			WinMgr.GetInstance().ShowSavingAnimation();
-			// The completion handler hides the window and reports the selection without checking
+			// The completion handler logs, hides the window and reports the selection only on
 			// success.
 			Main.GetInstance().pm.sm.AssignArtifact(m_selectedArtifact, m_originalArtifact, (bool success)=>
 			{
-                if (m_originalArtifact != null)
-                {
-                    Analytics.GetEvent<MuseumEquipEvent>().Unequip(m_originalArtifact);
-                }
-                Analytics.GetEvent<MuseumEquipEvent>().Equip(m_selectedArtifact);
-                
                 WinMgr.GetInstance().HideSavingAnimation();
                 m_requestInFlight = false;
-                WinMgr.GetInstance().HideArtifactSelectWin();
 
-                if (m_onComplete != null)
+                if (success)
                 {
-                    m_onComplete(m_selectedArtifact);
+                    if (m_originalArtifact != null)
+                    {
+                        Analytics.GetEvent<MuseumEquipEvent>().Unequip(m_originalArtifact);
+                    }
+                    Analytics.GetEvent<MuseumEquipEvent>().Equip(m_selectedArtifact);
+                    WinMgr.GetInstance().HideArtifactSelectWin();
+
+                    if (m_onComplete != null)
+                    {
+                        m_onComplete(m_selectedArtifact);
+                    }
                 }
             }, true);
 		}
@@ -266,18 +269,18 @@ public class ArtifactSelectWinController : MonoBehaviour
                 WinMgr.GetInstance().HideSavingAnimation();
                 m_requestInFlight = false;
 
-                // On unassign the windows close only on success, but m_onComplete runs either way
-                // with a null selection.
+                // On unassign the windows close and m_onComplete runs with a null selection only on
+                // success.
                 if (success)
                 {
                     Analytics.GetEvent<MuseumEquipEvent>().Unequip(m_originalArtifact);
                     WinMgr.GetInstance().HideArtifactSelectWin();
                     WinMgr.GetInstance().HideArtifactWin();
-                }
 
-                if (m_onComplete != null)
-                {
-                    m_onComplete(m_selectedArtifact);
+                    if (m_onComplete != null)
+                    {
+                        m_onComplete(m_selectedArtifact);
+                    }
                 }
             });
         }

@@ -104,22 +104,23 @@ public class ArtifactSwapWinController : MonoBehaviour
 		WinMgr.GetInstance().ShowSavingAnimation();
 		Main.GetInstance().pm.sm.AssignArtifact(m_selectedArtifact, originalArtifact, (bool success)=>
 		{
-            // Logs an unequip whenever the moved artifact is not null, even when the slot was
-            // empty.
-            if(m_selectedArtifact != null)
-            {
-                Analytics.GetEvent<MuseumEquipEvent>().Unequip(originalArtifact);
-            }
-			Analytics.GetEvent<MuseumEquipEvent>().Equip(m_selectedArtifact);
-
 			WinMgr.GetInstance().HideSavingAnimation();
 			m_requestInFlight = false;
-			// The window closes and m_onComplete runs whatever success reports.
-			WinMgr.GetInstance().HideArtifactSwapWin();
-
-			if (m_onComplete != null)
+			// The swap is logged, the window closes and m_onComplete runs only on success.
+			if (success)
 			{
-				m_onComplete(m_selectedArtifact);
+				// Logs an unequip only when the slot held an artifact.
+				if(originalArtifact != null)
+				{
+					Analytics.GetEvent<MuseumEquipEvent>().Unequip(originalArtifact);
+				}
+				Analytics.GetEvent<MuseumEquipEvent>().Equip(m_selectedArtifact);
+				WinMgr.GetInstance().HideArtifactSwapWin();
+
+				if (m_onComplete != null)
+				{
+					m_onComplete(m_selectedArtifact);
+				}
 			}
 		}, true);
 	}

@@ -295,9 +295,9 @@ public class ConditionalInfo
 				double lastTime = keyValuePair.Value.GetLastTime();
 				if (lastTime > 0.0)
 				{
-					// Seconds are written as text, and LoadObject parses them back with
-					// double.Parse.
-					dictionary["lastTime"] = lastTime.ToString();
+					// Seconds are written as text in the invariant culture, and LoadObject parses
+					// them back with double.Parse in the same culture.
+					dictionary["lastTime"] = lastTime.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				}
 				int amount = keyValuePair.Value.currentFullfillSessionAmount;
 				if (amount > 0)
@@ -346,7 +346,7 @@ public class ConditionalInfo
 					// Without a saved lastTime, the window starts at load time.
 					if (dictionary.ContainsKey("lastTime"))
 					{
-						num = double.Parse(dictionary["lastTime"].ToString());
+						num = double.Parse(dictionary["lastTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					int num2 = 0;
 					if (dictionary.ContainsKey("currentSessions"))

@@ -47,8 +47,7 @@ public class CraftArtifactAnimWinController : MonoBehaviour
         craftAnim.GetComponent<UIAnimationController>().Init(delegate()
         {
             // The intro end callback also starts the quality animation; on the first artifact of a
-            // run it can fire alongside the timed start in Show, and PlayQualityAnim stops any
-            // running clip first.
+            // run the timed start in Show plays it only if this has not.
             if (m_curArtifact != null)
             {
                 PlayQualityAnim(m_curArtifact);
@@ -190,7 +189,10 @@ public class CraftArtifactAnimWinController : MonoBehaviour
             // wait until intro anim ends
             Util.WaitSeconds(craftAnim.clip.length, delegate()
                 {
-                    PlayQualityAnim(m_curArtifact);
+                    if (craftAnim.clip.name == BASE_ANIM)
+                    {
+                        PlayQualityAnim(m_curArtifact);
+                    }
                 });
         }
         else

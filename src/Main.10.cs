@@ -389,12 +389,12 @@ public partial class Main : MonoBehaviour
                     DBG.Log("Idle force quit", DBG.LogSeverity.WARN);
                 }
                 
+                idleDialogOkPressed = true;
                 SoftReset();
             
             });
 
-            // idleDialogOkPressed is never set in the shown code, so after 14 seconds
-            // StopEverything always runs, even if the button was used.
+            // Unless the button was used by then, StopEverything runs after 14 seconds.
             Util.WaitSeconds (14f, delegate {
 
                 if (!idleDialogOkPressed)

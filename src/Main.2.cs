@@ -477,6 +477,9 @@ public partial class Main: MonoBehaviour
         {
             SharedInitOtherGameSystems();
         }
+        // Marks the soft reset as done so the next application-start pass may set
+        // stuffNeedsHomeReady itself.
+        m_initOtherGameSystemsOnSoftResetRunnning = false;
     }
 
     void CreateOtherGameSystems()
@@ -620,9 +623,6 @@ public partial class Main: MonoBehaviour
 
 
             stuffNeedsHomeReady = true;
-            // Marks the soft reset as done so the next application-start pass may set
-            // stuffNeedsHomeReady itself.
-            m_initOtherGameSystemsOnSoftResetRunnning = false;
             GlobalVars.hasShownNetworkErrorPopup = false;
         }
     }

@@ -224,8 +224,7 @@ public partial class Main : MonoBehaviour {
 
 		if (Util.IsShipBuild())
 		{
-			initVals.appVersion = buildVersion.VersionMajor.ToString();
-			initVals.appVersion += 10000;
+			initVals.appVersion = (buildVersion.VersionMajor + 10000).ToString();
 		}
 		else
 		{
@@ -426,6 +425,8 @@ public partial class Main : MonoBehaviour {
 							{
 								DBG.Log("[BXML] Failed to load stream via cache successfully with Exception: " + bxmlException, DBG.LogSeverity.SEVERE);
 								bxmlDoc = null;
+								// The corrupt cache goes, so the next try downloads the config again.
+								File.Delete(cachedBXmlPath);
 								WinMgr.GetInstance().ShowConfirmPopup(GetInstance().miscMessagesMgr.GetWithLoc("error_connection_title"), GetInstance().miscMessagesMgr.GetWithLoc("error_connection_body") + "\n" + GetInstance().miscMessagesMgr.GetWithLoc("settings_win_player_id") + GetInstance().pid, new Action(GetInstance().SoftReset), GetInstance().miscMessagesMgr.GetWithLoc("action_try_again"));
 								GlobalVars.inPersistenceError = true;
 							}

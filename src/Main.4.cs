@@ -425,7 +425,9 @@ public partial class Main : MonoBehaviour {
 					OnComplete();
 				}
 			} else {
+				// A version that can't be had never forces an update, as a body that fails to parse.
 				DBG.Log("Failed to load major version from s3 \n" + response.Exception, DBG.LogSeverity.INFO);
+				OnComplete();
 			}			
 		} else {
 			OnComplete();
@@ -546,7 +548,8 @@ public partial class Main : MonoBehaviour {
 	}
 
 	public void StartCoroutine(Coroutine coroutine) {
-		StartCoroutine(coroutine);
+		// A Coroutine already runs; this starts one on Main that waits for it.
+		StartCoroutine(new object[] { coroutine }.GetEnumerator());
 	}
 
 	private IEnumerator _WaitSeconds(float time, Action OnComplete) {

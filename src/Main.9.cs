@@ -465,6 +465,7 @@ public partial class Main : MonoBehaviour
                     GameObjectFactory.DismissObject(ec, true);
                 }
                 m_entitiesToAddQueue.Clear();
+                m_entitiesToPostAddQueue.Clear();
             }
 
             if (!GlobalVars.isDoingCombatTest)

@@ -592,7 +592,7 @@ public partial class Main : MonoBehaviour
 			// Some exceptions carry no stack trace, so the current one is captured instead.
 			text = StackTraceUtility.ExtractStackTrace();
 		}
-		Analytics.GetEvent<ErrorEvent>().Error("crash", exception.TargetSite.ToString(), exception.GetType().Name);
+		Analytics.GetEvent<ErrorEvent>().Error("crash", Convert.ToString(exception.TargetSite), exception.GetType().Name);
 		string text2 = "Exception: " + exception;
 		Console.WriteLine(text2);
 		Console.WriteLine(text);

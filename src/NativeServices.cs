@@ -327,12 +327,13 @@ public static class NativeServices
 	}
 
 	/// <summary>
-	/// On a two-button alert, cancel only detaches the handlers; the stored buttons stay set, so
-	/// later ShowNativeAlert calls are refused until WipeNativePrompts runs.
+	/// On a two-button alert, cancel detaches the handlers and wipes the stored prompt, so no
+	/// callback runs and later ShowNativeAlert calls are taken.
 	/// </summary>
 	private static void PromptCancelled()
 	{
 		UnregisterPromptCallbacks();
+		WipeNativePrompts();
 	}
 	
 #endregion

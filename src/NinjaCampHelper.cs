@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Camp that grants Config().amount event ninjas each time its cooldown of Config().duration has
@@ -69,10 +70,8 @@ public class NinjaCampHelper
 	
 	public void Unselect()
 	{
-		if (OnCooldown())
-		{
-			m_overlay.SetProgressBarActive(false, TagEnum.progress_bar_cooldown);
-		}
+		// Hidden whether or not the cooldown ran out while the camp was selected.
+		m_overlay.SetProgressBarActive(false, TagEnum.progress_bar_cooldown);
 	}
 
 	public void FixedUpdate()
@@ -301,10 +300,9 @@ public class NinjaCampHelper
 	public object GetSaveObject()
 	{
 		Dictionary<string, object> dict = new Dictionary<string, object>();
-		// The start time is saved as a string and read back with double.Parse using the current
-		// culture, so saving and loading on devices with different decimal separators can change
-		// or break the value.
-		dict["m_spawnStartTime"] = m_spawnStartTime.ToString();
+		// The start time is saved as a string in the invariant culture, so it reads back the same
+		// whatever the device's decimal separator.
+		dict["m_spawnStartTime"] = m_spawnStartTime.ToString(CultureInfo.InvariantCulture);
 		
 		return dict;
 	}
@@ -314,6 +312,6 @@ public class NinjaCampHelper
 		Dictionary<string, object> dict = obj as Dictionary<string, object>;
 		
 		if (dict.ContainsKey("m_spawnStartTime"))
-			m_spawnStartTime = double.Parse((string)dict["m_spawnStartTime"]);
+			m_spawnStartTime = double.Parse((string)dict["m_spawnStartTime"], CultureInfo.InvariantCulture);
 	}
 }

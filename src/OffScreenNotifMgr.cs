@@ -84,10 +84,8 @@ public sealed class OffScreenNotifMgr
             return;
         }
 
-        // The flag is cleared before deregistering, and Deregister returns early when not
-        // initialized, so these calls do nothing and the dictionary keeps its entries.
-        m_initialized = false;
-
+        // The flag is cleared after deregistering, since Deregister returns early when not
+        // initialized.
         List<EntityController> listOfTargetsBeingRegistered;
         lock (m_syncRoot)
         {   
@@ -99,6 +97,7 @@ public sealed class OffScreenNotifMgr
         {
             Deregister(targetRegistered);
         }
+        m_initialized = false;
     }
     
     public void Register(EntityController targetToRegister)

@@ -196,11 +196,10 @@ public class PartisanHelper
         {
             ReplayTester replayTester = Main.GetInstance().replayTester;
             string eventType = "defender_spawned";
-            // Log entry joins id, battle id, x and y; the first two are written with no separator
-            // between them.
+            // Log entry joins id, battle id, x and y, separated by spaces.
             string[] array = new string[6];
             array[0] = entityController.entityId.ToString();
-            array[1] = entityController.battleId.ToString();
+            array[1] = " " + entityController.battleId.ToString();
             array[2] = " ";
             int num = 3;
             Vector3 position2 = entityController.isobody.position;

@@ -218,11 +218,10 @@ public class ThreadPoolThread : IDisposable
             return;
         }
 
+        // Set before the thread starts, so a Terminate that comes first is not overwritten.
+        Alive = true;
         thread = new Thread(() =>
         {
-            // Set inside the new thread, so Alive reads false until the thread actually starts
-            // running.
-            Alive = true;
             while (Alive)
             {
                 lock (LOCK)
@@ -236,8 +235,15 @@ public class ThreadPoolThread : IDisposable
                 if (action != null)
                 {
                     // Runs outside the lock so Available and Enqueue are not blocked for the
-                    // length of the action.
-                    action();
+                    // length of the action. An action that throws is logged and the thread goes on.
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                     lock (LOCK)
                     {
                         action = null;

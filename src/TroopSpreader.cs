@@ -196,11 +196,12 @@ public class TroopSpreader
 				}
 
 				// Dividing by whichever of cos and sin is larger keeps the divisor at least about
-				// 0.707 in size, so it never nears zero.
+				// 0.707 in size, so it never nears zero. The two may differ in sign near a
+				// diagonal, so the magnitude is taken as a distance.
 				if (Mathf.Abs (spreadCos) > Mathf.Abs (spreadSin)) {
-					spreadToTargetMagnitude = length / spreadCos;
+					spreadToTargetMagnitude = Mathf.Abs(length / spreadCos);
 				} else {
-					spreadToTargetMagnitude = length / spreadSin;
+					spreadToTargetMagnitude = Mathf.Abs(length / spreadSin);
 				}
 			} else {
 				if (Mathf.Abs (spreadCos) > Mathf.Abs (spreadSin)) {

@@ -54,8 +54,7 @@ public class TweenHandles : MonoBehaviour
 	public static string Y = "y";	
 	
 	/// <summary>
-	/// The setter writes the world position but the getter reads the local position, so the two
-	/// agree only when the parent has no offset.
+	/// The world position's y, read and written.
 	/// </summary>
 	public float y
 	{
@@ -68,7 +67,7 @@ public class TweenHandles : MonoBehaviour
 		
 		get
 		{
-			return transform.localPosition.y;
+			return transform.position.y;
 		}
 	}
 

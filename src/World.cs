@@ -1223,8 +1223,8 @@ public class World
     /// <summary>
     /// Adds weight to each cell's NoTroopZoneCount on set and subtracts it on clear, so overlapping
     /// zones stack. A cell joins m_activeNoTroopCells and gains the NoTroopZone code only when its
-    /// count lands exactly on 1, and leaves both once the count drops to 0 or below. Cells off the
-    /// grid are skipped.
+    /// count rises from 0 or below to above 0, and leaves both once the count drops to 0 or below.
+    /// Cells off the grid are skipped.
     /// </summary>
     private void SetNoTroopZoneInArea(Vector3 gamePosition, Vector3 size, bool onOff, int weight, bool negativeWeight = false) {
         int startx;
@@ -1243,10 +1243,9 @@ public class World
 
                 if (onOff) {
                     m_gridData[px, py].NoTroopZoneCount += weight;
-                    // The test is for exactly 1, not for greater than zero. A cell that moves from
-                    // a negative count straight past 1, or from 0 by a weight above 1, is never
-                    // added to the active list or coded.
-                    if (m_gridData[px, py].NoTroopZoneCount == 1) {
+                    // Only the weight that lifts the count above 0 adds the cell, by any weight,
+                    // so a stacked zone does not add it twice.
+                    if (m_gridData[px, py].NoTroopZoneCount > 0 && m_gridData[px, py].NoTroopZoneCount - weight <= 0) {
                         m_activeNoTroopCells.Add(ConvertXYToIndex(px, py));
                         SetCode(px, py, GridCode.NoTroopZone, true);
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -153,8 +154,15 @@ public class ConfigAndUtilityTests : GameTestBase
 		pm.CheckConditionalSaleStatus();
 		Assert.False(Main.gameConfig.saleConfigs.ContainsKey("comeback_sale"));
 
+		// Saved on a device with another decimal separator than the one that loads it.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		string saved = Util.JsonSerialize(pm.GetSaveData(true, false));
+		CultureInfo.CurrentCulture = new CultureInfo("en-US");
 		pm.LoadData(Util.JsonDeserialize<Dictionary<string, object>>(saved));
+		CultureInfo.CurrentCulture = culture;
+		Dictionary<string, object> window = ((List<Dictionary<string, object>>)pm.GetSaveData(true, false)["conditionals"])[0];
+		Assert.InRange(double.Parse((string)window["lastTime"], CultureInfo.InvariantCulture), Main.getUnwarpedTime() - 60, Main.getUnwarpedTime());
 		pm.CheckConditionalSaleStatus();
 		Assert.False(Main.gameConfig.saleConfigs.ContainsKey("comeback_sale"));
 		pm.UpdateConditional(ConditionalID.Login, 1, string.Empty);
@@ -215,6 +223,12 @@ public class ConfigAndUtilityTests : GameTestBase
 		Assert.Equal("t3", EtceteraAndroid.alerts.Last().title);
 		EtceteraAndroidManager.alertCancelled();
 		Assert.Equal("back", answer);
+		// Back on a two-button alert answers nothing and lets the next alert show.
+		NativeServices.ShowNativeAlert("t4", "m4", "Yes", "No", () => answer = "yes", () => answer = "no");
+		EtceteraAndroidManager.alertCancelled();
+		NativeServices.ShowNativeAlert("t5", "m5", "Ok", () => answer = "ok");
+		Assert.Equal("back", answer);
+		Assert.Equal("t5", EtceteraAndroid.alerts.Last().title);
 
 		NativeServices.RegisterRemoteNotifications();
 		Assert.NotEmpty(GoogleCloudMessaging.registeredSenderIds);

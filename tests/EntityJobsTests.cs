@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -205,6 +206,13 @@ public class EntityJobsTests : GameTestBase
 		Assert.False(PickShown(camp));
 		main.inputHandler.DoUnselect(false);
 		Assert.False(overlay.progressBarActive);
+		// The cooldown's start reads back the same on a device with another decimal separator.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		Dictionary<string, object> saved = camp.GetSaveObject();
+		CultureInfo.CurrentCulture = new CultureInfo("en-US");
+		camp.LoadObject(saved);
+		CultureInfo.CurrentCulture = culture;
 		main.TimeWarp(3600);
 		Ticks(1);
 		Assert.True(PickShown(camp));
@@ -284,6 +292,10 @@ public class EntityJobsTests : GameTestBase
 		Assert.False(world.IsNoTroopZone(37, 24));
 		main.RemoveFromSimulation(caravan);
 		Assert.True(world.IsNoTroopZone(34, 24));
+
+		// A weight above 1 on free cells codes them as a zone too.
+		world.ProcessTroopZones(caravan, Vector3.one, true, 2);
+		Assert.True(world.HasCode(36, 24, World.GridCode.NoTroopZone));
 	}
 
 	/// <summary>
@@ -315,6 +327,19 @@ public class EntityJobsTests : GameTestBase
 		Ticks(10);
 		Assert.Equal(spots[0], (Vector2)ninjas[0].isobody.position);
 		Assert.All(ninjas.Skip(1), n => Assert.True(n.isobody.position.x > spots.Max(s => s.x)));
+
+		// A ranged attacker already in range near a diagonal keeps to its side of the target.
+		TroopConfig.GetLevelConfig(TagEnum.event_ninja, 1).meleeRange = false;
+		EntityController house = One(main, TagEnum.house);
+		Vector2 center = house.GetAttackBounds().center;
+		float angle = 136f * Mathf.PI / 180f;
+		Vector2 side = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+		ninjas[1].ForcePosition(center + side * (house.GetAttackBounds().extents.x + 0.5f));
+		for (int i = 0; i < 11; i++)
+		{
+			Vector2 spot = TroopSpreader.RequestPosition(ninjas[1], house, ninjas[1].isobody.position, 3f) - center;
+			Assert.True(spot.x * side.x + spot.y * side.y > 0f);
+		}
 	}
 
 	[Fact]
@@ -343,6 +368,9 @@ public class EntityJobsTests : GameTestBase
 		main.RemoveFromSimulation(One(main, TagEnum.vault));
 		Ticks(1);
 		Assert.Equal(marked.Count - 1, Object.FindObjectsOfType<OffScreenNotifController>().Length);
+		// A reset hands every marker back to the pool.
+		OffScreenNotifMgr.Instance.Reset();
+		Assert.Empty(Object.FindObjectsOfType<OffScreenNotifController>());
 	}
 
 	[Fact]
@@ -367,6 +395,6 @@ public class EntityJobsTests : GameTestBase
 		handles.y = 7f;
 		Assert.Equal(0.25f, handles.alpha);
 		Assert.Equal(7f, child.transform.position.y);
-		Assert.Equal(2f, handles.y);
+		Assert.Equal(7f, handles.y);
 	}
 }

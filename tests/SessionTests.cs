@@ -336,6 +336,10 @@ public class SessionTests : GameTestBase
 		Assert.DoesNotContain("  [INFO][Server] forced", LogLines());
 		RunFrames(3 * 30 + 2);
 		Assert.Contains("  [INFO][Server] forced", LogLines());
+
+		// The crash handler reports an exception that was never thrown, so has no target site.
+		typeof(Main).GetMethod("OnUnhandledException", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, new UnhandledExceptionEventArgs(new Exception("never thrown"), false) });
+		Assert.Contains(LogLines(), l => l.Contains("Exception: System.Exception: never thrown"));
 	}
 
 	[Fact]

@@ -23,5 +23,9 @@ public class StartTests : GameTestBase
 		Assert.Contains("vault", ids);
 		Assert.Contains("event_ninja_camp", ids);
 		Assert.Equal(Main.GamePlayState.Home, main.State);
+
+		// Main handed a running coroutine starts one that waits for it.
+		main.StartCoroutine(main.StartCoroutine(new object[] { null }.GetEnumerator()));
+		RunFrames(2);
 	}
 }

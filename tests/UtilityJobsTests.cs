@@ -24,6 +24,8 @@ public class UtilityJobsTests : EngineTestBase
 				}
 			});
 		}
+		// An action that throws leaves its thread free for the rest.
+		pool.Enqueue(() => { throw new InvalidOperationException("a failing action"); });
 		pool.Start();
 		pool.Wait(5);
 

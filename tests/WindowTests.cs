@@ -70,8 +70,8 @@ public class WindowTests : GameTestBase
 		Assert.Equal("Win 1 campaign battles.", slot.descLabel.text);
 		Assert.True(slot.claimButton.activeSelf);
 		Assert.Equal("1/6", win.completedLabel.text);
-		// Two slots: the window's clamp to (2 - 3) rows moves the list up one row.
-		Assert.Equal(-120f, win.achievementSlotContainer.transform.parent.localPosition.y);
+		// Two slots, fewer than the three rows shown: the list stays at its top.
+		Assert.Equal(0f, win.achievementSlotContainer.transform.parent.localPosition.y);
 
 		int gems = main.pm.GetTotalStat(TagEnum.GEMS);
 		Tap(slot.claimButton);
@@ -135,6 +135,22 @@ public class WindowTests : GameTestBase
 		Assert.Null(chosen);
 		Assert.Null(main.pm.sm.GetActiveArtifacts(MuseumWing.PEACE, Statues, ArtifactRegion.ALL)[0]);
 		Assert.False(win.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ArtifactSelectKeepsItsWindowAndReportsNothingWhenTheAssignFails()
+	{
+		Main main = StartGame();
+		LoadMuseum(main, new object[] { new Dictionary<string, object> { ["slot"] = 0, ["artifactId"] = 1 }, new Dictionary<string, object> { ["slot"] = 1, ["artifactId"] = 2 } }, Art(1, 1, 1), Art(2, 1, 1), Art(3, 1, 1));
+		bool reported = false;
+		WinMgr.GetInstance().ShowArtifactSelectWin(null, Statues, MuseumWing.PEACE, a => reported = true);
+		ArtifactSelectWinController win = UnityEngine.Object.FindObjectOfType<ArtifactSelectWinController>();
+		RunFrames(2);
+		Assert.Equal(3, win.GetSelected().id);
+		Tap(win.selectButton);
+		Assert.False(reported);
+		Assert.True(win.gameObject.activeSelf);
+		Assert.DoesNotContain(Analytics.queue.Concat(Analytics.dispatched), e => e.name == "museum_equip");
 	}
 
 	[Fact]
@@ -228,6 +244,14 @@ public class WindowTests : GameTestBase
 		Tap(win.closeButton);
 		Assert.True(done);
 		Assert.False(win.gameObject.activeSelf);
+
+		// A tap that skips the first intro plays its quality clip once: the chain goes on.
+		WinMgr.GetInstance().ShowCraftArtifactAnimWin(new[] { Art(1, 1, 1), Art(2, 3, 1) }.Select(Artifact.FromData).ToList(), null);
+		RunFrames(1);
+		Tap(win.inputCollider);
+		RunFrames(90);
+		Assert.True(win.continueLabel.gameObject.activeSelf);
+		Assert.False(win.closeButton.activeSelf);
 	}
 
 	[Fact]
