@@ -154,13 +154,7 @@ public class ConfigAndUtilityTests : GameTestBase
 		pm.CheckConditionalSaleStatus();
 		Assert.False(Main.gameConfig.saleConfigs.ContainsKey("comeback_sale"));
 
-		// Saved on a device with another decimal separator than the one that loads it.
-		CultureInfo culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		string saved = Util.JsonSerialize(pm.GetSaveData(true, false));
-		CultureInfo.CurrentCulture = new CultureInfo("en-US");
-		pm.LoadData(Util.JsonDeserialize<Dictionary<string, object>>(saved));
-		CultureInfo.CurrentCulture = culture;
+		SaveAndLoadAcrossDecimalSeparators(() => Util.JsonSerialize(pm.GetSaveData(true, false)), saved => pm.LoadData(Util.JsonDeserialize<Dictionary<string, object>>(saved)));
 		Dictionary<string, object> window = ((List<Dictionary<string, object>>)pm.GetSaveData(true, false)["conditionals"])[0];
 		Assert.InRange(double.Parse((string)window["lastTime"], CultureInfo.InvariantCulture), Main.getUnwarpedTime() - 60, Main.getUnwarpedTime());
 		pm.CheckConditionalSaleStatus();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -207,12 +206,7 @@ public class EntityJobsTests : GameTestBase
 		main.inputHandler.DoUnselect(false);
 		Assert.False(overlay.progressBarActive);
 		// The cooldown's start reads back the same on a device with another decimal separator.
-		CultureInfo culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		Dictionary<string, object> saved = camp.GetSaveObject();
-		CultureInfo.CurrentCulture = new CultureInfo("en-US");
-		camp.LoadObject(saved);
-		CultureInfo.CurrentCulture = culture;
+		SaveAndLoadAcrossDecimalSeparators(camp.GetSaveObject, camp.LoadObject);
 		main.TimeWarp(3600);
 		Ticks(1);
 		Assert.True(PickShown(camp));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Reflection;
@@ -106,6 +107,26 @@ public abstract class GameTestBase : EngineTestBase
 		for (int i = 0; i < count; i++)
 		{
 			Engine.RunFrame(1f / 30f);
+		}
+	}
+
+	/// <summary>
+	/// Saves on a device whose decimal separator is a comma and loads what was saved on one whose
+	/// separator is a point.
+	/// </summary>
+	protected static void SaveAndLoadAcrossDecimalSeparators<T>(Func<T> save, Action<T> load)
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			T saved = save();
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
+			load(saved);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
 		}
 	}
 
