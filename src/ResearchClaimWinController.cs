@@ -37,9 +37,9 @@ public class ResearchClaimWinController : MonoBehaviour
 			{
 				// Setting normalizedTime to 1 on every state jumps the clip to its last frame, so
 				// the skipped reveal ends in the same pose as a full play.
-				foreach (object animState in this.researchAnim)
+				foreach (AnimationState animState in this.researchAnim)
 				{
-					((AnimationState)animState).normalizedTime = 1f;
+					animState.normalizedTime = 1f;
 				}
 				// With no continue callback, the close button is the only way out, so it appears
 				// as soon as the reveal is skipped.
@@ -52,9 +52,9 @@ public class ResearchClaimWinController : MonoBehaviour
 			// The continue callback runs only when neither reveal is playing.
 			else if (this.libraryClaimAnim.isPlaying)
 			{
-				foreach (object animState in this.libraryClaimAnim)
+				foreach (AnimationState animState in this.libraryClaimAnim)
 				{
-					((AnimationState)animState).normalizedTime = 1f;
+					animState.normalizedTime = 1f;
 				}
 				if (this.onClick == null)
 				{
@@ -859,9 +859,9 @@ public class ResearchClaimWinController : MonoBehaviour
 	{
 		if (index >= this.statSlots.Count)
 		{
-			GameObject gameObject = NGUITools.AddChild(this.statGrid.gameObject, this.statSlot.gameObject);
-			ResearchClaimSlotController component = gameObject.GetComponent<ResearchClaimSlotController>();
-			this.statSlots.Add(component);
+			GameObject slotObject = NGUITools.AddChild(this.statGrid.gameObject, this.statSlot.gameObject);
+			ResearchClaimSlotController slotController = slotObject.GetComponent<ResearchClaimSlotController>();
+			this.statSlots.Add(slotController);
 		}
 		this.statSlots[index].gameObject.SetActive(true);
 		return this.statSlots[index];
