@@ -203,7 +203,7 @@ public class ResearchClaimWinController : MonoBehaviour
 		TroopLevelConfig levelConfig = TroopConfig.GetLevelConfig(type, troopLevel);
 		// This is the config of the level before, or the current config at level 1. It is the
 		// baseline for strafing runs, bombing runs and build cost.
-		TroopLevelConfig levelConfigForLevelView = (troopLevel <= 1) ? levelConfig : TroopConfig.GetLevelConfig(type, troopLevel - 1);
+		TroopLevelConfig prevLevelConfig = (troopLevel <= 1) ? levelConfig : TroopConfig.GetLevelConfig(type, troopLevel - 1);
 		float maxHealthWithBonusesAtHome = TroopConfig.GetMaxHealthWithBonusesAtHome(type, nation, troopLevel);
 		float prevMaxHealth = (troopLevel <= 1) ? maxHealthWithBonusesAtHome : TroopConfig.GetMaxHealthWithBonusesAtHome(type, nation, troopLevel - 1);
 		// Health is shown only when it rose by more than float epsilon, so a rounding-level
@@ -373,16 +373,16 @@ public class ResearchClaimWinController : MonoBehaviour
 		}
 		// Strafing and bombing rows need at least one run at the current level. Above level 1 they
 		// also need the count to have gone up.
-		if (levelConfig.strafingRuns > 0 && (troopLevel <= 1 || levelConfig.strafingRuns - levelConfigForLevelView.strafingRuns > 0))
+		if (levelConfig.strafingRuns > 0 && (troopLevel <= 1 || levelConfig.strafingRuns - prevLevelConfig.strafingRuns > 0))
 		{
 			ResearchClaimSlotController strafingSlot = this.GetSlotController(slotIndex);
-			strafingSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_strafing_runs"), NumericFormatter.ToDelimitedString(levelConfigForLevelView.strafingRuns), levelConfig.strafingRuns - levelConfigForLevelView.strafingRuns, "icon_action_dps");
+			strafingSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_strafing_runs"), NumericFormatter.ToDelimitedString(prevLevelConfig.strafingRuns), levelConfig.strafingRuns - prevLevelConfig.strafingRuns, "icon_action_dps");
 			slotIndex++;
 		}
-		if (levelConfig.bombingRuns > 0 && (troopLevel <= 1 || levelConfig.bombingRuns - levelConfigForLevelView.bombingRuns > 0))
+		if (levelConfig.bombingRuns > 0 && (troopLevel <= 1 || levelConfig.bombingRuns - prevLevelConfig.bombingRuns > 0))
 		{
 			ResearchClaimSlotController bombingSlot = this.GetSlotController(slotIndex);
-			bombingSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_bombing_runs"), NumericFormatter.ToDelimitedString(levelConfigForLevelView.bombingRuns), levelConfig.bombingRuns - levelConfigForLevelView.bombingRuns, "icon_action_dps");
+			bombingSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_bombing_runs"), NumericFormatter.ToDelimitedString(prevLevelConfig.bombingRuns), levelConfig.bombingRuns - prevLevelConfig.bombingRuns, "icon_action_dps");
 			slotIndex++;
 		}
 		if (!TroopConfig.IsAir(type))
@@ -408,7 +408,7 @@ public class ResearchClaimWinController : MonoBehaviour
 			}
 		}
 		int buildCostAmount = levelConfig.buildCostAmount;
-		int prevBuildCostAmount = levelConfigForLevelView.buildCostAmount;
+		int prevBuildCostAmount = prevLevelConfig.buildCostAmount;
 		// Training cost is never listed for generals, or when the cost is 0. The icon follows the
 		// cost type, and any type other than FOOD or GOLD gets the oil icon.
 		if (TroopConfig.GetType(type) != TagEnum.general && buildCostAmount > 0 && (troopLevel <= 1 || buildCostAmount - prevBuildCostAmount > 0))
