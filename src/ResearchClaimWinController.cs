@@ -220,7 +220,7 @@ public class ResearchClaimWinController : MonoBehaviour
 			// level's damage. The damage change therefore comes only from the per-level damage.
 			int flatDamageBonus = TroopConfig.GetFlatDamageBonus(type, nation, troopLevel);
 			float damage = TroopConfig.GetDamageWithBonuses(type, nation, troopLevel);
-			damage += (float)flatDamageBonus;
+			damage += flatDamageBonus;
 			float attackSpeedWithBonuses = TroopConfig.GetAttackSpeedWithBonuses(type, nation, troopLevel);
 			int dps = 0;
 			// A zero or negative attack speed leaves DPS at 0 and avoids dividing by it. The cast
@@ -229,7 +229,7 @@ public class ResearchClaimWinController : MonoBehaviour
 			{
 				dps = (int)(damage / attackSpeedWithBonuses);
 			}
-			float prevDamage = (troopLevel <= 1) ? damage : (TroopConfig.GetDamageWithBonuses(type, nation, troopLevel - 1) + (float)flatDamageBonus);
+			float prevDamage = (troopLevel <= 1) ? damage : (TroopConfig.GetDamageWithBonuses(type, nation, troopLevel - 1) + flatDamageBonus);
 			float prevAttackSpeed = (troopLevel <= 1) ? attackSpeedWithBonuses : TroopConfig.GetAttackSpeedWithBonuses(type, nation, troopLevel - 1);
 			int prevDps = 0;
 			if (prevAttackSpeed > 0f)
@@ -268,14 +268,14 @@ public class ResearchClaimWinController : MonoBehaviour
 				// Bonus damage multiplies base damage by the bonus modifier before adding the flat
 				// bonus. For example, 50 × 2 + 10 = 110.
 				float bonusDamage = TroopConfig.GetDamageWithBonuses(type, nation, troopLevel) * TroopConfig.GetDamageBonusModifierWithBonuses(type, troopLevel, null);
-				bonusDamage += (float)flatDamageBonus;
+				bonusDamage += flatDamageBonus;
 				float bonusAttackSpeed = TroopConfig.GetAttackSpeedWithBonuses(type, nation, troopLevel);
 				int bonusDps = 0;
 				if (bonusAttackSpeed > 0f)
 				{
 					bonusDps = (int)(bonusDamage / bonusAttackSpeed);
 				}
-				float prevBonusDamage = (troopLevel <= 1) ? bonusDamage : (TroopConfig.GetDamageWithBonuses(type, nation, troopLevel - 1) * TroopConfig.GetDamageBonusModifierWithBonuses(type, troopLevel - 1, null) + (float)flatDamageBonus);
+				float prevBonusDamage = (troopLevel <= 1) ? bonusDamage : (TroopConfig.GetDamageWithBonuses(type, nation, troopLevel - 1) * TroopConfig.GetDamageBonusModifierWithBonuses(type, troopLevel - 1, null) + flatDamageBonus);
 				float prevBonusAttackSpeed = (troopLevel <= 1) ? bonusAttackSpeed : TroopConfig.GetAttackSpeedWithBonuses(type, nation, troopLevel - 1);
 				int prevBonusDps = 0;
 				if (prevBonusAttackSpeed > 0f)
@@ -452,7 +452,7 @@ public class ResearchClaimWinController : MonoBehaviour
 			}
 			double buildTime = TroopConfig.GetBuildTime(type, troopLevel);
 			double prevBuildTime = (troopLevel <= 1) ? buildTime : TroopConfig.GetBuildTime(type, troopLevel - 1);
-			if (troopLevel <= 1 || buildTime - prevBuildTime > (double)Mathf.Epsilon)
+			if (troopLevel <= 1 || buildTime - prevBuildTime > Mathf.Epsilon)
 			{
 				ResearchClaimSlotController trainTimeSlot = this.GetSlotController(slotIndex);
 				trainTimeSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_train_time"), UIMarkup.GetTimeString(prevBuildTime, false), buildTime - prevBuildTime, "icon_action_train_time");
@@ -537,7 +537,7 @@ public class ResearchClaimWinController : MonoBehaviour
 						float prevDuration = prevEffect.amount * ((100f + durationBonus) / 100f);
 						float nextDuration = nextEffect.amount * ((100f + durationBonus) / 100f);
 						delta = nextDuration - prevDuration;
-						durationValue = UIMarkup.GetTimeString((double)prevDuration, false);
+						durationValue = UIMarkup.GetTimeString(prevDuration, false);
 						durationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
 						// Bonus fields are fractions shown as percents: 0.25 becomes "25". A
 						// decrease is shown by its size with the invert flag set, so the slot can
@@ -559,7 +559,7 @@ public class ResearchClaimWinController : MonoBehaviour
 						prevDuration = prevEffect.duration * ((100f + durationBonus) / 100f);
 						nextDuration = nextEffect.duration * ((100f + durationBonus) / 100f);
 						delta = nextDuration - prevDuration;
-						markerDurationValue = UIMarkup.GetTimeString((double)prevDuration, false);
+						markerDurationValue = UIMarkup.GetTimeString(prevDuration, false);
 						markerDurationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
 						// For trade_decoy, decoy health comes from the total at each spell level.
 						// Only positive changes produce delta text.
@@ -590,8 +590,7 @@ public class ResearchClaimWinController : MonoBehaviour
 						}
 					}
 				}
-				string effect = nextEffect.type;
-				switch (effect)
+				switch (nextEffect.type)
 				{
 				case "convert":
 				{
@@ -709,10 +708,8 @@ public class ResearchClaimWinController : MonoBehaviour
 		this.iconSprite.SetUISpriteNameUsingXmlId(Tag.GetStringFromTag(type), false);
 		WinMgr.MakePixelPerfectTimesPercent(this.iconSprite, 2f);
 		int slotIndex = 0;
-		int level = coalitionLevel;
-		int prevLevel = level - 1;
-		List<CoalitionTroopConfig> coalitionTroops = coalitionHelperConfig.GetCoalitionTroops(level);
-		List<CoalitionTroopConfig> prevCoalitionTroops = coalitionHelperConfig.GetCoalitionTroops(prevLevel);
+		List<CoalitionTroopConfig> coalitionTroops = coalitionHelperConfig.GetCoalitionTroops(coalitionLevel);
+		List<CoalitionTroopConfig> prevCoalitionTroops = coalitionHelperConfig.GetCoalitionTroops(coalitionLevel - 1);
 		using (List<CoalitionTroopConfig>.Enumerator outerEnumerator = prevCoalitionTroops.GetEnumerator())
 		{
 			while (outerEnumerator.MoveNext())
