@@ -504,191 +504,187 @@ public class ResearchClaimWinController : MonoBehaviour
 		string decoyHealthValue = string.Empty;
 		string decoyHealthDelta = string.Empty;
 		float damageBonus = 0f;
-		using (List<SpellEffectConfig>.Enumerator enumerator = nextEffects.GetEnumerator())
+		foreach (SpellEffectConfig nextEffect in nextEffects)
 		{
-			while (enumerator.MoveNext())
+			// Effects are matched by type. The strings are overwritten on every match. An
+			// effect type with no match at the previous level keeps the strings from the last
+			// matched effect, or empty strings if nothing has matched yet.
+			foreach (SpellEffectConfig prevEffect in prevEffects)
 			{
-				SpellEffectConfig nextEffect = enumerator.Current;
-				// Effects are matched by type. The strings are overwritten on every match. An
-				// effect type with no match at the previous level keeps the strings from the last
-				// matched effect, or empty strings if nothing has matched yet.
-				foreach (SpellEffectConfig prevEffect in prevEffects)
+				if (nextEffect.type == prevEffect.type)
 				{
-					if (nextEffect.type == prevEffect.type)
+					damageBonus = SpellConfig.GetDamageBonus(type);
+					// The amount is scaled by the spell's percent damage bonus. An amount of
+					// 100 with a bonus of 20 becomes 120.
+					float prevAmount = prevEffect.amount * ((100f + damageBonus) / 100f);
+					float nextAmount = nextEffect.amount * ((100f + damageBonus) / 100f);
+					float delta = nextAmount - prevAmount;
+					damageValue = NumericFormatter.ToDelimitedString(prevAmount);
+					damageDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
+					delta = nextEffect.amount - prevEffect.amount;
+					amountValue = NumericFormatter.ToDelimitedString((double)prevEffect.amount);
+					amountDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
+					// The convert value adds a flat bonus to the previous amount. Its delta is
+					// the change in the raw amount.
+					float convertAmount = prevEffect.amount + SpellConfig.GetConvertBonus(type);
+					delta = nextEffect.amount - prevEffect.amount;
+					convertValue = NumericFormatter.ToDelimitedString(convertAmount);
+					convertDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
+					float durationBonus = SpellConfig.GetDurationBonus(type, false);
+					float prevDuration = prevEffect.amount * ((100f + durationBonus) / 100f);
+					float nextDuration = nextEffect.amount * ((100f + durationBonus) / 100f);
+					delta = nextDuration - prevDuration;
+					durationValue = UIMarkup.GetTimeString(prevDuration, false);
+					durationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
+					// Bonus fields are fractions shown as percents: 0.25 becomes "25". A
+					// decrease is shown by its size with the invert flag set, so the slot can
+					// style a drop differently from a gain.
+					delta = (nextEffect.damageBonus - prevEffect.damageBonus) * 100f;
+					damageBonusValue = NumericFormatter.ToDelimitedString((double)(prevEffect.damageBonus * 100f));
+					damageBonusDelta = ((Mathf.Abs(delta) < 1f) ? string.Empty : (NumericFormatter.ToDelimitedString((double)Mathf.Abs(delta)) + "%"));
+					invertDamageBonus = (delta < 0f);
+					delta = (nextEffect.speedBonus - prevEffect.speedBonus) * 100f;
+					speedValue = NumericFormatter.ToDelimitedString((double)(prevEffect.speedBonus * 100f));
+					speedDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
+					delta = (nextEffect.attackSpeedBonus - prevEffect.attackSpeedBonus) * 100f;
+					attackSpeedValue = NumericFormatter.ToDelimitedString((double)(prevEffect.attackSpeedBonus * 100f));
+					attackSpeedDelta = ((Mathf.Abs(delta) < 1f) ? string.Empty : (NumericFormatter.ToDelimitedString((double)Mathf.Abs(delta)) + "%"));
+					invertAttackSpeed = (delta < 0f);
+					// Marker duration uses the effect's duration field, not its amount, with
+					// the same percent duration bonus.
+					durationBonus = SpellConfig.GetDurationBonus(type, false);
+					prevDuration = prevEffect.duration * ((100f + durationBonus) / 100f);
+					nextDuration = nextEffect.duration * ((100f + durationBonus) / 100f);
+					delta = nextDuration - prevDuration;
+					markerDurationValue = UIMarkup.GetTimeString(prevDuration, false);
+					markerDurationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
+					// For trade_decoy, decoy health comes from the total at each spell level.
+					// Only positive changes produce delta text.
+					if (type == TagEnum.trade_decoy)
 					{
-						damageBonus = SpellConfig.GetDamageBonus(type);
-						// The amount is scaled by the spell's percent damage bonus. An amount of
-						// 100 with a bonus of 20 becomes 120.
-						float prevAmount = prevEffect.amount * ((100f + damageBonus) / 100f);
-						float nextAmount = nextEffect.amount * ((100f + damageBonus) / 100f);
-						float delta = nextAmount - prevAmount;
-						damageValue = NumericFormatter.ToDelimitedString(prevAmount);
-						damageDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
-						delta = nextEffect.amount - prevEffect.amount;
-						amountValue = NumericFormatter.ToDelimitedString((double)prevEffect.amount);
-						amountDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
-						// The convert value adds a flat bonus to the previous amount. Its delta is
-						// the change in the raw amount.
-						float convertAmount = prevEffect.amount + SpellConfig.GetConvertBonus(type);
-						delta = nextEffect.amount - prevEffect.amount;
-						convertValue = NumericFormatter.ToDelimitedString(convertAmount);
-						convertDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
-						float durationBonus = SpellConfig.GetDurationBonus(type, false);
-						float prevDuration = prevEffect.amount * ((100f + durationBonus) / 100f);
-						float nextDuration = nextEffect.amount * ((100f + durationBonus) / 100f);
-						delta = nextDuration - prevDuration;
-						durationValue = UIMarkup.GetTimeString(prevDuration, false);
-						durationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
-						// Bonus fields are fractions shown as percents: 0.25 becomes "25". A
-						// decrease is shown by its size with the invert flag set, so the slot can
-						// style a drop differently from a gain.
-						delta = (nextEffect.damageBonus - prevEffect.damageBonus) * 100f;
-						damageBonusValue = NumericFormatter.ToDelimitedString((double)(prevEffect.damageBonus * 100f));
-						damageBonusDelta = ((Mathf.Abs(delta) < 1f) ? string.Empty : (NumericFormatter.ToDelimitedString((double)Mathf.Abs(delta)) + "%"));
-						invertDamageBonus = (delta < 0f);
-						delta = (nextEffect.speedBonus - prevEffect.speedBonus) * 100f;
-						speedValue = NumericFormatter.ToDelimitedString((double)(prevEffect.speedBonus * 100f));
-						speedDelta = ((delta < 1f) ? string.Empty : NumericFormatter.ToDelimitedString(delta));
-						delta = (nextEffect.attackSpeedBonus - prevEffect.attackSpeedBonus) * 100f;
-						attackSpeedValue = NumericFormatter.ToDelimitedString((double)(prevEffect.attackSpeedBonus * 100f));
-						attackSpeedDelta = ((Mathf.Abs(delta) < 1f) ? string.Empty : (NumericFormatter.ToDelimitedString((double)Mathf.Abs(delta)) + "%"));
-						invertAttackSpeed = (delta < 0f);
-						// Marker duration uses the effect's duration field, not its amount, with
-						// the same percent duration bonus.
-						durationBonus = SpellConfig.GetDurationBonus(type, false);
-						prevDuration = prevEffect.duration * ((100f + durationBonus) / 100f);
-						nextDuration = nextEffect.duration * ((100f + durationBonus) / 100f);
-						delta = nextDuration - prevDuration;
-						markerDurationValue = UIMarkup.GetTimeString(prevDuration, false);
-						markerDurationDelta = ((delta < 1f) ? string.Empty : UIMarkup.GetTimeString(delta, false));
-						// For trade_decoy, decoy health comes from the total at each spell level.
-						// Only positive changes produce delta text.
-						if (type == TagEnum.trade_decoy)
+						int prevDecoyHealth = SpellConfig.GetTotalDecoyHealthAmountWithBonus(spellLevel - 1);
+						int nextDecoyHealth = SpellConfig.GetTotalDecoyHealthAmountWithBonus(spellLevel);
+						int decoyAmountDiff = nextEffect.amount - prevEffect.amount;
+						int decoyHealthDiff = nextDecoyHealth - prevDecoyHealth;
+						decoyAmountValue = NumericFormatter.ToDelimitedString((double)prevEffect.amount);
+						decoyHealthValue = NumericFormatter.ToDelimitedString((double)prevDecoyHealth);
+						if (decoyAmountDiff > 0)
 						{
-							int prevDecoyHealth = SpellConfig.GetTotalDecoyHealthAmountWithBonus(spellLevel - 1);
-							int nextDecoyHealth = SpellConfig.GetTotalDecoyHealthAmountWithBonus(spellLevel);
-							int decoyAmountDiff = nextEffect.amount - prevEffect.amount;
-							int decoyHealthDiff = nextDecoyHealth - prevDecoyHealth;
-							decoyAmountValue = NumericFormatter.ToDelimitedString((double)prevEffect.amount);
-							decoyHealthValue = NumericFormatter.ToDelimitedString((double)prevDecoyHealth);
-							if (decoyAmountDiff > 0)
-							{
-								decoyAmountDelta = NumericFormatter.ToDelimitedString((double)decoyAmountDiff);
-							}
-							else
-							{
-								decoyAmountDelta = string.Empty;
-							}
-							if (decoyHealthDiff > 0)
-							{
-								decoyHealthDelta = NumericFormatter.ToDelimitedString((double)decoyHealthDiff);
-							}
-							else
-							{
-								decoyHealthDelta = string.Empty;
-							}
+							decoyAmountDelta = NumericFormatter.ToDelimitedString((double)decoyAmountDiff);
+						}
+						else
+						{
+							decoyAmountDelta = string.Empty;
+						}
+						if (decoyHealthDiff > 0)
+						{
+							decoyHealthDelta = NumericFormatter.ToDelimitedString((double)decoyHealthDiff);
+						}
+						else
+						{
+							decoyHealthDelta = string.Empty;
 						}
 					}
 				}
-				switch (nextEffect.type)
+			}
+			switch (nextEffect.type)
+			{
+			case "convert":
+			{
+				ResearchClaimSlotController convertSlot = this.GetSlotController(slotIndex);
+				convertSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_convert"), convertValue, convertDelta, "icon_action_summons", false);
+				slotIndex++;
+				ResearchClaimSlotController attackSpeedSlot = this.GetSlotController(slotIndex);
+				attackSpeedSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_attack_speed_reduction"), attackSpeedValue + "%", attackSpeedDelta, "icon_action_damage", invertAttackSpeed);
+				slotIndex++;
+				ResearchClaimSlotController takesDamageSlot = this.GetSlotController(slotIndex);
+				takesDamageSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_takes_damage"), damageBonusValue + "%", damageBonusDelta, "icon_action_damage", invertDamageBonus);
+				slotIndex++;
+				break;
+			}
+			case "damage":
+			{
+				ResearchClaimSlotController damageSlot = this.GetSlotController(slotIndex);
+				damageSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_damage"), damageValue, damageDelta, "icon_action_damage", false);
+				slotIndex++;
+				break;
+			}
+			case "empower":
+			case "invulnerable":
+			case "halt_defender_production":
+			case "lockdown":
+			{
+				ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
+				durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
+				slotIndex++;
+				break;
+			}
+			case "heal":
+			{
+				ResearchClaimSlotController healSlot = this.GetSlotController(slotIndex);
+				healSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_heals"), damageValue, damageDelta, "icon_action_heals", false);
+				slotIndex++;
+				break;
+			}
+			case "protection":
+			{
+				ResearchClaimSlotController protectionSlot = this.GetSlotController(slotIndex);
+				protectionSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_protection"), damageBonusValue + "%", damageBonusDelta, "icon_action_protection", invertDamageBonus);
+				slotIndex++;
+				ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
+				durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
+				slotIndex++;
+				break;
+			}
+			case "spell_marker":
+			{
+				// Heal markers show a percent heal row, and trade_decoy markers show decoy
+				// count and health rows. Both also get a duration row. Other marker types add
+				// nothing.
+				TagEnum markerType = nextEffect.markerType;
+				if (markerType != TagEnum.heal)
 				{
-				case "convert":
-				{
-					ResearchClaimSlotController convertSlot = this.GetSlotController(slotIndex);
-					convertSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_convert"), convertValue, convertDelta, "icon_action_summons", false);
-					slotIndex++;
-					ResearchClaimSlotController attackSpeedSlot = this.GetSlotController(slotIndex);
-					attackSpeedSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_attack_speed_reduction"), attackSpeedValue + "%", attackSpeedDelta, "icon_action_damage", invertAttackSpeed);
-					slotIndex++;
-					ResearchClaimSlotController takesDamageSlot = this.GetSlotController(slotIndex);
-					takesDamageSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_takes_damage"), damageBonusValue + "%", damageBonusDelta, "icon_action_damage", invertDamageBonus);
-					slotIndex++;
-					break;
+					if (markerType == TagEnum.trade_decoy)
+					{
+						ResearchClaimSlotController decoyAmountSlot = this.GetSlotController(slotIndex);
+						decoyAmountSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_decoy_amount"), decoyAmountValue, decoyAmountDelta, "icon_action_wave_size", false);
+						slotIndex++;
+						ResearchClaimSlotController decoyHealthSlot = this.GetSlotController(slotIndex);
+						decoyHealthSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_decoy_health"), decoyHealthValue, decoyHealthDelta, "statHealth", false);
+						slotIndex++;
+					}
 				}
-				case "damage":
-				{
-					ResearchClaimSlotController damageSlot = this.GetSlotController(slotIndex);
-					damageSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_damage"), damageValue, damageDelta, "icon_action_damage", false);
-					slotIndex++;
-					break;
-				}
-				case "empower":
-				case "invulnerable":
-				case "halt_defender_production":
-				case "lockdown":
-				{
-					ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
-					durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
-					slotIndex++;
-					break;
-				}
-				case "heal":
+				else
 				{
 					ResearchClaimSlotController healSlot = this.GetSlotController(slotIndex);
-					healSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_heals"), damageValue, damageDelta, "icon_action_heals", false);
+					healSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_heals"), damageValue + "%", damageDelta, "icon_action_heals", false);
 					slotIndex++;
-					break;
 				}
-				case "protection":
-				{
-					ResearchClaimSlotController protectionSlot = this.GetSlotController(slotIndex);
-					protectionSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_protection"), damageBonusValue + "%", damageBonusDelta, "icon_action_protection", invertDamageBonus);
-					slotIndex++;
-					ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
-					durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
-					slotIndex++;
-					break;
-				}
-				case "spell_marker":
-				{
-					// Heal markers show a percent heal row, and trade_decoy markers show decoy
-					// count and health rows. Both also get a duration row. Other marker types add
-					// nothing.
-					TagEnum markerType = nextEffect.markerType;
-					if (markerType != TagEnum.heal)
-					{
-						if (markerType == TagEnum.trade_decoy)
-						{
-							ResearchClaimSlotController decoyAmountSlot = this.GetSlotController(slotIndex);
-							decoyAmountSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_decoy_amount"), decoyAmountValue, decoyAmountDelta, "icon_action_wave_size", false);
-							slotIndex++;
-							ResearchClaimSlotController decoyHealthSlot = this.GetSlotController(slotIndex);
-							decoyHealthSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_decoy_health"), decoyHealthValue, decoyHealthDelta, "statHealth", false);
-							slotIndex++;
-						}
-					}
-					else
-					{
-						ResearchClaimSlotController healSlot = this.GetSlotController(slotIndex);
-						healSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_heals"), damageValue + "%", damageDelta, "icon_action_heals", false);
-						slotIndex++;
-					}
-					if (nextEffect.markerType == TagEnum.heal || nextEffect.markerType == TagEnum.trade_decoy)
-					{
-						ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
-						durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), markerDurationValue, markerDurationDelta, "icon_action_duration", false);
-						slotIndex++;
-					}
-					break;
-				}
-				case "speed_boost":
+				if (nextEffect.markerType == TagEnum.heal || nextEffect.markerType == TagEnum.trade_decoy)
 				{
 					ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
-					durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
+					durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), markerDurationValue, markerDurationDelta, "icon_action_duration", false);
 					slotIndex++;
-					ResearchClaimSlotController boostSlot = this.GetSlotController(slotIndex);
-					boostSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_boost"), speedValue, speedDelta, "icon_action_boost", false);
-					slotIndex++;
-					break;
 				}
-				case "summon":
-				{
-					ResearchClaimSlotController summonSlot = this.GetSlotController(slotIndex);
-					summonSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_summons"), amountValue + " " + Tag.GetTagDescription(nextEffect.troopType), amountDelta, "icon_action_summons", false);
-					slotIndex++;
-					break;
-				}
-				}
+				break;
+			}
+			case "speed_boost":
+			{
+				ResearchClaimSlotController durationSlot = this.GetSlotController(slotIndex);
+				durationSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_duration"), durationValue, durationDelta, "icon_action_duration", false);
+				slotIndex++;
+				ResearchClaimSlotController boostSlot = this.GetSlotController(slotIndex);
+				boostSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_boost"), speedValue, speedDelta, "icon_action_boost", false);
+				slotIndex++;
+				break;
+			}
+			case "summon":
+			{
+				ResearchClaimSlotController summonSlot = this.GetSlotController(slotIndex);
+				summonSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc("action_sub_summons"), amountValue + " " + Tag.GetTagDescription(nextEffect.troopType), amountDelta, "icon_action_summons", false);
+				slotIndex++;
+				break;
+			}
 			}
 		}
 		this.CleanupRemainingSlotControllers(slotIndex);
@@ -710,82 +706,66 @@ public class ResearchClaimWinController : MonoBehaviour
 		int slotIndex = 0;
 		List<CoalitionTroopConfig> coalitionTroops = coalitionHelperConfig.GetCoalitionTroops(coalitionLevel);
 		List<CoalitionTroopConfig> prevCoalitionTroops = coalitionHelperConfig.GetCoalitionTroops(coalitionLevel - 1);
-		using (List<CoalitionTroopConfig>.Enumerator outerEnumerator = prevCoalitionTroops.GetEnumerator())
+		foreach (CoalitionTroopConfig coalitionTroopPre in prevCoalitionTroops)
 		{
-			while (outerEnumerator.MoveNext())
+			foreach (CoalitionTroopConfig coalitionTroopPost in coalitionTroops)
 			{
-				CoalitionTroopConfig coalitionTroopPre = outerEnumerator.Current;
-				using (List<CoalitionTroopConfig>.Enumerator innerEnumerator = coalitionTroops.GetEnumerator())
+				// Troops are paired by type. A troop type present at only one of the two
+				// levels produces no row, and only increases are listed.
+				if (coalitionTroopPost.type == coalitionTroopPre.type)
 				{
-					while (innerEnumerator.MoveNext())
+					string troopName = TroopConfig.GetDisplayName(coalitionTroopPre.type, coalitionTroopPre.level);
+					int amount = coalitionTroopPre.amount;
+					int nextAmount = coalitionTroopPost.amount;
+					int amountDelta = nextAmount - amount;
+					if (amountDelta > 0)
 					{
-						CoalitionTroopConfig coalitionTroopPost = innerEnumerator.Current;
-						// Troops are paired by type. A troop type present at only one of the two
-						// levels produces no row, and only increases are listed.
-						if (coalitionTroopPost.type == coalitionTroopPre.type)
-						{
-							string troopName = TroopConfig.GetDisplayName(coalitionTroopPre.type, coalitionTroopPre.level);
-							int amount = coalitionTroopPre.amount;
-							int nextAmount = coalitionTroopPost.amount;
-							int amountDelta = nextAmount - amount;
-							if (amountDelta > 0)
-							{
-								ResearchClaimSlotController amountSlot = this.GetSlotController(slotIndex);
-								amountSlot.Init(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("coalition_troop_amount_title"), troopName), NumericFormatter.ToDelimitedString(amount), amountDelta, "icon_action_wave_size");
-								slotIndex++;
-							}
-							int prevTroopLevel = coalitionTroopPre.level;
-							int nextTroopLevel = coalitionTroopPost.level;
-							int levelDelta = nextTroopLevel - prevTroopLevel;
-							if (levelDelta > 0)
-							{
-								ResearchClaimSlotController levelSlot = this.GetSlotController(slotIndex);
-								levelSlot.Init(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("coalition_troop_level_title"), troopName), NumericFormatter.ToDelimitedString(prevTroopLevel), levelDelta, "icon_action_boost_amount");
-								slotIndex++;
-							}
-						}
+						ResearchClaimSlotController amountSlot = this.GetSlotController(slotIndex);
+						amountSlot.Init(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("coalition_troop_amount_title"), troopName), NumericFormatter.ToDelimitedString(amount), amountDelta, "icon_action_wave_size");
+						slotIndex++;
+					}
+					int prevTroopLevel = coalitionTroopPre.level;
+					int nextTroopLevel = coalitionTroopPost.level;
+					int levelDelta = nextTroopLevel - prevTroopLevel;
+					if (levelDelta > 0)
+					{
+						ResearchClaimSlotController levelSlot = this.GetSlotController(slotIndex);
+						levelSlot.Init(string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("coalition_troop_level_title"), troopName), NumericFormatter.ToDelimitedString(prevTroopLevel), levelDelta, "icon_action_boost_amount");
+						slotIndex++;
 					}
 				}
 			}
 		}
 		List<BoostEffectConfig> prevEffects = coalitionHelperConfig.GetEffects(coalitionLevel - 1);
 		List<BoostEffectConfig> nextEffects = coalitionHelperConfig.GetEffects(coalitionLevel);
-		using (List<BoostEffectConfig>.Enumerator outerEnumerator = nextEffects.GetEnumerator())
+		foreach (BoostEffectConfig boostEffectConfigPost in nextEffects)
 		{
-			while (outerEnumerator.MoveNext())
+			foreach (BoostEffectConfig boostEffectConfigPre in prevEffects)
 			{
-				BoostEffectConfig boostEffectConfigPost = outerEnumerator.Current;
-				using (List<BoostEffectConfig>.Enumerator innerEnumerator = prevEffects.GetEnumerator())
+				// Effects with shouldShow off are never listed. A shown effect gets a row
+				// for every earlier-level effect of the same type, even when the value did
+				// not change.
+				if (boostEffectConfigPost.shouldShow)
 				{
-					while (innerEnumerator.MoveNext())
+					if (boostEffectConfigPost.type == boostEffectConfigPre.type)
 					{
-						BoostEffectConfig boostEffectConfigPre = innerEnumerator.Current;
-						// Effects with shouldShow off are never listed. A shown effect gets a row
-						// for every earlier-level effect of the same type, even when the value did
-						// not change.
-						if (boostEffectConfigPost.shouldShow)
+						string valueText;
+						string deltaText;
+						// The previous effect's isPercent decides the format of both the
+						// value and the delta, and adds a "%" suffix to each.
+						if (boostEffectConfigPre.isPercent)
 						{
-							if (boostEffectConfigPost.type == boostEffectConfigPre.type)
-							{
-								string valueText;
-								string deltaText;
-								// The previous effect's isPercent decides the format of both the
-								// value and the delta, and adds a "%" suffix to each.
-								if (boostEffectConfigPre.isPercent)
-								{
-									valueText = NumericFormatter.ToDelimitedString(boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)) + "%";
-									deltaText = NumericFormatter.ToDelimitedString(boostEffectConfigPost.GetCoalitionBoostedAmount(Main.GetInstance().pm) - boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)) + "%";
-								}
-								else
-								{
-									valueText = NumericFormatter.ToDelimitedString((double)boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm));
-									deltaText = NumericFormatter.ToDelimitedString((double)(boostEffectConfigPost.GetCoalitionBoostedAmount(Main.GetInstance().pm) - boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)));
-								}
-								ResearchClaimSlotController effectSlot = this.GetSlotController(slotIndex);
-								effectSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc(boostEffectConfigPost.effectTitle), valueText, deltaText, boostEffectConfigPost.effectSpriteID, false);
-								slotIndex++;
-							}
+							valueText = NumericFormatter.ToDelimitedString(boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)) + "%";
+							deltaText = NumericFormatter.ToDelimitedString(boostEffectConfigPost.GetCoalitionBoostedAmount(Main.GetInstance().pm) - boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)) + "%";
 						}
+						else
+						{
+							valueText = NumericFormatter.ToDelimitedString((double)boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm));
+							deltaText = NumericFormatter.ToDelimitedString((double)(boostEffectConfigPost.GetCoalitionBoostedAmount(Main.GetInstance().pm) - boostEffectConfigPre.GetCoalitionBoostedAmount(Main.GetInstance().pm)));
+						}
+						ResearchClaimSlotController effectSlot = this.GetSlotController(slotIndex);
+						effectSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc(boostEffectConfigPost.effectTitle), valueText, deltaText, boostEffectConfigPost.effectSpriteID, false);
+						slotIndex++;
 					}
 				}
 			}
@@ -801,28 +781,20 @@ public class ResearchClaimWinController : MonoBehaviour
 			{
 				List<DeltaConfig> prevInputs = recipe.GetInputs(coalitionLevel - 1);
 				List<DeltaConfig> nextInputs = recipe.GetInputs(coalitionLevel);
-				using (List<DeltaConfig>.Enumerator outerEnumerator = prevInputs.GetEnumerator())
+				foreach (DeltaConfig preDelta in prevInputs)
 				{
-					while (outerEnumerator.MoveNext())
+					foreach (DeltaConfig postDelta in nextInputs)
 					{
-						DeltaConfig preDelta = outerEnumerator.Current;
-						using (List<DeltaConfig>.Enumerator innerEnumerator = nextInputs.GetEnumerator())
+						if (preDelta.tag == postDelta.tag)
 						{
-							while (innerEnumerator.MoveNext())
-							{
-								DeltaConfig postDelta = innerEnumerator.Current;
-								if (preDelta.tag == postDelta.tag)
-								{
-									int prevAmount = preDelta.GetAmount();
-									int costDelta = postDelta.GetAmount() - prevAmount;
-									ResearchClaimSlotController costSlot = this.GetSlotController(slotIndex);
-									// The title key and icon name are built from the tag string,
-									// so each cost tag needs a matching "_cost_title" text and
-									// "icon_action_" sprite.
-									costSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc(Tag.GetStringFromTag(preDelta.tag) + "_cost_title"), NumericFormatter.ToDelimitedString(prevAmount), costDelta, "icon_action_" + Tag.GetStringFromTag(preDelta.tag));
-									slotIndex++;
-								}
-							}
+							int prevAmount = preDelta.GetAmount();
+							int costDelta = postDelta.GetAmount() - prevAmount;
+							ResearchClaimSlotController costSlot = this.GetSlotController(slotIndex);
+							// The title key and icon name are built from the tag string,
+							// so each cost tag needs a matching "_cost_title" text and
+							// "icon_action_" sprite.
+							costSlot.Init(Main.GetInstance().miscMessagesMgr.GetWithLoc(Tag.GetStringFromTag(preDelta.tag) + "_cost_title"), NumericFormatter.ToDelimitedString(prevAmount), costDelta, "icon_action_" + Tag.GetStringFromTag(preDelta.tag));
+							slotIndex++;
 						}
 					}
 				}
