@@ -18,7 +18,7 @@ public static class NativeServices
 	private static int m_boxWidth = 0;
 	private static int m_boxHeight = 0;
 	
-	private static float m_delayBeforeGCMRegsiter = 0.0f;
+	private static float m_delayBeforeGCMRegister = 0.0f;
 	private static System.Timers.Timer m_GCMDelayTimer = null;
 
 	///////////////////////////
@@ -50,9 +50,9 @@ public static class NativeServices
 		                              SystemInfo.operatingSystem,
 		                              BundleMgr.GetDeviceVariant().Quality.ToString(),
 		                              BundleMgr.GetDeviceVariant().Compression.ToString());
-		string noTo = string.Format(main.miscMessagesMgr.GetWithLoc ("popup_csemail"), sendTo, main.player.id.id);
+		string noEmailText = string.Format(main.miscMessagesMgr.GetWithLoc ("popup_csemail"), sendTo, main.player.id.id);
 
-		InitiateEmail( sendTo, subjectTo, bodyTo, false, noTo);
+		InitiateEmail( sendTo, subjectTo, bodyTo, false, noEmailText);
 	}
 	
 	public static void InitiateFeedbackEmail()
@@ -74,9 +74,9 @@ public static class NativeServices
 		                              BundleMgr.GetDeviceVariant().Quality.ToString(),
 		                              BundleMgr.GetDeviceVariant().Compression.ToString());
 
-		string noTo = string.Format(main.miscMessagesMgr.GetWithLoc ("popup_feedbackemail"), sendTo, main.player.id.id);
+		string noEmailText = string.Format(main.miscMessagesMgr.GetWithLoc ("popup_feedbackemail"), sendTo, main.player.id.id);
 		
-		InitiateEmail( sendTo, subjectTo, bodyTo, false, noTo);
+		InitiateEmail( sendTo, subjectTo, bodyTo, false, noEmailText);
 	}
 
 	/// <summary>
@@ -115,7 +115,7 @@ public static class NativeServices
 
 		// The GCM event handlers are added on every call, so calling this twice makes each success
 		// or failure run twice.
-		m_delayBeforeGCMRegsiter = 1.0f;
+		m_delayBeforeGCMRegister = 1.0f;
 
 		// register to GCM now!
 		Prime31.GoogleCloudMessaging.checkForNotifications();
@@ -245,9 +245,6 @@ public static class NativeServices
 			return;
 		}
 
-		var tempButtonOne = buttonOne;
-		var tempButtonTwo = buttonTwo;
-		
 		// The button labels are stored so PromptClicked can tell which callback to run by
 		// comparing the returned label text.
 		m_alertButtonOne = buttonOne;
@@ -260,7 +257,7 @@ public static class NativeServices
 		// unchanged until unregistering.
 		m_singleButton = false;
 		RegisterPromptCallbacks();
-		EtceteraAndroid.showAlert(title, message, tempButtonOne, tempButtonTwo);
+		EtceteraAndroid.showAlert(title, message, buttonOne, buttonTwo);
 	}
 
 	public static void ShowNativeAlert(string title, string message, string buttonOne, System.Action okCallback, bool wipeNativePrompts = true)
@@ -271,8 +268,6 @@ public static class NativeServices
 			return;
 		}
 		
-		var tempButtonOne = buttonOne;
-		
 		m_alertButtonOne = buttonOne;
 		m_okCallback = okCallback;
 		m_wipeNativePrompts = wipeNativePrompts;
@@ -280,7 +275,7 @@ public static class NativeServices
 		// callback.
 		m_singleButton = true;
 		RegisterPromptCallbacks();
-		EtceteraAndroid.showAlert(title, message, tempButtonOne);
+		EtceteraAndroid.showAlert(title, message, buttonOne);
 	}
 
 	/// <summary>
