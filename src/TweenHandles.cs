@@ -40,9 +40,7 @@ public class TweenHandles : MonoBehaviour
 	{
 		set
 		{
-			Vector3 scl = transform.localScale;
-			scl = value;
-			transform.localScale = scl;
+			transform.localScale = value;
 		}
 		
 		get
