@@ -85,10 +85,10 @@ public class CraftArtifactAnimWinController : MonoBehaviour
                 // if fast forwarding a quality animation, make sure that the scale of the icon is set to the end state
                 if (craftAnim.clip.name != BASE_ANIM)
                 {
-                    // 1.35 * 1.35 * 3 is the squared length of a uniform 1.35 scale vector, so any
-                    // scale short of the final value on all three axes is snapped to
-                    // FINAL_TEXTURE_SCALE.
-                    if (iconTexture.transform.localScale.sqrMagnitude < 1.35f * 1.35f * 3.0f)
+                    // FINAL_TEXTURE_SCALE squared times 3 is the squared length of a uniform
+                    // FINAL_TEXTURE_SCALE vector, so any scale short of the final value on all
+                    // three axes is snapped to FINAL_TEXTURE_SCALE.
+                    if (iconTexture.transform.localScale.sqrMagnitude < FINAL_TEXTURE_SCALE * FINAL_TEXTURE_SCALE * 3.0f)
                     {
                         iconTexture.transform.localScale = FINAL_TEXTURE_SCALE * Vector3.one;
                     }
