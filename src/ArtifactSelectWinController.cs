@@ -125,17 +125,17 @@ public class ArtifactSelectWinController : MonoBehaviour
         if (Main.GetInstance().pm.sm.GetUpgradedArtifacts().Count > 0)
         {
             //gets any upgraded artifacts in relevant category and wing and shows the UpgradeArtifactAnimWin
-            List<Artifact> l = new List<Artifact>();
+            List<Artifact> upgraded = new List<Artifact>();
             foreach (Artifact a in artifacts)
             {
                 if (a != null && Main.GetInstance().pm.sm.GetUpgradedArtifacts().Contains(a.id))
                 {
-                    l.Add(a);
+                    upgraded.Add(a);
                 }
             }
-            if (l.Count > 0)
+            if (upgraded.Count > 0)
             {
-                WinMgr.GetInstance().ShowUpgradeArtifactAnimWin(l, false);
+                WinMgr.GetInstance().ShowUpgradeArtifactAnimWin(upgraded, false);
             }
         }
 	}
@@ -148,18 +148,18 @@ public class ArtifactSelectWinController : MonoBehaviour
 	{
 		var artifacts = Main.GetInstance().pm.sm.GetAssignableArtifacts(m_category, ArtifactRegion.ALL, m_museumWing);
 		artifacts.Sort((Artifact x, Artifact y)=> {
-            // qx comes from y and qy from x, so CompareTo gives descending order.
-            int qx = (int)y.quality;
+            // y's rank is compared with x's, so CompareTo gives descending order.
+            int qy = (int)y.quality;
 			if(y.IsUpgrading())
-			{
-				qx++;
-			}
-			int qy = (int)x.quality;
-			if(x.IsUpgrading())
 			{
 				qy++;
 			}
-			int q = qx.CompareTo(qy);
+			int qx = (int)x.quality;
+			if(x.IsUpgrading())
+			{
+				qx++;
+			}
+			int q = qy.CompareTo(qx);
             if (q == 0)
             {//check level
                 q = y.level.CompareTo(x.level);
