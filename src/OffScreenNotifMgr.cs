@@ -86,16 +86,16 @@ public sealed class OffScreenNotifMgr
 
         // The flag is cleared after deregistering, since Deregister returns early when not
         // initialized.
-        List<EntityController> listOfTargetsBeingRegistered;
+        List<EntityController> registeredTargets;
         lock (m_syncRoot)
         {   
             // The keys are copied under the lock because Deregister changes the dictionary.
-            listOfTargetsBeingRegistered = new List<EntityController>(m_registered.Keys);
+            registeredTargets = new List<EntityController>(m_registered.Keys);
         }
 
-        foreach (var targetRegistered in listOfTargetsBeingRegistered._foreach())
+        foreach (var target in registeredTargets._foreach())
         {
-            Deregister(targetRegistered);
+            Deregister(target);
         }
         m_initialized = false;
     }
