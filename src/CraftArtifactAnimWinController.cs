@@ -259,32 +259,32 @@ public class CraftArtifactAnimWinController : MonoBehaviour
             craftAnim.Stop();
         }
         // play quality animation
-        string quality = ANIM_ZERO_STARS;
+        string qualityAnim = ANIM_ZERO_STARS;
         switch (artifact.quality)
         {
         case ArtifactQuality.STANDARD:
-            quality = ANIM_ONE_STAR;
+            qualityAnim = ANIM_ONE_STAR;
             break;
         case ArtifactQuality.REMARKABLE:
-            quality = ANIM_TWO_STARS;
+            qualityAnim = ANIM_TWO_STARS;
             break;
         case ArtifactQuality.EXCEPTIONAL:
-            quality = ANIM_THREE_STARS;
+            qualityAnim = ANIM_THREE_STARS;
             break;
         case ArtifactQuality.IMMACULATE:
-            quality = ANIM_FOUR_STARS;
+            qualityAnim = ANIM_FOUR_STARS;
             break;
         case ArtifactQuality.PRISTINE:
-            quality = ANIM_FIVE_STARS;
+            qualityAnim = ANIM_FIVE_STARS;
             break;
         default:
             break;
         }
         
-        craftAnim.clip = craftAnim.GetClip(quality);
+        craftAnim.clip = craftAnim.GetClip(qualityAnim);
         // Sampling frame zero before playing avoids a frame showing the previous clip's end pose.
         craftAnim.clip.SampleAnimation(craftAnim.gameObject, 0.0f);
-        craftAnim.Play(quality, PlayMode.StopAll);
+        craftAnim.Play(qualityAnim, PlayMode.StopAll);
         m_curNumPlayed++;
         Util.WaitSeconds(craftAnim.clip.length, delegate()
             {
