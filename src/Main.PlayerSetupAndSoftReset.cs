@@ -548,7 +548,6 @@ public partial class Main : MonoBehaviour
 		Util.Parent(window, WinMgr.GetInstance().UIRoot);
 		// Instantiate appends "(Clone)" to the name, so the template's name is restored.
 		window.name = winName;
-		return;
 	}
 	
 	public void FlushPersistenceQueues()
