@@ -731,7 +731,7 @@ public partial class Main : MonoBehaviour
 
 		if (isPause)
 		{
-			double response_time = Util.Clamp( GetInstance().GetServer().GetLastResponseTimeMilliseconds() , Z_TOP_SPLAT_LAYER );
+			double response_time = Util.Clamp( GetInstance().GetServer().GetLastResponseTimeMilliseconds() , 500.0 );
 			DBG.Log("APP PAUSE\" response_time=\"" + response_time.ToString(), DBG.LogSeverity.WARN, DBG.Category.Server);
 			m_pauseStartTime = GetLocalTime();
 			DoMapEditorOnSleepRoutine();
