@@ -559,8 +559,7 @@ public partial class Main : MonoBehaviour
     {
         // Rounds to whole milliseconds, then divides by 1000, so the result is seconds. For
         // example, 1500.4 ms becomes 1500 and then 1.5.
-        double elapsedSeconds = System.Math.Round((dateTime - epochStart).TotalMilliseconds, 0) / 1000.0;
-        return elapsedSeconds;
+        return System.Math.Round((dateTime - epochStart).TotalMilliseconds, 0) / 1000.0;
     }
 
     /// <summary>
@@ -971,21 +970,20 @@ public partial class Main : MonoBehaviour
             GetPersistentObjectsFromList(m_entitiesInSimulation));
     }
 
-    private IEnumerable<BlobDesc> CreateBulkSaveItemsFromTags(IEnumerable<EntityController> tags)
+    private IEnumerable<BlobDesc> CreateBulkSaveItemsFromEntities(IEnumerable<EntityController> entities)
     {
         List<BlobDesc> result = new List<BlobDesc>();
 
-        foreach (EntityController tag in tags)
+        foreach (EntityController entity in entities)
         {
-            EntityController go = tag;
-            string json = Util.JsonSerialize(Util.GameObjectToDictionary(go), SerializationSettings.all);
+            string json = Util.JsonSerialize(Util.GameObjectToDictionary(entity), SerializationSettings.all);
 
             BlobDesc desc = new BlobDesc();
             desc.PlayerId = player.id.id;
             desc.PlayerName = player.id.name;
             desc.BlobType = "objects";
             // One "objects" blob per entity, keyed by uniqueId.
-            desc.BlobKey = tag.uniqueId;
+            desc.BlobKey = entity.uniqueId;
             desc.Data = json;
 
             result.Add(desc);
@@ -1089,9 +1087,8 @@ public partial class Main : MonoBehaviour
 
     public bool IsInRealMultiplayerPlayerAttack()
     {
-        bool forceRealAttack = true;
         // Short-circuits, so m_currentBattleConfig is read only in a multi-player attack.
-        return GetCurrentPlayState() == GamePlayState.Attack_Multi_Player && m_currentBattleConfig.isAttackingRealPerson == forceRealAttack;
+        return GetCurrentPlayState() == GamePlayState.Attack_Multi_Player && m_currentBattleConfig.isAttackingRealPerson;
     }
 
     public bool IsInFriendlyBattle()
@@ -1112,9 +1109,8 @@ public partial class Main : MonoBehaviour
 
     public bool ShouldBattleLogData()
     {
-        bool forceLogData = true;
         // Battle logging also requires GlobalVars.EnableReplayDebug to be true.
-        return !GetInstance().IsAtPeacefulHome() && !IsInReplay() && !IsInSinglePlayerAttack() && GlobalVars.EnableReplayDebug == forceLogData;
+        return !GetInstance().IsAtPeacefulHome() && !IsInReplay() && !IsInSinglePlayerAttack() && GlobalVars.EnableReplayDebug;
     }
 
     public bool ShouldSaveInBattle()
