@@ -552,10 +552,10 @@ public partial class Main : MonoBehaviour
     public static int ConvertToUnixEpochSeconds(System.DateTime dateTime)
     {
         // The cast truncates the seconds value, so 1.5 becomes 1.
-        return (int)ConvertToUnixEpochMilliSeconds(dateTime);
+        return (int)ConvertToUnixEpochFractionalSeconds(dateTime);
     }
 
-    public static double ConvertToUnixEpochMilliSeconds(System.DateTime dateTime)
+    public static double ConvertToUnixEpochFractionalSeconds(System.DateTime dateTime)
     {
         // Rounds to whole milliseconds, then divides by 1000, so the result is seconds. For
         // example, 1500.4 ms becomes 1500 and then 1.5.
