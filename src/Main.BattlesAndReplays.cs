@@ -57,43 +57,40 @@ public partial class Main : MonoBehaviour
 
     public EntityController GetExtraMapDataController()
     {
-        ReadOnlyCollection<EntityController> roc;
-        roc = tagQuery.Get(TagEnum.tilesetter);
+        ReadOnlyCollection<EntityController> tilesetters = tagQuery.Get(TagEnum.tilesetter);
 
         // Returns null unless exactly one tilesetter exists.
-        if(roc.Count == 0 || roc.Count > 1)
+        if(tilesetters.Count == 0 || tilesetters.Count > 1)
         {
             return null;
         }
 
-        EntityController ec = roc[0];
-        
-        return ec;
+        return tilesetters[0];
     }
 
     public void InitExtraMapDataController()
     {
-        ReadOnlyCollection<EntityController> roc = tagQuery.Get(TagEnum.tilesetter);
+        ReadOnlyCollection<EntityController> tilesetters = tagQuery.Get(TagEnum.tilesetter);
         // A copy is iterated so deleting entities can't disturb the iteration if removal also
-        // changes the collection behind roc.
-        List<EntityController> toDelete = new List<EntityController>(roc);
+        // changes the collection behind tilesetters.
+        List<EntityController> toDelete = new List<EntityController>(tilesetters);
 
         EntityController ec = null;
         bool makeOne = false;
 
         //check to see if it's aleady there, there should only be one
         //if it's not there, make one
-        if (roc.Count >= 2)
+        if (tilesetters.Count >= 2)
         {
             DBG.Log("More than one extra map data object detected, deleting all and remaking", DBG.LogSeverity.SEVERE);
-            foreach (EntityController temp in toDelete)
+            foreach (EntityController tilesetter in toDelete)
             {
-                GetInstance().RemoveFromSimulation(temp);
-                GetInstance().DeleteGameObject(temp);
+                GetInstance().RemoveFromSimulation(tilesetter);
+                GetInstance().DeleteGameObject(tilesetter);
                 makeOne = true;
             }
         }
-        else if(roc.Count == 0)
+        else if(tilesetters.Count == 0)
         {
             makeOne = true;
         }
@@ -393,8 +390,8 @@ public partial class Main : MonoBehaviour
             WinMgr.GetInstance().hudWin.gameObject.SetActive( true );
 			FlushPersistenceQueues();
 			inputHandler.OnEndAttack();
-			GameObject TZRender = GameObject.Find("NoTroopZoneRender");
-			if(TZRender != null)
+			GameObject noTroopZoneRender = GameObject.Find("NoTroopZoneRender");
+			if(noTroopZoneRender != null)
 				GameObject.Find("NoTroopZoneRender").SetActive(false);
 			
 			//---------------REPLAY-----------------------
@@ -859,12 +856,12 @@ public partial class Main : MonoBehaviour
         hud.usernameLabel.text = stringBuilder.ToString();
         Util.ClearStringBuilder(ref stringBuilder);
         string currentAge = Age.GetAgeName( playerModel.GetAge());
-        string currentNätion = NationConfig.Get(playerModel.GetNation()).GetDisplayName();
+        string currentNation = NationConfig.Get(playerModel.GetNation()).GetDisplayName();
 
         // The default nation shows only the age, without the "Nation - " prefix.
         if( playerModel.GetNation() != TagEnum.DEFAULT )
         {
-            stringBuilder.Append(currentNätion);
+            stringBuilder.Append(currentNation);
             stringBuilder.Append(" - ");
         }
 
