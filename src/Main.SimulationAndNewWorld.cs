@@ -45,8 +45,6 @@ public partial class Main : MonoBehaviour
     /// </summary>
     public void AddToSimulation(EntityController go)
     {
-        const bool VERIFIED = true;
-
         using (new ScopeProfiler("Main.AddToSimulation"))
         {
             if (!GetInstance().IsAtPeacefulHome() &&
@@ -57,7 +55,7 @@ public partial class Main : MonoBehaviour
                 return;
             }
 
-            bool hasValidPosition = go.IsPositionValid() == VERIFIED;
+            bool hasValidPosition = go.IsPositionValid();
             bool isTownHall = (go.entityId == TagEnum.town_hall);
 
             if (GetInstance().IsAtPeacefulHome() ||
@@ -665,11 +663,11 @@ public partial class Main : MonoBehaviour
                 GetInstance().IsAtPeacefulHome() &&
                 GetInstance().pm.GetAge() > 1)
             {
-                Dictionary<TagEnum, int> build_counts_counts;
-                bool matches = Util.ValidateBuildingCounts(out build_counts_counts);
+                Dictionary<TagEnum, int> buildingCounts;
+                bool matches = Util.ValidateBuildingCounts(out buildingCounts);
                 if (GlobalVars.repair_building_counts && !matches)
                 {
-                    Util.RepairBuildingCounts(build_counts_counts);
+                    Util.RepairBuildingCounts(buildingCounts);
                 }
             }
 
@@ -1034,7 +1032,7 @@ public partial class Main : MonoBehaviour
         bool ret = false;
         if (GlobalVars.isWorldFinishedPopulating)
         {
-            bool calculateLoadingStats =
+            bool isHeldBack =
                 GlobalVars.isInBattleCompletion ||
                 GlobalVars.inPersistenceError ||
                 GlobalVars.isInRequiresAppUpdate ||
@@ -1044,7 +1042,7 @@ public partial class Main : MonoBehaviour
                 GlobalVars.isResetting ||
                 GetInstance().IsTimeCheating();
 
-            ret = !calculateLoadingStats;
+            ret = !isHeldBack;
         }
 
         return ret;
