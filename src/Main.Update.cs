@@ -211,7 +211,7 @@ public partial class Main : MonoBehaviour
 						}
 					}
 
-					foreach (TroopRequest tdr in m_troopRequests)
+					foreach (TroopRequest troopRequest in m_troopRequests)
 					{
 						using (new ScopeProfiler("ProcessTroopRequest", ProfileCategory.General, true,
 							ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
@@ -222,7 +222,7 @@ public partial class Main : MonoBehaviour
 								noTroopsZoneManager.GetComponent<NoTroopsZoneManager>().Hide();
 							}
 
-							EntityController troop = DeployTroopByModel(tdr.model, tdr.position, pm, tdr.master);
+							EntityController troop = DeployTroopByModel(troopRequest.model, troopRequest.position, pm, troopRequest.master);
 
 							using (new ScopeProfiler("TroopCanSurvive", ProfileCategory.General, true,
 								ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
@@ -230,7 +230,7 @@ public partial class Main : MonoBehaviour
 								// Donated, summoned, general, mercenary, paratrooper, mastered and
 								// replay-minion troops never survive the battle. Only plain
 								// deployed troops can.
-								bool canSurvive = !tdr.isDonated && tdr.summoningEntity == 0 && !troop.IsGeneral() &&
+								bool canSurvive = !troopRequest.isDonated && troopRequest.summoningEntity == 0 && !troop.IsGeneral() &&
 								                  !troop.IsMercenary() && !troop.IsParatrooper() &&
 								                  !troop.HasTroopMaster() && !troop.IsMinionInReplay();
 								troop.SetCanSurvive(canSurvive);
@@ -246,7 +246,7 @@ public partial class Main : MonoBehaviour
 							using (new ScopeProfiler("OnTroopDeployed", ProfileCategory.General, true,
 								ProfileLoggingFlags.Dbat | ProfileLoggingFlags.Unity | ProfileLoggingFlags.Hud))
 							{
-								battleMgr.OnTroopDeployed(troop, tdr);
+								battleMgr.OnTroopDeployed(troop, troopRequest);
 							}
 						}
 					}
@@ -412,7 +412,7 @@ public partial class Main : MonoBehaviour
         if (GlobalVars.isPossiblyAFK || GlobalVars.isWakingUp || GetInstance().pm.IsInFTUE())
             return;
 
-        bool isBattleActiveOrTimeout = (IsInSinglePlayerAttack() && battleMgr.IsBattleRaging()) ||
+        bool isBattleActiveOrLoading = (IsInSinglePlayerAttack() && battleMgr.IsBattleRaging()) ||
                                             (IsInRealMultiplayerPlayerAttack() && !GlobalVars.isInBattleCompletion) ||
                                             WinMgr.GetInstance().IsLoadingWinActive();
 
@@ -420,7 +420,7 @@ public partial class Main : MonoBehaviour
         // Example: length 4 draws from Range(1000, 9999), and the int overload excludes the max,
         // so 9999 itself never appears. The check only runs outside an active battle or loading
         // screen, once CAPTCHA_TIMEOUT_SECONDS have passed since firstConnectedLoginTime.
-        if (!isBattleActiveOrTimeout && (GetUnwarpedTimeMilliseconds() - GlobalVars.firstConnectedLoginTime) / 1000.0d > GlobalVars.CAPTCHA_TIMEOUT_SECONDS)
+        if (!isBattleActiveOrLoading && (GetUnwarpedTimeMilliseconds() - GlobalVars.firstConnectedLoginTime) / 1000.0d > GlobalVars.CAPTCHA_TIMEOUT_SECONDS)
         {
             GlobalVars.isPossiblyAFK = true;
             bool afkDialogSucceeded = false;
@@ -806,8 +806,7 @@ public partial class Main : MonoBehaviour
 
         using (StreamReader r = new StreamReader(targetFile))
         {
-            string fileContent = r.ReadToEnd();
-            return fileContent;
+            return r.ReadToEnd();
         }
     }
 
@@ -892,7 +891,7 @@ public partial class Main : MonoBehaviour
 		integrityValue = Encoding.UTF8.GetBytes(result);
 	}
 
-	private static void _GCINternal()
+	private static void _GCInternal()
 	{
 		Debug.Log("GC INTERNAL");
 		for (int i = 0; i < 5; i++)
@@ -915,7 +914,7 @@ public partial class Main : MonoBehaviour
 		{
 			return;
 		}
-		_GCINternal();
+		_GCInternal();
 	}
 
 	public static void GCForFtueBattleLoadScreen()
@@ -924,7 +923,7 @@ public partial class Main : MonoBehaviour
 		{
 			return;
 		}
-		_GCINternal();
+		_GCInternal();
 	}
 
 	public static void SetLoadingScreenRetryText()
