@@ -237,9 +237,7 @@ public partial class Main : MonoBehaviour
 	/// </summary>
 	public void LoadEntireGameStateByFile(string fileName, bool reassignAllUniqueIds, System.Action OnComplete, string path = "")
 	{
-		string loadedData = null;
-
-		loadedData = Util.loadFromFile( fileName, path );
+		string loadedData = Util.loadFromFile( fileName, path );
 		
 		Dictionary<string,object> gameState = Util.JsonDeserialize<object>(loadedData) as Dictionary<string, object>;
 		
