@@ -674,12 +674,12 @@ public partial class Main : MonoBehaviour
 
 	private List<EntityController> GetSimEntitiesCopy()
 	{
-		List<EntityController> list = new List<EntityController>();
+		List<EntityController> copy = new List<EntityController>();
 		foreach (EntityController ec in m_entitiesInSimulation)
 		{
-			list.Add(ec);
+			copy.Add(ec);
 		}
-		return list;
+		return copy;
 	}
     public void GetSaveData(Action<object> OnComplete, bool savePlayerId = true)
 	{

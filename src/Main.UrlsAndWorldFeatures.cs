@@ -604,7 +604,7 @@ public partial class Main : MonoBehaviour {
         // removeTargets.
         foreach(EntityController forest in expansionList)
         {
-            if(forest.IsBeingCleared() == true)
+            if(forest.IsBeingCleared())
             {
                 continue;
             }
@@ -670,8 +670,8 @@ public partial class Main : MonoBehaviour {
         ProcessAddToSimulationQueueNow();
 
         // Show or hide applies to every expansion entity, not only the 15 added above.
-        System.Collections.ObjectModel.ReadOnlyCollection<EntityController> list = GetInstance().tagQuery.Get(TagEnum.expansion);
-        foreach (EntityController controller in list)
+        System.Collections.ObjectModel.ReadOnlyCollection<EntityController> expansions = GetInstance().tagQuery.Get(TagEnum.expansion);
+        foreach (EntityController controller in expansions)
         {
             if (showOuterLayer)
             {
