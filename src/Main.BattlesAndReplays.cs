@@ -983,8 +983,8 @@ public partial class Main : MonoBehaviour
     /// </summary>
     private static void UpdatePathingGraphs()
     {
-        // The bounds are a 60-unit cube centred on the origin.
-        UpdatePathingGraphs(new Bounds(Vector3.zero, Vector3.one * 60)); // 60 hard-coded from an external source.
+        // The bounds are a cube of the pathfinding grid size (60 units) centred on the origin.
+        UpdatePathingGraphs(new Bounds(Vector3.zero, Vector3.one * PATHFINDING_GRID_SIZE));
     }
 
     #endregion
