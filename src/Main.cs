@@ -586,17 +586,17 @@ public partial class Main : MonoBehaviour
 	private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
 	{
 		Exception exception = (Exception)args.ExceptionObject;
-		string text = exception.StackTrace;
-		if (string.IsNullOrEmpty(text))
+		string stackTrace = exception.StackTrace;
+		if (string.IsNullOrEmpty(stackTrace))
 		{
 			// Some exceptions carry no stack trace, so the current one is captured instead.
-			text = StackTraceUtility.ExtractStackTrace();
+			stackTrace = StackTraceUtility.ExtractStackTrace();
 		}
 		Analytics.GetEvent<ErrorEvent>().Error("crash", Convert.ToString(exception.TargetSite), exception.GetType().Name);
-		string text2 = "Exception: " + exception;
-		Console.WriteLine(text2);
-		Console.WriteLine(text);
-		Util.OnUnhandledException(text2);
+		string message = "Exception: " + exception;
+		Console.WriteLine(message);
+		Console.WriteLine(stackTrace);
+		Util.OnUnhandledException(message);
 	}
 
 	public string pid => userId.ToString();
@@ -613,11 +613,11 @@ public partial class Main : MonoBehaviour
 	/// </summary>
 	private void LoadLocalProfile()
 	{
-		bool defaultValue = IOUtil.ReadBoolFromLocalProfileRoot("auto_login", defaultValue: false);
-		if (Util.IsMobileDevice() || defaultValue)
+		bool autoLogin = IOUtil.ReadBoolFromLocalProfileRoot("auto_login", defaultValue: false);
+		if (Util.IsMobileDevice() || autoLogin)
 		{
-			string text = IOUtil.ReadValueFromLocalProfile("last_profile", Player.NO_PLAYER_NAME);
-			IOUtil.CreateOrLoadLocalProfile(text);
+			string lastProfile = IOUtil.ReadValueFromLocalProfile("last_profile", Player.NO_PLAYER_NAME);
+			IOUtil.CreateOrLoadLocalProfile(lastProfile);
 			loadDevStartingMap = false;
 		}
 		else
@@ -681,9 +681,9 @@ public partial class Main : MonoBehaviour
 		// A language saved in the profile wins, and the device language is only the fallback. Both
 		// localisation managers are given the same code.
 		string deviceLanguage = LocMgr.instance.GetDeviceLanguage();
-		string text = IOUtil.ReadValueFromLocalProfile("language", deviceLanguage);
-		LocMgr.instance.SetLanguage(text);
-		PreConfigLocMgr.instance.Load(text);
+		string language = IOUtil.ReadValueFromLocalProfile("language", deviceLanguage);
+		LocMgr.instance.SetLanguage(language);
+		PreConfigLocMgr.instance.Load(language);
 	}
 
 	/// <summary>
