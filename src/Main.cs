@@ -632,19 +632,17 @@ public partial class Main : MonoBehaviour
 	/// example, bytes 65 and 66 give 131. An empty id also gives 0. The result selects the keyed
 	/// profile slot in LoadUserId, so a change here orphans stored user ids.
 	/// </summary>
-	public int GetShaderMaxValue()
+	public int GetDeviceIdByteSum()
 	{
-		int num = 0;
+		int byteSum = 0;
 		if (Util.IsShipBuild())
 		{
-			byte[] array = Extensions.ToBytes(m_uniqueDeviceId);
-			byte[] array2 = array;
-			foreach (byte b in array2)
+			foreach (byte b in Extensions.ToBytes(m_uniqueDeviceId))
 			{
-				num += b;
+				byteSum += b;
 			}
 		}
-		return num;
+		return byteSum;
 	}
 
 	/// <summary>
@@ -655,18 +653,16 @@ public partial class Main : MonoBehaviour
 	{
 		if (!loadDevStartingMap)
 		{
-			int shaderMaxValue = GetShaderMaxValue();
+			int deviceIdByteSum = GetDeviceIdByteSum();
 			// A user id stored under the plain server-name key is copied into the slot keyed by
 			// the device sum before the read below. Without this copy, a profile that only has the
 			// plain key would load -1.
 			if (IOUtil.HasIntValueInLocalProfile(m_server.GetServerName()))
 			{
-				int intValue = IOUtil.ReadIntValueFromLocalProfile(m_server.GetServerName(), -1);
-				IOUtil.WriteIntValueToLocalProfile2(m_server.GetServerName(), shaderMaxValue, intValue);
+				int storedUserId = IOUtil.ReadIntValueFromLocalProfile(m_server.GetServerName(), -1);
+				IOUtil.WriteIntValueToLocalProfile2(m_server.GetServerName(), deviceIdByteSum, storedUserId);
 			}
-			int num = -1;
-			num = IOUtil.ReadIntValueFromLocalProfile2(m_server.GetServerName(), shaderMaxValue, -1);
-			userId = num;
+			userId = IOUtil.ReadIntValueFromLocalProfile2(m_server.GetServerName(), deviceIdByteSum, -1);
 			AdMgr.InitPlayer(userId);
 		}
 		else
