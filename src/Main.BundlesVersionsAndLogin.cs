@@ -658,7 +658,7 @@ public partial class Main : MonoBehaviour {
         }
 
 		using (new PrintProfileNamedScope("LoadPlayer")){
-			WinMgr.GetInstance().StartLoadingBarStep("loadPlayer", 4.0f);
+			WinMgr.GetInstance().StartLoadingBarStep("loadPlayer", LOADING_ESTIMATE_LOAD_PLAYER);
 			
 			ResetEverything();
 			// A login keep keeps the current world, as ResetEverything does.

@@ -379,7 +379,7 @@ public partial class Main : MonoBehaviour {
 		{
 			m_configsHaveBeenInitOnce = true;
 
-			WinMgr.GetInstance().StartLoadingBarStep("initConfigs", 4f);
+			WinMgr.GetInstance().StartLoadingBarStep("initConfigs", LOADING_ESTIMATE_CONFIG_TIME);
 
 			BXmlDocument bxmlDoc = null;
 

@@ -693,7 +693,7 @@ public partial class Main : MonoBehaviour
 			yield break;
 		}
 		Analytics.GetEvent<LoadStepEvent>().PassStep("1_InitLogin");
-		WinMgr.GetInstance().StartLoadingBarStep("login", 4f);
+		WinMgr.GetInstance().StartLoadingBarStep("login", LOADING_ESTIMATE_LOGIN_TIME);
 		if (loadDevStartingMap)
 		{
 			// The dev path fakes a successful login (status 200), then polls every 0.25 s until
@@ -974,8 +974,8 @@ public partial class Main : MonoBehaviour
 		}
 		// 24 is the sum of the step estimates: ping 1, debug interrupt 2, login 4, config 4, other
 		// systems 4, window controller 4, load player 4 and new world 1.
-		WinMgr.GetInstance().RegisterLoadingBar(24f);
-		WinMgr.GetInstance().StartLoadingBarStep("ping", 1f);
+		WinMgr.GetInstance().RegisterLoadingBar(LOADING_ESTIMATE_TOTAL_TIME);
+		WinMgr.GetInstance().StartLoadingBarStep("ping", LOADING_ESTIMATE_PING_TIME);
 		Util.HasInternetConnection(delegate(bool yesNo)
 		{
 			if (yesNo)
@@ -1006,7 +1006,7 @@ public partial class Main : MonoBehaviour
 		Analytics.GetEvent<LoadStepEvent>().BeginLoading();
 		NativeServices.StartTrackingNotifications();
 		WinMgr.GetInstance().FinishLoadingBarStep("ping");
-		WinMgr.GetInstance().StartLoadingBarStep("debugInterrupt", 2f);
+		WinMgr.GetInstance().StartLoadingBarStep("debugInterrupt", LOADING_ESTIMATE_DEBUG_INTERRUPT);
 		// The debug interrupt window opens only in non-ship builds, and only on a real mobile
 		// device or when forced by GlobalVars. Loading-window colliders are off during the wait
 		// and are turned back on below on every path.
