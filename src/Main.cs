@@ -526,12 +526,7 @@ public partial class Main : MonoBehaviour
 	{
 		get
 		{
-			NetworkReachability internetReachability = Application.internetReachability;
-			if (internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
-			{
-				return true;
-			}
-			return false;
+			return Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork;
 		}
 	}
 
@@ -539,12 +534,7 @@ public partial class Main : MonoBehaviour
 	{
 		get
 		{
-			NetworkReachability internetReachability = Application.internetReachability;
-			if (internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
-			{
-				return true;
-			}
-			return false;
+			return Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork;
 		}
 	}
 
