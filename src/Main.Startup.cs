@@ -466,7 +466,7 @@ public partial class Main: MonoBehaviour
 
     private IEnumerator InitOtherGameSystemsOnSoftReset()
     {
-        m_initOtherGameSystemsOnSoftResetRunnning = true;
+        m_initOtherGameSystemsOnSoftResetRunning = true;
         // Also waits for the application-start pass, so the two SharedInitOtherGameSystems runs
         // never overlap.
         while (!initConfigsComplete || !initAssetsComplete || !initLocComplete || m_initOtherGameSystemsRunning)
@@ -479,7 +479,7 @@ public partial class Main: MonoBehaviour
         }
         // Marks the soft reset as done so the next application-start pass may set
         // stuffNeedsHomeReady itself.
-        m_initOtherGameSystemsOnSoftResetRunnning = false;
+        m_initOtherGameSystemsOnSoftResetRunning = false;
     }
 
     void CreateOtherGameSystems()
@@ -548,7 +548,7 @@ public partial class Main: MonoBehaviour
 
                 // When a soft reset is waiting, the flag is left to that pass's own
                 // SharedInitOtherGameSystems run.
-                if(!m_initOtherGameSystemsOnSoftResetRunnning)
+                if(!m_initOtherGameSystemsOnSoftResetRunning)
                 {
                     stuffNeedsHomeReady = true;
                 }

@@ -292,7 +292,7 @@ public partial class Main : MonoBehaviour
 
 	public ReplayTester replayTester;
 
-	private bool m_initOtherGameSystemsOnSoftResetRunnning;
+	private bool m_initOtherGameSystemsOnSoftResetRunning;
 
 	private bool m_initOtherGameSystemsRunning;
 
