@@ -31,7 +31,7 @@ public partial class Main: MonoBehaviour
                 {
                     float timeBehind = (float)this.GetServer().GetCPUTimeBehind();
                     Int32 queueDepth = this.GetServer().GetQueueSize();
-                    double latency = (double)this.GetServer().GetMedianLatency();
+                    double latency = this.GetServer().GetMedianLatency();
                     double latencyInSec = latency / 1000.0;
 
                     // The notice threshold never drops below the median round trip. With a 1500 ms
@@ -75,7 +75,7 @@ public partial class Main: MonoBehaviour
                     }
                 }
             }
-            yield return new WaitForSeconds((float)5.0);
+            yield return new WaitForSeconds(5f);
         }
     }
 
@@ -138,7 +138,7 @@ public partial class Main: MonoBehaviour
         {
             softSplash = Resources.Load("UI/Source/splashScreens/NM_Logo") as Texture2D;
             hardSplash = Resources.Load("UI/Source/splashScreens/LANRATRA_Logo") as Texture2D;
-            m_splashSprite = GameObject.Instantiate(Resources.Load("SplashSprite") as GameObject) as GameObject;
+            m_splashSprite = GameObject.Instantiate(Resources.Load("SplashSprite") as GameObject);
             blackout = m_splashSprite;
             Util.Parent(m_splashSprite, uiRoot);
             m_splashTween = m_splashSprite.GetComponent<TweenAlpha>();
@@ -181,16 +181,14 @@ public partial class Main: MonoBehaviour
     {
         get
         {
-            BinaryDataFormat temp = GlobalVars.BinaryDataFormatPost;
-            return temp;
+            return GlobalVars.BinaryDataFormatPost;
         }
     }
     public BinaryDataFormat BinaryDataFormatResponseRequest
     {
         get
         {
-            BinaryDataFormat temp = GlobalVars.BinaryDataFormatResponseRequest;
-            return temp;
+            return GlobalVars.BinaryDataFormatResponseRequest;
         }
     }
     private void Awake()
@@ -382,9 +380,7 @@ public partial class Main: MonoBehaviour
         }
         if (adjustObject != null)
         {
-            string appToken = string.Empty;
-
-            appToken = m_adjustAndroidToken;
+            string appToken = m_adjustAndroidToken;
 
             // Only ship builds are forced to Production. Other builds keep the environment set on
             // the Adjust component.
@@ -573,7 +569,7 @@ public partial class Main: MonoBehaviour
 
             WinMgr.GetInstance().LoadToolTip();
 
-            if (Util.IsReallyMobileDevice() != false)
+            if (Util.IsReallyMobileDevice())
             {
                 GlobalVars.FIGHT_SPEEDUP_ENABLED = false;
             }
