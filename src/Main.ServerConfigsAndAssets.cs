@@ -212,7 +212,7 @@ public partial class Main : MonoBehaviour {
 		m_server = new ServerNXMREST();
 
 		ServerInitValues initVals = default(ServerInitValues);
-		initVals.apiVersion = 2;
+		initVals.apiVersion = TELRILIO_SERVER_VERSION;
 		// A "/" is appended to each base, so the decoded constants must not end in "/". For
 		// example, base "a" and wwURL "b" give wwURL "a/b".
 		initVals.baseURL = baseURL + "/";
@@ -228,10 +228,10 @@ public partial class Main : MonoBehaviour {
 		}
 		else
 		{
-			initVals.appVersion = "1";
+			initVals.appVersion = TELRILIO_APP_VERSION;
 		}
 
-		initVals.configVersion = "2";
+		initVals.configVersion = TELRILIO_CONFIG_VERSION;
 		initVals.buildHash = TELRILIO_BUILD_HASH;
 		initVals.s3URL = Util.DecodeString(S3_CONFIG_URL);
 		initVals.isToolServer = false;
