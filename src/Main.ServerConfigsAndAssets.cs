@@ -344,8 +344,7 @@ public partial class Main : MonoBehaviour {
 
 		long currentTimeInTicksUTC = DateTime.UtcNow.Ticks;
 
-		string ret = LANRATRAUtility.PostAuthFunc(URLtoUse, data, postData, currentTimeInTicksUTC);
-		return ret;
+		return LANRATRAUtility.PostAuthFunc(URLtoUse, data, postData, currentTimeInTicksUTC);
 	}
 
 	private IEnumerator InitPurchasing()
