@@ -14,24 +14,19 @@ public partial class Main : MonoBehaviour {
 	private Dictionary<DownloadGate, bool> GatherPermissions() {
 		if (downloadPermissions == null) { downloadPermissions = new Dictionary<DownloadGate, bool>(); }
 
-		var defaultPermission = false;
-		defaultPermission = !GlobalVars.BundlePromptHardAos;
+		var defaultHardPermission = !GlobalVars.BundlePromptHardAos;
 
-		var defaultPermission2 = false;
-		if (downloadPermissions.ContainsKey(DownloadGate.install)) { downloadPermissions[DownloadGate.install] = defaultPermission || downloadPermissions[DownloadGate.install]; }
-		else { downloadPermissions.Add(DownloadGate.install, defaultPermission || defaultPermission2); }
+		if (downloadPermissions.ContainsKey(DownloadGate.install)) { downloadPermissions[DownloadGate.install] = defaultHardPermission || downloadPermissions[DownloadGate.install]; }
+		else { downloadPermissions.Add(DownloadGate.install, defaultHardPermission); }
 
-		var defaultPermission3 = false;
-		if (downloadPermissions.ContainsKey(DownloadGate.off_rails)) { downloadPermissions[DownloadGate.off_rails] = defaultPermission || downloadPermissions[DownloadGate.off_rails]; }
-		else { downloadPermissions.Add(DownloadGate.off_rails, defaultPermission || defaultPermission3); }
+		if (downloadPermissions.ContainsKey(DownloadGate.off_rails)) { downloadPermissions[DownloadGate.off_rails] = defaultHardPermission || downloadPermissions[DownloadGate.off_rails]; }
+		else { downloadPermissions.Add(DownloadGate.off_rails, defaultHardPermission); }
 
-		var defaultPermission4 = false;
-		defaultPermission4 = !GlobalVars.BundlePromptPreloadAos;
-		downloadPermissions[DownloadGate.preload] = (defaultPermission4 || (player != null && player.IsPreloadGranted()));
+		var defaultPreloadPermission = !GlobalVars.BundlePromptPreloadAos;
+		downloadPermissions[DownloadGate.preload] = (defaultPreloadPermission || (player != null && player.IsPreloadGranted()));
 
-		var defaultPermission5 = false;
-		defaultPermission5 = !GlobalVars.BundlePromptEventAos;
-		downloadPermissions[DownloadGate.event_loc] = (defaultPermission5 || (player != null && player.IsEventLocBundlesGranted()));
+		var defaultEventPermission = !GlobalVars.BundlePromptEventAos;
+		downloadPermissions[DownloadGate.event_loc] = (defaultEventPermission || (player != null && player.IsEventLocBundlesGranted()));
 
 		return downloadPermissions;
 	}
