@@ -730,9 +730,9 @@ public partial class Main : MonoBehaviour {
 					player.PlayerSyncCallback(data);
 				}
 
-			    var s = pid;
-			    if (player != null) { s += " " + player.ServerIdString; }
-			    WinMgr.GetInstance().loadinGlobeWin.versionLabel.text = s;
+			    var versionText = pid;
+			    if (player != null) { versionText += " " + player.ServerIdString; }
+			    WinMgr.GetInstance().loadinGlobeWin.versionLabel.text = versionText;
 			}
 			
 			// A clan id of -1 means the player has no clan, so any alliance war data is left.
