@@ -160,12 +160,10 @@ public partial class Main : MonoBehaviour
                 }
                 else if ((evo.Equals("cocoon")) && (data.ContainsKey("hbr")))
                 {
-                    evo = data["hbr"].ToString();
-
-                    double hbl = Double.Parse(evo);
+                    double banHours = Double.Parse(data["hbr"].ToString());
                     string banReason = "ban_reason_suspicious_activity";
 
-                    Util.RaisePopup_TempBan(banReason, hbl);
+                    Util.RaisePopup_TempBan(banReason, banHours);
                     return;
                 }
                 else if (evo.Equals("moth"))
