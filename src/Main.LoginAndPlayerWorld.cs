@@ -433,19 +433,19 @@ public partial class Main : MonoBehaviour
             return;
         }
 
-        List<string> ret = new List<string>();
-        ICollection<EntityController> persistant = GetPersistentObjectsFromList(m_entitiesInSimulation);
-        foreach (EntityController entity in persistant)
+        List<string> serializedObjects = new List<string>();
+        ICollection<EntityController> persistentObjects = GetPersistentObjectsFromList(m_entitiesInSimulation);
+        foreach (EntityController entity in persistentObjects)
         {
             if (entity)
             {
                 Dictionary<string, object> jsonDic = Util.GameObjectToDictionary(entity);
                 jsonDic["ownerPlayerId"] = entity.GetOwnerPlayerId().id;
-                ret.Add(Util.JsonSerialize(jsonDic));
+                serializedObjects.Add(Util.JsonSerialize(jsonDic));
             }
         }
 
-        homeObjectCache = ret;
+        homeObjectCache = serializedObjects;
     }
     public void RestoreHomeObjects(System.Action<List<EntityController>> onComplete)
     {
