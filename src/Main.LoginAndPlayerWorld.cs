@@ -726,9 +726,9 @@ public partial class Main : MonoBehaviour
     {
         if (GlobalVars.BlessingEventActive)
         {
-            bool playerHasBlessingFlag = (GetInstance().pm.GetTotalStat(TagEnum.STAT_INDUSTRIAL_BLESSING) == 0);
+            bool playerLacksBlessing = (GetInstance().pm.GetTotalStat(TagEnum.STAT_INDUSTRIAL_BLESSING) == 0);
 
-            if (GetInstance().pm.GetAge() >= 3 && playerHasBlessingFlag)
+            if (GetInstance().pm.GetAge() >= 3 && playerLacksBlessing)
             {
                 GetInstance().pm.SimAdd(TagEnum.STAT_INDUSTRIAL_BLESSING, 1);
 
