@@ -540,7 +540,7 @@ public partial class Main : MonoBehaviour
     {
         using (PrintProfileScope ps = new PrintProfileScope("InitNewWorldComplete"))
         {
-            WinMgr.GetInstance().StartLoadingBarStep("initNewWorld", 1f);
+            WinMgr.GetInstance().StartLoadingBarStep("initNewWorld", LOADING_ESTIMATE_NEW_WORLD);
 
             GlobalVars.inStartPlayerAttack = false;
             GlobalVars.isWorldFinishedPopulating = true;
