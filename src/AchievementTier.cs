@@ -16,16 +16,16 @@ public class AchievementTier
 	/// </summary>
 	public static FuzzingCoefficients amountCoefficients = new FuzzingCoefficients
 	{
-		random = 123456789,
-		xor1 = 1336066842u,
-		xor2 = 1604473764u
+		random = FAKE_RANDOM,
+		xor1 = TIER_XOR1,
+		xor2 = TIER_XOR2
 	};
 
 	public static FuzzingCoefficients rewardCoefficients = new FuzzingCoefficients
 	{
-		random = 123456789,
-		xor1 = 1336066842u,
-		xor2 = 1604473764u
+		random = FAKE_RANDOM,
+		xor1 = TIER_XOR1,
+		xor2 = TIER_XOR2
 	};
 
 	private AchievementTierConfig m_config;

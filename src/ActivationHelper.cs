@@ -16,9 +16,9 @@ public class ActivationHelper
 
 	public static FuzzingCoefficients activeCoefficients = new FuzzingCoefficients
 	{
-		random = 123456789,
-		xor1 = 570270625u,
-		xor2 = 937504447u
+		random = FAKE_RANDOM,
+		xor1 = ACTIVE_XOR1,
+		xor2 = ACTIVE_XOR2
 	};
 
 	private EntityController ec;

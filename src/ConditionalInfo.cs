@@ -14,7 +14,7 @@ public class ConditionalInfo
 	/// Shared by every fuzzed value of this class, so saved and loaded numbers must use these same
 	/// coefficients.
 	/// </summary>
-	public static FuzzingCoefficients conditionalCoefficients = new FuzzingCoefficients {random = 123456789, xor1 = 2685356099u, xor2 = 3685984440u};
+	public static FuzzingCoefficients conditionalCoefficients = new FuzzingCoefficients {random = FAKE_RANDOM, xor1 = DELTA_XOR1, xor2 = DELTA_XOR2};
 
 	private List<ConditionalData> targets;
 	private FuzzedLong fuzzedLastTime;

@@ -9,9 +9,9 @@ using System.Globalization;
 public class NinjaCampHelper
 {
 	public static FuzzingCoefficients ninjaCoefficients = new FuzzingCoefficients () {
-														random = 123456789,
-														xor1 = 0xBDBA2C37, // python -c "import random; print random.randint(0,0xFFFFFFFF)" 
-														xor2 = 0x1CA0F3E6  // python -c "import random; print random.randint(0,0xFFFFFFFF)" 
+														random = FAKE_RANDOM,
+														xor1 = CAMP_XOR1,
+														xor2 = CAMP_XOR2
 													   };
 
 	private const int FAKE_RANDOM = 123456789;

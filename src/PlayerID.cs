@@ -35,8 +35,8 @@ public class PlayerID
 
 	public static FuzzingCoefficients idCoefficients = new FuzzingCoefficients
 	{
-		random = 123456789,
-		xor1 = 3198580426U,
-		xor2 = 1133686257U
+		random = FAKE_RANDOM,
+		xor1 = XOR1,
+		xor2 = XOR2
 	};
 }
