@@ -130,12 +130,12 @@ public class VaultHelper
 		int totalStat = ec.pm.GetTotalStat(m_storedKey);
 		int totalMaxStat = ec.pm.GetTotalMaxStat(m_storedKey);
 
-		int num = totalMaxStat - totalStat;
-		if (num >= amountAfterInterest)
+		int freeRoom = totalMaxStat - totalStat;
+		if (freeRoom >= amountAfterInterest)
 		{
-			int num2 = ec.pm.SimAdd(m_storedKey, amountAfterInterest);
+			int overflow = ec.pm.SimAdd(m_storedKey, amountAfterInterest);
 
-			Analytics.GetEvent<EarnEvent>().Withdraw(ec, m_storedKey, amountAfterInterest - num2, totalStat, totalMaxStat);
+			Analytics.GetEvent<EarnEvent>().Withdraw(ec, m_storedKey, amountAfterInterest - overflow, totalStat, totalMaxStat);
 
 			m_storedAmount = FuzzedInt.Create(ref vaultAmountCoefficients, 0);
 			m_storedKey = TagEnum.NULL;
@@ -171,36 +171,33 @@ public class VaultHelper
 	/// </summary>
 	public int GetAmountAfterInterest()
 	{
-		int num = 0;
-		bool flag = HasWithdrawTimePassed();
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_INTEREST);
-		int totalStat2 = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedInterest_Vault);
-		int num2 = m_storedAmount.Get(ref vaultAmountCoefficients);
-		int foodGoldCapacity = GetFoodGoldCapacity();
+		bool withdrawTimePassed = HasWithdrawTimePassed();
+		int interestPercent = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_INTEREST);
+		int artifactInterestPercent = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedInterest_Vault);
+		int storedAmount = m_storedAmount.Get(ref vaultAmountCoefficients);
+		int capacity = GetFoodGoldCapacity();
 		if (m_storedKey == TagEnum.OIL)
 		{
-			foodGoldCapacity = GetOilCapacity();
+			capacity = GetOilCapacity();
 		}
-		if (num2 > foodGoldCapacity)
+		if (storedAmount > capacity)
 		{
-			num2 = foodGoldCapacity;
+			storedAmount = capacity;
 		}
-		else if (num2 < 0)
+		else if (storedAmount < 0)
 		{
-			num2 = 0;
+			storedAmount = 0;
 		}
-		if (totalStat > 0 || totalStat2 > 0)
+		if (interestPercent > 0 || artifactInterestPercent > 0)
 		{
-			if (flag)
+			if (withdrawTimePassed)
 			{
-				totalStat += totalStat2;
-				float num3 = (float)(100 + totalStat);
-				num = Convert.ToInt32((float)num2 * num3 / 100f);
-				return num;
+				interestPercent += artifactInterestPercent;
+				float interestFactor = 100 + interestPercent;
+				return Convert.ToInt32(storedAmount * interestFactor / 100f);
 			}
 		}
-		num = num2;
-		return num;
+		return storedAmount;
 	}
 
 	/// <summary>
@@ -211,27 +208,26 @@ public class VaultHelper
 	/// </summary>
 	public int GetFoodGoldCapacity()
 	{
-		int num = ec.GetStats().Get(TagEnum.vault_capacity);
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS);
-		int totalStat2 = ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
-		int totalStat3 = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
-		int num2 = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
-		if (num2 == 0 && m_hadArtifact.Get(ref vaultAmountCoefficients) > 0)
+		int capacity = ec.GetStats().Get(TagEnum.vault_capacity);
+		int techBonus = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS);
+		int wonderBonus = ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
+		int percentBonus = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
+		int artifactPercentBonus = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
+		if (artifactPercentBonus == 0 && m_hadArtifact.Get(ref vaultAmountCoefficients) > 0)
 		{
-			num2 = m_artifactBonusAmount.Get(ref vaultAmountCoefficients);
+			artifactPercentBonus = m_artifactBonusAmount.Get(ref vaultAmountCoefficients);
 		}
-		if (totalStat3 > 0 || num2 > 0)
+		if (percentBonus > 0 || artifactPercentBonus > 0)
 		{
-			num = (int)((float)num * (float)(100 + totalStat3 + num2) / 100f + 0.5f);
+			capacity = (int)((float)capacity * (float)(100 + percentBonus + artifactPercentBonus) / 100f + 0.5f);
 		}
-		if (totalStat2 == 0 && m_hadWonder.Get(ref vaultAmountCoefficients) > 0)
+		if (wonderBonus == 0 && m_hadWonder.Get(ref vaultAmountCoefficients) > 0)
 		{
-			totalStat2 = m_wonderBonusAmount.Get(ref vaultAmountCoefficients);
+			wonderBonus = m_wonderBonusAmount.Get(ref vaultAmountCoefficients);
 		}
-		int num3 = num;
-		num3 += totalStat2;
-		num3 += totalStat;
-		return (num3);
+		capacity += wonderBonus;
+		capacity += techBonus;
+		return capacity;
 	}
 
 	/// <summary>
@@ -240,27 +236,27 @@ public class VaultHelper
 	/// </summary>
 	public int GetOilCapacity()
 	{
-		int num = ec.pm.GetTotalStat(TagEnum.TECH_vault_oil_capacity);
-		int num2 = ec.GetStats().Get(TagEnum.vault_oil_capacity);
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
-		int num3 = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
-		if (num3 == 0 && m_hadArtifact.Get(ref vaultAmountCoefficients) > 0)
+		int techBonus = ec.pm.GetTotalStat(TagEnum.TECH_vault_oil_capacity);
+		int capacity = ec.GetStats().Get(TagEnum.vault_oil_capacity);
+		int percentBonus = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
+		int artifactPercentBonus = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
+		if (artifactPercentBonus == 0 && m_hadArtifact.Get(ref vaultAmountCoefficients) > 0)
 		{
-			num3 = m_artifactBonusAmount.Get(ref vaultAmountCoefficients);
+			artifactPercentBonus = m_artifactBonusAmount.Get(ref vaultAmountCoefficients);
 		}
-		if (totalStat > 0 || num3 > 0)
+		if (percentBonus > 0 || artifactPercentBonus > 0)
 		{
-			num2 = (int)((float)num2 * (float)(100 + totalStat + num3) / 100f + 0.5f);
+			capacity = (int)((float)capacity * (float)(100 + percentBonus + artifactPercentBonus) / 100f + 0.5f);
 		}
-		num2 += num;
-		return num2;
+		capacity += techBonus;
+		return capacity;
 	}
 
 	public bool IsBoosted()
 	{
-		bool flag = HasWithdrawTimePassed();
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_INTEREST);
-		return flag && totalStat > 0;
+		bool withdrawTimePassed = HasWithdrawTimePassed();
+		int interestPercent = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_INTEREST);
+		return withdrawTimePassed && interestPercent > 0;
 	}
 
 	/// <summary>
@@ -270,23 +266,23 @@ public class VaultHelper
 	/// </summary>
 	public int GetPotentialOilCapacity()
 	{
-		int num = ec.GetStats().Get(TagEnum.vault_oil_capacity);
+		int baseCapacity = ec.GetStats().Get(TagEnum.vault_oil_capacity);
 		TechConfig techConfig = TechConfig.Get("ep_industrial_x_03");
 		foreach (DeltaConfig nonPersistentDelta in techConfig.nonPersistentDeltas)
 		{
 			if (nonPersistentDelta.tag == TagEnum.TECH_vault_oil_capacity)
 			{
-				int num2 = num;
-				int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
-				int totalStat2 = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
-				if (totalStat > 0 || totalStat2 > 0)
+				int capacity = baseCapacity;
+				int percentBonus = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_PERCENTAGE_BONUS);
+				int artifactPercentBonus = ec.pm.GetTotalStat(TagEnum.artifactMod_IncreasedCapacity_Vault);
+				if (percentBonus > 0 || artifactPercentBonus > 0)
 				{
-					num2 = (int)((float)num2 * (float)(100 + totalStat + totalStat2) / 100f + 0.5f);
+					capacity = (int)((float)capacity * (float)(100 + percentBonus + artifactPercentBonus) / 100f + 0.5f);
 				}
-				return (num2 + nonPersistentDelta.GetAmount());
+				return capacity + nonPersistentDelta.GetAmount();
 			}
 		}
-		return num;
+		return baseCapacity;
 	}
 
 	public bool CanDepositFoodGold()
@@ -324,7 +320,7 @@ public class VaultHelper
 			actionIconData.id = "action_vault";
 			actionIconData.title = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_vault");
 			actionIconData.icon = "vaulticon";
-			actionIconData.action = (Action)delegate
+			actionIconData.action = delegate
 			{
 				WinMgr.GetInstance().ShowVaultWin(ec);
 			};
@@ -334,46 +330,43 @@ public class VaultHelper
 
 	public void FillInfoBarDataList(List<InfoBarData> infoBarDataList)
 	{
-		string empty = string.Empty;
+		string title = string.Empty;
 		int amountAfterInterest = GetAmountAfterInterest();
 		// Anything below 1 shows the empty label instead of a number.
 		if (amountAfterInterest < 1)
 		{
-			empty = Main.GetInstance().miscMessagesMgr.GetWithLoc("vault_empty");
+			title = Main.GetInstance().miscMessagesMgr.GetWithLoc("vault_empty");
 		}
 		else
 		{
 			if (ec.IsBoosted())
 			{
-				empty += UIMarkup.bonusColor;
+				title += UIMarkup.bonusColor;
 			}
-			empty = empty + NumericFormatter.ToDelimitedString(amountAfterInterest) + UIMarkup.GetResourceTextIcon(m_storedKey);
+			title = title + NumericFormatter.ToDelimitedString(amountAfterInterest) + UIMarkup.GetResourceTextIcon(m_storedKey);
 		}
-		InfoBarData infoBarData;
-		infoBarData = new InfoBarData();
+		InfoBarData infoBarData = new InfoBarData();
 		infoBarData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_vault");
-		infoBarData.title = empty;
+		infoBarData.title = title;
 		infoBarData.spriteId = "icon_action_vault";
 		infoBarDataList.Add(infoBarData);
-		int totalStat = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS);
-		if (totalStat > 0)
+		int techBonus = ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS);
+		if (techBonus > 0)
 		{
-			InfoBarData infoBarData2;
-			infoBarData2 = new InfoBarData();
-			infoBarData2.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("tech_bonus");
-			infoBarData2.title = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(totalStat) + UIMarkup.endMarkup;
-			infoBarData2.spriteId = "icon_action_vault";
-			infoBarDataList.Add(infoBarData2);
+			InfoBarData techBonusData = new InfoBarData();
+			techBonusData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("tech_bonus");
+			techBonusData.title = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(techBonus) + UIMarkup.endMarkup;
+			techBonusData.spriteId = "icon_action_vault";
+			infoBarDataList.Add(techBonusData);
 		}
-		int totalStat2 = ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
-		if (totalStat2 > 0)
+		int wonderBonus = ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
+		if (wonderBonus > 0)
 		{
-			InfoBarData infoBarData3;
-			infoBarData3 = new InfoBarData();
-			infoBarData3.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("wonder_bonus");
-			infoBarData3.title = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(totalStat2) + UIMarkup.endMarkup;
-			infoBarData3.spriteId = "icon_action_vault";
-			infoBarDataList.Add(infoBarData3);
+			InfoBarData wonderBonusData = new InfoBarData();
+			wonderBonusData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("wonder_bonus");
+			wonderBonusData.title = UIMarkup.bonusColor + "+" + NumericFormatter.ToDelimitedString(wonderBonus) + UIMarkup.endMarkup;
+			wonderBonusData.spriteId = "icon_action_vault";
+			infoBarDataList.Add(wonderBonusData);
 		}
 	}
 
@@ -383,19 +376,19 @@ public class VaultHelper
 	/// </summary>
 	public void FillNextLevelDataList(List<InfoBarData> infoBarDataList)
 	{
-		int num = ec.GetCurrentLevelAmount(TagEnum.vault_capacity) + ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS) + ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
-		int num2 = ec.GetNextLevelAmount(TagEnum.vault_capacity);
-		int num3 = ec.GetMaxLevelAmount(TagEnum.vault_capacity) + ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS) + ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
+		int currentCapacity = ec.GetCurrentLevelAmount(TagEnum.vault_capacity) + ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS) + ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
+		int nextLevelAmount = ec.GetNextLevelAmount(TagEnum.vault_capacity);
+		int maxCapacity = ec.GetMaxLevelAmount(TagEnum.vault_capacity) + ec.pm.GetTotalStat(TagEnum.TECH_VAULT_CAPACITY_BONUS) + ec.pm.GetTotalStat(TagEnum.WONDER_VAULT_CAP_BONUS);
 		InfoBarData infoBarData = new InfoBarData
 		{
 			subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("action_vault"),
-			current = num,
-			max = num3,
-			title = NumericFormatter.ToDelimitedString(num)
+			current = currentCapacity,
+			max = maxCapacity,
+			title = NumericFormatter.ToDelimitedString(currentCapacity)
 		};
-		if (num2 > 0)
+		if (nextLevelAmount > 0)
 		{
-			infoBarData.changedAmount = NumericFormatter.ToDelimitedString(num2);
+			infoBarData.changedAmount = NumericFormatter.ToDelimitedString(nextLevelAmount);
 		}
 		infoBarData.spriteId = "icon_action_vault";
 		infoBarDataList.Add(infoBarData);
@@ -434,7 +427,7 @@ public class VaultHelper
 			{
 				m_hideDisabledPick = false;
 			}
-			if (m_guitarPick != null && m_guitarPick != null)
+			if (m_guitarPick != null)
 			{
 				Util.DisableGameObject(m_guitarPick.gameObject);
 			}
@@ -445,8 +438,7 @@ public class VaultHelper
 	{
 		if (m_guitarPick == null)
 		{
-			GuitarPick.Icon icon = GuitarPick.Icon.Vault;
-			m_guitarPick = Util.AttachGuitarpickToGameObject(ec, icon);
+			m_guitarPick = Util.AttachGuitarpickToGameObject(ec, GuitarPick.Icon.Vault);
 		}
 	}
 
@@ -471,8 +463,8 @@ public class VaultHelper
 			return false;
 		}
 		int storedAmount = GetStoredAmount(GetStoredKey());
-		bool flag = HasWithdrawTimePassed();
-		if (storedAmount > 0 && flag)
+		bool withdrawTimePassed = HasWithdrawTimePassed();
+		if (storedAmount > 0 && withdrawTimePassed)
 		{
 			return true;
 		}
@@ -486,9 +478,9 @@ public class VaultHelper
 	private bool HasWithdrawTimePassed()
 	{
 		double depositTime = ec.GetDepositTime();
-		double num = ec.GetStats().Get(TagEnum.vault_withdrawal_time);
-		double num2 = depositTime + num - Main.getTime();
-		if (num2 <= 0.0)
+		double withdrawalTime = ec.GetStats().Get(TagEnum.vault_withdrawal_time);
+		double timeLeft = depositTime + withdrawalTime - Main.getTime();
+		if (timeLeft <= 0.0)
 		{
 			return true;
 		}
@@ -535,24 +527,24 @@ public class VaultHelper
 
 	public void LoadObject(object obj)
 	{
-		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-		m_storedAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)dictionary["m_storedAmount"]));
-		m_storedKey = Tag.GetTagFromString((string)dictionary["m_storedKey"]);
+		Dictionary<string, object> data = obj as Dictionary<string, object>;
+		m_storedAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)data["m_storedAmount"]));
+		m_storedKey = Tag.GetTagFromString((string)data["m_storedKey"]);
 		// The deposit time is parsed as a double, then rounded to a long.
-		double num = Convert.ToDouble((string)dictionary["m_depositTime"]);
-		m_depositTime = FuzzedLong.Create(ref vaultTimeCoefficients, Convert.ToInt64(num));
+		double depositTime = Convert.ToDouble((string)data["m_depositTime"]);
+		m_depositTime = FuzzedLong.Create(ref vaultTimeCoefficients, Convert.ToInt64(depositTime));
 		// When a "had" key is present, its amount key must be too, or the indexer throws
 		// KeyNotFoundException. When absent, the fields keep their current values. int.Parse
 		// throws on malformed text.
-		if (dictionary.ContainsKey("m_hadWonder"))
+		if (data.ContainsKey("m_hadWonder"))
 		{
-			m_hadWonder = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)dictionary["m_hadWonder"]));
-			m_wonderBonusAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)dictionary["m_wonderBonusAmount"]));
+			m_hadWonder = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)data["m_hadWonder"]));
+			m_wonderBonusAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)data["m_wonderBonusAmount"]));
 		}
-		if (dictionary.ContainsKey("m_hadArtifact"))
+		if (data.ContainsKey("m_hadArtifact"))
 		{
-			m_hadArtifact = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)dictionary["m_hadArtifact"]));
-			m_artifactBonusAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)dictionary["m_artifactBonusAmount"]));
+			m_hadArtifact = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)data["m_hadArtifact"]));
+			m_artifactBonusAmount = FuzzedInt.Create(ref vaultAmountCoefficients, int.Parse((string)data["m_artifactBonusAmount"]));
 		}
 	}
 }
