@@ -53,8 +53,7 @@ public class ActivationHelper
 	{
 		if (m_guitarPick == null)
 		{
-			GuitarPick.Icon forIcon = GuitarPick.Icon.RearmTrap;
-			m_guitarPick = Util.AttachGuitarpickToGameObject(ec, forIcon);
+			m_guitarPick = Util.AttachGuitarpickToGameObject(ec, GuitarPick.Icon.RearmTrap);
 		}
 	}
 
@@ -132,8 +131,8 @@ public class ActivationHelper
 	/// </summary>
 	private int CostToFill()
 	{
-		int num = ec.GetStats().Get(TagEnum.ACTIVATION_COST);
-		return num - GetFillLevel();
+		int activationCost = ec.GetStats().Get(TagEnum.ACTIVATION_COST);
+		return activationCost - GetFillLevel();
 	}
 
 	private void Fill()
@@ -178,15 +177,15 @@ public class ActivationHelper
 		{
 			// Without battle fill the state name stays empty. When the display lacks the requested
 			// state, the secondary state is removed instead.
-			string text = string.Empty;
+			string stateName = string.Empty;
 			if (GetBattleFill() > 0)
 			{
 				int level = ec.GetLevel();
-				text = "level_" + level + "_boosted";
+				stateName = "level_" + level + "_boosted";
 			}
-			if (ec.display.HasSecondaryState(text))
+			if (ec.display.HasSecondaryState(stateName))
 			{
-				ec.display.ChangeSecondaryState(text);
+				ec.display.ChangeSecondaryState(stateName);
 			}
 			else
 			{
@@ -208,18 +207,18 @@ public class ActivationHelper
 
 	public void FillNextLevelDataList(List<InfoBarData> infoBarDataList)
 	{
-		int num = ec.GetStats().Get(TagEnum.ACTIVATION_COST);
+		int currentCost = ec.GetStats().Get(TagEnum.ACTIVATION_COST);
 		// The change shown is the next level's added activation cost. It appears only when
 		// positive.
-		int num2 = ec.GetStats().Get(TagEnum.ACTIVATION_COST) + ec.GetNextLevelAmount(TagEnum.ACTIVATION_COST);
-		int num3 = num2 - num;
+		int nextLevelCost = ec.GetStats().Get(TagEnum.ACTIVATION_COST) + ec.GetNextLevelAmount(TagEnum.ACTIVATION_COST);
+		int costIncrease = nextLevelCost - currentCost;
 		InfoBarData infoBarData = new InfoBarData();
 		infoBarData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("info_activation_fill_level");
-		infoBarData.title = NumericFormatter.ToDelimitedString(num);
+		infoBarData.title = NumericFormatter.ToDelimitedString(currentCost);
 		infoBarData.max = ec.GetMaxStats().Get(TagEnum.ACTIVATION_COST);
-		if (num3 > 0)
+		if (costIncrease > 0)
 		{
-			infoBarData.changedAmount = NumericFormatter.ToDelimitedString(num3);
+			infoBarData.changedAmount = NumericFormatter.ToDelimitedString(costIncrease);
 		}
 		infoBarData.spriteId = "icon_action_defense_uses";
 		infoBarDataList.Add(infoBarData);
@@ -261,12 +260,12 @@ public class ActivationHelper
 
 	public void LoadObject(object obj)
 	{
-		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
+		Dictionary<string, object> data = obj as Dictionary<string, object>;
 		// A missing key keeps the current level. Convert accepts whatever numeric type the save
 		// produced.
-		if (dictionary.ContainsKey("m_fillLevel"))
+		if (data.ContainsKey("m_fillLevel"))
 		{
-			m_fillLevel = FuzzedInt.Create(ref activeCoefficients, Convert.ToInt32(dictionary["m_fillLevel"]));
+			m_fillLevel = FuzzedInt.Create(ref activeCoefficients, Convert.ToInt32(data["m_fillLevel"]));
 		}
 	}
 }
