@@ -82,12 +82,12 @@ public class AchievementMgr
 
 	public int GetNumCompleted()
 	{
-		int num = 0;
+		int numCompleted = 0;
 		foreach (Achievement achievement in achievements)
 		{
-			num += achievement.GetNumTiersCompleted();
+			numCompleted += achievement.GetNumTiersCompleted();
 		}
-		return num;
+		return numCompleted;
 	}
 
 	public int GetTotalAvailable()
@@ -127,7 +127,7 @@ public class AchievementMgr
 
 	public void LoadObject(object obj)
 	{
-		Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
+		Dictionary<string, object> savedAchievements = obj as Dictionary<string, object>;
 		if (obj == null)
 		{
 			return;
@@ -136,9 +136,9 @@ public class AchievementMgr
 		// stats. Achievements missing from the save are reset.
 		foreach (Achievement achievement in achievements)
 		{
-			if (dictionary.ContainsKey(achievement.GetTitle()))
+			if (savedAchievements.ContainsKey(achievement.GetTitle()))
 			{
-				achievement.LoadData(dictionary[achievement.GetTitle()]);
+				achievement.LoadData(savedAchievements[achievement.GetTitle()]);
 				achievement.Update();
 			}
 			else

@@ -163,8 +163,8 @@ public class AchievementTier
 		// A null entry leaves the claim state unchanged. The stored bool is mapped to 1 or 0.
 		if (obj != null)
 		{
-			Dictionary<string, object> obj2 = obj as Dictionary<string, object>;
-			m_rewardClaimed = FuzzedInt.Create(ref rewardCoefficients, (!(bool)obj2["rewardClaimed"]) ? 0 : 1);
+			Dictionary<string, object> data = obj as Dictionary<string, object>;
+			m_rewardClaimed = FuzzedInt.Create(ref rewardCoefficients, (!(bool)data["rewardClaimed"]) ? 0 : 1);
 		}
 	}
 }
