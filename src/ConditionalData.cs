@@ -39,7 +39,7 @@ public class ConditionalData
 		object obj;
 		if (data.TryGetValue("frequency", out obj))
 		{
-			fuzzedTargetFrequency = FuzzedInt.Create(ref ConditionalInfo.conditionalCoefficients, Convert.ToInt32((obj)));
+			fuzzedTargetFrequency = FuzzedInt.Create(ref ConditionalInfo.conditionalCoefficients, Convert.ToInt32(obj));
 		}
 	}
 

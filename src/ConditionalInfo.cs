@@ -41,16 +41,16 @@ public class ConditionalInfo
 	public void SetFromServer(Dictionary<string, object> data)
 	{
 		object obj;
-		bool flag = false;
+		bool trackBySession = false;
 
 		// trackBySession decides whether conditionDuration counts sessions or seconds.
 		if (data.TryGetValue("trackBySession", out obj))
 		{
-			flag = bool.Parse(obj.ToString());
+			trackBySession = bool.Parse(obj.ToString());
 		}
 		if (data.TryGetValue("conditionDuration", out obj))
 		{
-			if (flag)
+			if (trackBySession)
 			{
 				fulfillSessionTotalAmount = int.Parse(obj.ToString());
 			}
@@ -62,33 +62,33 @@ public class ConditionalInfo
 
 		if (data.TryGetValue("conditions", out obj))
 		{
-			Dictionary<string, object>[] array = obj as Dictionary<string, object>[];
-			if (array != null)
+			Dictionary<string, object>[] conditions = obj as Dictionary<string, object>[];
+			if (conditions != null)
 			{
-				foreach (Dictionary<string, object> dictionary in array)
+				foreach (Dictionary<string, object> condition in conditions)
 				{
 					ConditionalID conditionalID = ConditionalID.None;
 					string extraData = string.Empty;
-					if (dictionary.TryGetValue("conditionID", out obj))
+					if (condition.TryGetValue("conditionID", out obj))
 					{
 						conditionalID = (ConditionalID) Convert.ToInt32(obj);
 					}
-					if (dictionary.TryGetValue("extraData", out obj))
+					if (condition.TryGetValue("extraData", out obj))
 					{
 						// In session mode, a last-time-since condition turns its extraData into
 						// hours, which overrides the duration; for example, 2 gives 7200 seconds.
-						if (flag && SaleCondition.IsLastTimeSince(conditionalID))
+						if (trackBySession && SaleCondition.IsLastTimeSince(conditionalID))
 						{
 							fulfillDuration = int.Parse(obj.ToString()) * 60 * 60;
 						}
 						else
 						{
-							extraData = (obj as string);
+							extraData = obj as string;
 						}
 					}
 					if (conditionalID != ConditionalID.None)
 					{
-						bool flag2 = false;
+						bool alreadyTracked = false;
 						for (int j = 0; j < targets.Count; j++)
 						{
 							// A stored target with empty extraData matches any incoming extraData
@@ -96,7 +96,7 @@ public class ConditionalInfo
 							// frequency.
 							if (conditionalID == targets[j].target && (string.IsNullOrEmpty(targets[j].extraData) || targets[j].extraData == extraData))
 							{
-								targets[j].SetTotalFrequencyFromServer(dictionary);
+								targets[j].SetTotalFrequencyFromServer(condition);
 
 								// An expiration condition whose sale is already running is counted
 								// once, so it can later pass once the sale ends.
@@ -104,14 +104,14 @@ public class ConditionalInfo
 								{
 									targets[j].UpdateCurrentFrequency(1);
 								}
-								flag2 = true;
+								alreadyTracked = true;
 								break;
 							}
 						}
-						if (!flag2)
+						if (!alreadyTracked)
 						{
 							ConditionalData t = new ConditionalData {target = conditionalID, extraData = extraData};
-							t.SetTotalFrequencyFromServer(dictionary);
+							t.SetTotalFrequencyFromServer(condition);
 							t.currentPackageId = PromoConfig.GetCurrentPackageIdByTargetId(extraData);
 
 							if (SaleCondition.IsExpiration(t.target) && PromoConfig.HasSale(t.extraData))
@@ -164,17 +164,17 @@ public class ConditionalInfo
 		// A positive session total switches this object to session mode, and the time window is
 		// then ignored.
 		bool isTrackBySession = fulfillSessionTotalAmount > 0;
-		bool flag3 = isTrackBySession && currentFullfillSessionAmount >= fulfillSessionTotalAmount;
+		bool sessionsComplete = isTrackBySession && currentFullfillSessionAmount >= fulfillSessionTotalAmount;
 		// The time window has run out; for example, a last time of 1000 with a duration of 3600
 		// expires after time 4600.
-		bool flag4 = !isTrackBySession && GetLastTime() + fulfillDuration < Main.getUnwarpedTime();
+		bool timeWindowExpired = !isTrackBySession && GetLastTime() + fulfillDuration < Main.getUnwarpedTime();
 
-		if (flag4)
+		if (timeWindowExpired)
 		{
 			DBG.Log("Should reset time for condition: " + id);
 			this.fuzzedLastTime = FuzzedLong.Create(ref conditionalCoefficients, (long) (Main.getUnwarpedTime() * 1000.0));
 		}
-		else if (flag3)
+		else if (sessionsComplete)
 		{
 			currentFullfillSessionAmount = 0;
 		}
@@ -185,7 +185,7 @@ public class ConditionalInfo
 
 			// On a window or session rollover, every target is cleared before this update is
 			// applied, so only the current action counts.
-			if (flag4 || flag3)
+			if (timeWindowExpired || sessionsComplete)
 			{
 				t.ResetCurrentFrequency();
 			}
@@ -241,7 +241,7 @@ public class ConditionalInfo
 	/// </summary>
 	public bool HasMetConditionals()
 	{
-		bool flag = true;
+		bool allMet = true;
 		foreach (ConditionalData data in targets)
 		{
 			bool isSaleCondition = SaleCondition.IsExpiration(data.target);
@@ -249,29 +249,29 @@ public class ConditionalInfo
 			{
 				bool hasSale = PromoConfig.HasSale(data.extraData);
 				bool hasPackage = PromoConfig.HasPackage(data.extraData);
-				bool isSaleCondition2 = data.target == ConditionalID.SaleExpired;
-				bool flag5 = data.target == ConditionalID.PackageExpired;
-				bool currentPackage = data.currentPackageId == data.extraData;
+				bool isSaleExpired = data.target == ConditionalID.SaleExpired;
+				bool isPackageExpired = data.target == ConditionalID.PackageExpired;
+				bool isCurrentPackage = data.currentPackageId == data.extraData;
 				// A sale target passes once the sale has ended after having been seen; a package
 				// target passes only for the remembered package once that package is gone.
-				flag = (flag && ((isSaleCondition2 && !hasSale && data.currentFrequency > 0) || (flag5 && currentPackage && !hasPackage)));
+				allMet = (allMet && ((isSaleExpired && !hasSale && data.currentFrequency > 0) || (isPackageExpired && isCurrentPackage && !hasPackage)));
 			}
 			else if (SaleCondition.IsMinThreshold(data.target))
 			{
 				// A minimum-threshold condition passes while the count stays at or below the
 				// target and extraData is present.
-				flag = flag && !string.IsNullOrEmpty(data.extraData) && data.currentFrequency <= data.targetFrequency;
+				allMet = allMet && !string.IsNullOrEmpty(data.extraData) && data.currentFrequency <= data.targetFrequency;
 			}
 			else if (SaleCondition.IsEqualCondition(data.target))
 			{
-				flag = flag && !string.IsNullOrEmpty(data.extraData) && data.currentFrequency == data.targetFrequency;
+				allMet = allMet && !string.IsNullOrEmpty(data.extraData) && data.currentFrequency == data.targetFrequency;
 			}
 			else
 			{
-				flag = flag && data.currentFrequency >= data.targetFrequency;
+				allMet = allMet && data.currentFrequency >= data.targetFrequency;
 			}
 		}
-		return flag;
+		return allMet;
 	}
 
 	public double GetLastTime()
@@ -286,49 +286,49 @@ public class ConditionalInfo
 	{
 		using (new ScopeProfiler("ConditionalData.GetSaveObject()", ProfileCategory.Serialization))
 		{
-			List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
+			List<Dictionary<string, object>> savedInfos = new List<Dictionary<string, object>>();
 			foreach (KeyValuePair<string, ConditionalInfo> keyValuePair in dataList)
 			{
-				Dictionary<string, object> dictionary = new Dictionary<string, object>();
-				dictionary["uniqueId"] = keyValuePair.Key;
+				Dictionary<string, object> infoData = new Dictionary<string, object>();
+				infoData["uniqueId"] = keyValuePair.Key;
 
 				double lastTime = keyValuePair.Value.GetLastTime();
 				if (lastTime > 0.0)
 				{
 					// Seconds are written as text in the invariant culture, and LoadObject parses
 					// them back with double.Parse in the same culture.
-					dictionary["lastTime"] = lastTime.ToString(System.Globalization.CultureInfo.InvariantCulture);
+					infoData["lastTime"] = lastTime.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				}
 				int amount = keyValuePair.Value.currentFullfillSessionAmount;
 				if (amount > 0)
 				{
-					dictionary["currentSessions"] = amount;
+					infoData["currentSessions"] = amount;
 				}
-				List<Dictionary<string, object>> list2 = new List<Dictionary<string, object>>();
+				List<Dictionary<string, object>> conditions = new List<Dictionary<string, object>>();
 
 				foreach (ConditionalData cd in keyValuePair.Value.targets)
 				{
-					Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
-					dictionary3["target"] = ((int) cd.target).ToString();
+					Dictionary<string, object> conditionData = new Dictionary<string, object>();
+					conditionData["target"] = ((int) cd.target).ToString();
 					if (!string.IsNullOrEmpty(cd.extraData))
 					{
-						dictionary3["extraData"] = cd.extraData;
+						conditionData["extraData"] = cd.extraData;
 					}
 					int currFrequency = cd.currentFrequency;
 					if (currFrequency > 0)
 					{
-						dictionary3["amount"] = currFrequency.ToString();
+						conditionData["amount"] = currFrequency.ToString();
 					}
 					if (!string.IsNullOrEmpty(cd.currentPackageId))
 					{
-						dictionary3["currentPackageId"] = cd.currentPackageId;
+						conditionData["currentPackageId"] = cd.currentPackageId;
 					}
-					list2.Add(dictionary3);
+					conditions.Add(conditionData);
 				}
-				dictionary["conditions"] = list2;
-				list.Add(dictionary);
+				infoData["conditions"] = conditions;
+				savedInfos.Add(infoData);
 			}
-			return list;
+			return savedInfos;
 		}
 	}
 
@@ -340,44 +340,44 @@ public class ConditionalInfo
 			{
 				if (o is Dictionary<string, object>)
 				{
-					Dictionary<string, object> dictionary = (Dictionary<string, object>) o;
-					string key = dictionary["uniqueId"] as string;
-					double num = Main.getUnwarpedTime();
+					Dictionary<string, object> infoData = (Dictionary<string, object>) o;
+					string key = infoData["uniqueId"] as string;
+					double lastTime = Main.getUnwarpedTime();
 					// Without a saved lastTime, the window starts at load time.
-					if (dictionary.ContainsKey("lastTime"))
+					if (infoData.ContainsKey("lastTime"))
 					{
-						num = double.Parse(dictionary["lastTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+						lastTime = double.Parse(infoData["lastTime"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
-					int num2 = 0;
-					if (dictionary.ContainsKey("currentSessions"))
+					int currentSessions = 0;
+					if (infoData.ContainsKey("currentSessions"))
 					{
-						num2 = int.Parse(dictionary["currentSessions"].ToString());
+						currentSessions = int.Parse(infoData["currentSessions"].ToString());
 					}
 					// "conditions" must be an object array; a missing key or another type leaves
 					// this null, and the loop then throws.
-					object[] array = dictionary["conditions"] as object[];
+					object[] conditions = infoData["conditions"] as object[];
 					ConditionalInfo conditionalInfo = new ConditionalInfo();
-					conditionalInfo.fuzzedLastTime = FuzzedLong.Create(ref conditionalCoefficients, (long)(num * 1000.0));
-					conditionalInfo.currentFullfillSessionAmount = num2;
-					foreach (object obj in array)
+					conditionalInfo.fuzzedLastTime = FuzzedLong.Create(ref conditionalCoefficients, (long)(lastTime * 1000.0));
+					conditionalInfo.currentFullfillSessionAmount = currentSessions;
+					foreach (object obj in conditions)
 					{
-						Dictionary<string, object> dictionary2 = obj as Dictionary<string, object>;
+						Dictionary<string, object> conditionData = obj as Dictionary<string, object>;
 						ConditionalData conditionalData = new ConditionalData();
-						conditionalData.target = (ConditionalID)int.Parse(dictionary2["target"].ToString());
-						if (dictionary2.ContainsKey("extraData"))
+						conditionalData.target = (ConditionalID)int.Parse(conditionData["target"].ToString());
+						if (conditionData.ContainsKey("extraData"))
 						{
-							conditionalData.extraData = dictionary2["extraData"].ToString();
+							conditionalData.extraData = conditionData["extraData"].ToString();
 						}
-						if (dictionary2.ContainsKey("amount"))
+						if (conditionData.ContainsKey("amount"))
 						{
 							// Restores the saved count through a reset and an add, because the
 							// fuzzed value cannot be set directly.
 							conditionalData.ResetCurrentFrequency();
-							conditionalData.UpdateCurrentFrequency(int.Parse(dictionary2["amount"].ToString()));
+							conditionalData.UpdateCurrentFrequency(int.Parse(conditionData["amount"].ToString()));
 						}
-						if (dictionary2.ContainsKey("currentPackageId"))
+						if (conditionData.ContainsKey("currentPackageId"))
 						{
-							conditionalData.currentPackageId = dictionary2["currentPackageId"].ToString();
+							conditionalData.currentPackageId = conditionData["currentPackageId"].ToString();
 						}
 						conditionalInfo.targets.Add(conditionalData);
 					}
