@@ -20,15 +20,15 @@ public class PartisanHelper
         this.m_predefinedOffsets = new List<Vector2>();
         // Eight spawn spots as fractions of the shrunken bounds extents: four sides then four
         // corners, e.g. (0.5, 0) is half the x extent right of center.
-        float f = 0.5f;
-        this.m_predefinedOffsets.Add(new Vector2(f, 0f));
-        this.m_predefinedOffsets.Add(new Vector2(-f, 0f));
-        this.m_predefinedOffsets.Add(new Vector2(0f, f));
-        this.m_predefinedOffsets.Add(new Vector2(0f, -f));
-        this.m_predefinedOffsets.Add(new Vector2(f, f));
-        this.m_predefinedOffsets.Add(new Vector2(f, -f));
-        this.m_predefinedOffsets.Add(new Vector2(-f, -f));
-        this.m_predefinedOffsets.Add(new Vector2(-f, f));
+        float half = 0.5f;
+        this.m_predefinedOffsets.Add(new Vector2(half, 0f));
+        this.m_predefinedOffsets.Add(new Vector2(-half, 0f));
+        this.m_predefinedOffsets.Add(new Vector2(0f, half));
+        this.m_predefinedOffsets.Add(new Vector2(0f, -half));
+        this.m_predefinedOffsets.Add(new Vector2(half, half));
+        this.m_predefinedOffsets.Add(new Vector2(half, -half));
+        this.m_predefinedOffsets.Add(new Vector2(-half, -half));
+        this.m_predefinedOffsets.Add(new Vector2(-half, half));
     }
 
     public PartisanHelperConfig Config()
@@ -52,8 +52,7 @@ public class PartisanHelper
             {
                 this.SpawnDefender(this.m_defendersToSpawn[0].troopType, this.m_defendersToSpawn[0].level, this.m_defendersToSpawn[0].nation);
             }
-            TroopModel troopModel;
-            ( troopModel = this.m_defendersToSpawn[ 0 ] ).numTroops = troopModel.numTroops - 1;
+            this.m_defendersToSpawn[0].numTroops--;
             if (this.m_defendersToSpawn[0].numTroops < 1)
             {
                 this.m_defendersToSpawn.RemoveAt(0);
@@ -85,12 +84,12 @@ public class PartisanHelper
             {
                 foreach (PartisanConfig partisanConfig in this.Config().partisans)
                 {
-                    TagEnum defenderType2 = this.GetDefenderType(partisanConfig);
-                    int defenderLevel2 = this.GetDefenderLevel(partisanConfig);
-                    TagEnum nation2 = (partisanConfig.nation == TagEnum.NULL) ? this.ec.pm.GetNation() : partisanConfig.nation;
+                    TagEnum defenderType = this.GetDefenderType(partisanConfig);
+                    int defenderLevel = this.GetDefenderLevel(partisanConfig);
+                    TagEnum nation = (partisanConfig.nation == TagEnum.NULL) ? this.ec.pm.GetNation() : partisanConfig.nation;
                     int numDefenders = this.GetNumDefenders(partisanConfig);
-                    TroopModel item2 = new TroopModel(defenderType2, defenderLevel2, nation2, numDefenders, 0, -1);
-                    this.m_defendersToSpawn.Add(item2);
+                    TroopModel item = new TroopModel(defenderType, defenderLevel, nation, numDefenders, 0, -1);
+                    this.m_defendersToSpawn.Add(item);
                 }
             }
         }
@@ -158,10 +157,10 @@ public class PartisanHelper
         Bounds bounds = this.ec.isobody.GetBounds();
         // Shrinks each side by 0.25 so offset spawns stay inside the building footprint.
         bounds.Expand(-0.25f);
-        Vector2 vector = Vector2.zero;
+        Vector2 offset = Vector2.zero;
         if (this.m_predefinedOffsetIndex < this.m_predefinedOffsets.Count)
         {
-            vector = this.m_predefinedOffsets[this.m_predefinedOffsetIndex];
+            offset = this.m_predefinedOffsets[this.m_predefinedOffsetIndex];
         }
         // Index wraps after eight spawns, so a ninth defender reuses the first offset.
         this.m_predefinedOffsetIndex++;
@@ -169,7 +168,7 @@ public class PartisanHelper
         {
             this.m_predefinedOffsetIndex = 0;
         }
-        Vector3 position = new Vector3(bounds.extents.x * vector.x, bounds.extents.y * vector.y, 0f) + this.ec.isobody.position;
+        Vector3 position = new Vector3(bounds.extents.x * offset.x, bounds.extents.y * offset.y, 0f) + this.ec.isobody.position;
         entityController.ForcePosition(position);
         entityController.SetLevel(level);
         entityController.OverrideNation(nation);
@@ -197,24 +196,20 @@ public class PartisanHelper
             ReplayTester replayTester = Main.GetInstance().replayTester;
             string eventType = "defender_spawned";
             // Log entry joins id, battle id, x and y, separated by spaces.
-            string[] array = new string[6];
-            array[0] = entityController.entityId.ToString();
-            array[1] = " " + entityController.battleId.ToString();
-            array[2] = " ";
-            int num = 3;
-            Vector3 position2 = entityController.isobody.position;
-            array[num] = position2.x.ToString();
-            array[4] = " ";
-            int num2 = 5;
-            position2 = entityController.isobody.position;
-            array[num2] = position2.y.ToString();
-            replayTester.RecordReplayCall(eventType, string.Concat(array));
+            string[] logParts = new string[6];
+            logParts[0] = entityController.entityId.ToString();
+            logParts[1] = " " + entityController.battleId.ToString();
+            logParts[2] = " ";
+            logParts[3] = entityController.isobody.position.x.ToString();
+            logParts[4] = " ";
+            logParts[5] = entityController.isobody.position.y.ToString();
+            replayTester.RecordReplayCall(eventType, string.Concat(logParts));
         }
     }
 
     public void FillInfoBarDataList(List<InfoBarData> infoBarDataList)
     {
-        string text = string.Empty;
+        string defenderList = string.Empty;
         foreach (PartisanConfig partisan in Config().partisans)
         {
             int numDefenders = GetNumDefenders(partisan);
@@ -222,36 +217,36 @@ public class PartisanHelper
             // of 0, and no counts are shown since the actual picks are random.
             if (numDefenders > 0 || Config().numRandomDefenders > 0)
             {
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(defenderList))
                 {
-                    text += "\n";
+                    defenderList += "\n";
                 }
                 TagEnum defenderType = GetDefenderType(partisan);
                 int defenderLevel = GetDefenderLevel(partisan);
                 TagEnum nation = (partisan.nation == TagEnum.NULL) ? ec.pm.GetNation() : partisan.nation;
 
-                text += TroopConfig.GetDisplayName(defenderType, nation, defenderLevel);
+                defenderList += TroopConfig.GetDisplayName(defenderType, nation, defenderLevel);
                 if (numDefenders > 0 && Config().numRandomDefenders == 0)
                 {
-                    text = text + " x " + NumericFormatter.ToDelimitedString(numDefenders);
+                    defenderList = defenderList + " x " + NumericFormatter.ToDelimitedString(numDefenders);
                 }
             }
         }
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(defenderList))
         {
             InfoBarData infoBarData = new InfoBarData();
-            string text2 = "action_sub_resistance_defenders";
+            string subtitleKey = "action_sub_resistance_defenders";
             // Subtitle key depends on the building tag; wonder tag is checked before food mine.
             if (ec.HasTag(TagEnum.wonder_united_nations))
             {
-                text2 = "peacekeeping_force";
+                subtitleKey = "peacekeeping_force";
             }
             else if (ec.HasTag(TagEnum.food_mine))
             {
-                text2 = "action_sub_partisan_defenders";
+                subtitleKey = "action_sub_partisan_defenders";
             }
-            infoBarData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc(text2);
-            infoBarData.title = text;
+            infoBarData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc(subtitleKey);
+            infoBarData.title = defenderList;
             infoBarData.spriteId = "icon_action_defender_type";
             infoBarDataList.Add(infoBarData);
         }
@@ -259,24 +254,24 @@ public class PartisanHelper
         // health, e.g. 30 damage shows 70.
         if (Config().useUnspawnedDefenders && GetLastStandDamagePercent() >= 0f)
         {
-            InfoBarData infoBarData2 = new InfoBarData();
-            float num = 100f - GetLastStandDamagePercent();
-            string title = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("info_percent"), num);
+            InfoBarData lastStandData = new InfoBarData();
+            float remainingHealthPercent = 100f - GetLastStandDamagePercent();
+            string title = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("info_percent"), remainingHealthPercent);
             string subtitle = string.Empty;
-            string text3 = string.Empty;            
+            string defenderTitle = string.Empty;            
             if (Config().useGeneralDefenderTitle)
             {
-                text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("info_window_event_deploy_general");
+                defenderTitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("info_window_event_deploy_general");
             }
             else
             {
-                text3 = Main.GetInstance().miscMessagesMgr.GetWithLoc("replay_defender");
+                defenderTitle = Main.GetInstance().miscMessagesMgr.GetWithLoc("replay_defender");
             }
-            subtitle = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("info_last_stand_title"), text3);
-            infoBarData2.subtitle = subtitle;
-            infoBarData2.title = title;
-            infoBarData2.spriteId = "statHealth";
-            infoBarDataList.Add(infoBarData2);
+            subtitle = string.Format(Main.GetInstance().miscMessagesMgr.GetWithLoc("info_last_stand_title"), defenderTitle);
+            lastStandData.subtitle = subtitle;
+            lastStandData.title = title;
+            lastStandData.spriteId = "statHealth";
+            infoBarDataList.Add(lastStandData);
         }
     }
 
@@ -285,8 +280,7 @@ public class PartisanHelper
         // Placeholder type resolves to the owner nation's unique defender.
         if (partisan.type == TagEnum.defender_unique_unit)
         {
-            TagEnum uniqueDefender = NationConfig.GetUniqueDefender(this.ec.pm.GetNation());
-            return uniqueDefender;
+            return NationConfig.GetUniqueDefender(this.ec.pm.GetNation());
         }
         return partisan.type;
     }
@@ -328,7 +322,7 @@ public class PartisanHelper
         // upgraded type, amount and level where one exists.
         if (this.ec.pm.GetTotalStat(TagEnum.TECH_GENERAL_DEFENDER_BONUS) > 0)
         {
-            bool flag = this.ec.pm.GetTotalStat(TagEnum.TECH_MACHINEGUN_RETINUE) > 0;
+            bool hasRetinueTech = this.ec.pm.GetTotalStat(TagEnum.TECH_MACHINEGUN_RETINUE) > 0;
             TagEnum type = TagEnum.NULL;
             int numTroops = 0;
             int level = 1;
@@ -336,7 +330,7 @@ public class PartisanHelper
             List<GeneralDefenderData> generalDefenders = TroopConfig.GetGeneralDefenders(general, this.ec.GetNation(), troopLevel);
             foreach (GeneralDefenderData generalDefenderData in generalDefenders)
             {
-                if (flag && generalDefenderData.upgradedType != TagEnum.NULL)
+                if (hasRetinueTech && generalDefenderData.upgradedType != TagEnum.NULL)
                 {
                     numTroops = generalDefenderData.upgradedAmount;
                     type = generalDefenderData.upgradedType;
