@@ -209,36 +209,36 @@ public class World
 		// marked Unplayable. A band BUFFER cells wide just outside that rectangle is also marked
 		// BufferTroopZone. With the constants, the playable area is x 3..50 by y 9..56, and the
 		// buffer band spans x 0..53 by y 6..59 minus the playable area.
-		for (int i = 0; i < m_height; ++i)
+		for (int y = 0; y < m_height; ++y)
 		{
-			for (int j = 0; j < m_width; ++j)
+			for (int x = 0; x < m_width; ++x)
 			{
-				m_gridCodes[j, i] = 0;
+				m_gridCodes[x, y] = 0;
 				// GridData is a struct held in the array, so Reset is called on the array slot in
 				// place. On the first call it allocates the three lists, and after that it clears
 				// them.
-				m_gridData[j, i].Reset();
+				m_gridData[x, y].Reset();
 
                 // Code Un-Playable
-                if( i < World.PLAYABLE_OFFSET || i >= World.TOP_LEFT_Y || j < World.BUFFER || j >= World.TOP_LEFT_X ) {
-                    SetCode((int)j, (int)i, GridCode.Unplayable, true);
+                if( y < World.PLAYABLE_OFFSET || y >= World.TOP_LEFT_Y || x < World.BUFFER || x >= World.TOP_LEFT_X ) {
+                    SetCode(x, y, GridCode.Unplayable, true);
 
                     // Code Buffer
                     // code left side
-                    if( i < World.PLAYABLE_OFFSET && j >= World.BUFFER && j < World.TOP_LEFT_X && i >= (World.PLAYABLE_OFFSET-World.BUFFER) ) {
-                        SetCode((int)j, (int)i, GridCode.BufferTroopZone, true);
+                    if( y < World.PLAYABLE_OFFSET && x >= World.BUFFER && x < World.TOP_LEFT_X && y >= (World.PLAYABLE_OFFSET-World.BUFFER) ) {
+                        SetCode(x, y, GridCode.BufferTroopZone, true);
                     }
                     // code right side
-                    if( i >= World.TOP_LEFT_Y && j >= World.BUFFER && j < World.TOP_LEFT_X && i < ( World.TOP_LEFT_Y + World.BUFFER ) ) {
-                        SetCode((int)j, (int)i, GridCode.BufferTroopZone, true);
+                    if( y >= World.TOP_LEFT_Y && x >= World.BUFFER && x < World.TOP_LEFT_X && y < ( World.TOP_LEFT_Y + World.BUFFER ) ) {
+                        SetCode(x, y, GridCode.BufferTroopZone, true);
                     }
                     // code bottom side
-                    if( j >= 0 && j < World.BUFFER && i < ( World.TOP_LEFT_Y + World.BUFFER ) && i >= (World.PLAYABLE_OFFSET-World.BUFFER) ) {
-                        SetCode((int)j, (int)i, GridCode.BufferTroopZone, true);
+                    if( x >= 0 && x < World.BUFFER && y < ( World.TOP_LEFT_Y + World.BUFFER ) && y >= (World.PLAYABLE_OFFSET-World.BUFFER) ) {
+                        SetCode(x, y, GridCode.BufferTroopZone, true);
                     }
                     // code top side
-                    if( j >= World.TOP_LEFT_X && j < ( World.TOP_LEFT_X + World.BUFFER ) && i >= (World.PLAYABLE_OFFSET-World.BUFFER)  && i < ( World.TOP_LEFT_Y + World.BUFFER ) ) {
-                        SetCode((int)j, (int)i, GridCode.BufferTroopZone, true);
+                    if( x >= World.TOP_LEFT_X && x < ( World.TOP_LEFT_X + World.BUFFER ) && y >= (World.PLAYABLE_OFFSET-World.BUFFER)  && y < ( World.TOP_LEFT_Y + World.BUFFER ) ) {
+                        SetCode(x, y, GridCode.BufferTroopZone, true);
                     }
                 }
 			}
@@ -331,15 +331,14 @@ public class World
         List<EntityController> grid = m_gridData[x, y].Units;
         int count = grid.Count;
 
-        // Despite its name, this is true when no secondary tag was given. In that case units match
-        // on the primary tag. When a secondary tag is given, units match on the secondary tag
-        // alone.
-        bool hasSecondaryTag = (secondaryTagtype == TagEnum.NULL);
+        // When no secondary tag was given, units match on the primary tag. When a secondary tag is
+        // given, units match on the secondary tag alone.
+        bool noSecondaryTag = (secondaryTagtype == TagEnum.NULL);
 
         for (int i = 0; i < count; i++)
         {
             Tag tag = grid[i].GetTagComponent();
-            if ((tag.HasTag(primaryTagtype) && hasSecondaryTag) || tag.HasTag(secondaryTagtype))
+            if ((tag.HasTag(primaryTagtype) && noSecondaryTag) || tag.HasTag(secondaryTagtype))
             {
                 entityList.List.Add(grid[i]);
             }
@@ -678,12 +677,12 @@ public class World
 
     public List<EntityController> GetEntities(int worldX, int worldY)
     {
-        return m_gridData[worldX, worldY].GamePieces as List<EntityController>;
+        return m_gridData[worldX, worldY].GamePieces;
     }
 
     public EntityController GetEntityWithComponent(int worldX, int worldY, string componentType)
     {
-        List<EntityController> entityControllers = m_gridData[worldX, worldY].GamePieces as List<EntityController>;
+        List<EntityController> entityControllers = m_gridData[worldX, worldY].GamePieces;
 
         foreach( EntityController entityController in entityControllers )
         {
@@ -706,7 +705,7 @@ public class World
 
     public EntityController GetEntityWithTag(int worldX, int worldY, TagEnum tagType)
     {
-        List<EntityController> entityControllers = m_gridData[worldX, worldY].GamePieces as List<EntityController>;
+        List<EntityController> entityControllers = m_gridData[worldX, worldY].GamePieces;
 
         foreach (EntityController entityController in entityControllers)
         {
