@@ -153,7 +153,7 @@ public class TroopSpreader
 			offsetChange /= source.isobody.box.x;
 		}
 
-		float offset = (((float)count) / offsetChange)*Mathf.PI;//This value should step in radians through the spread which is PI / 3
+		float offset = (count / offsetChange)*Mathf.PI;//This value should step in radians through the spread which is PI / 3
 
 		// The offset wraps back to zero once it reaches PI/3. For range 1 that happens at count
 		// 40, which the counter wrap at 11 never reaches.
@@ -165,10 +165,8 @@ public class TroopSpreader
 			angle = targetToAttackerAngle + offset + delta;
 		}
 
-		// These names are swapped: Sin holds the cosine and Cos holds the sine. The branches below
-		// read them as they stand.
-		float targetToAttackerSin = Mathf.Cos (targetToAttackerAngle);
-		float targetToAttackerCos = Mathf.Sin (targetToAttackerAngle);
+		float targetToAttackerCos = Mathf.Cos (targetToAttackerAngle);
+		float targetToAttackerSin = Mathf.Sin (targetToAttackerAngle);
 
 		float spreadCos = Mathf.Cos(angle);
 		float spreadSin = Mathf.Sin(angle);
@@ -189,10 +187,10 @@ public class TroopSpreader
 			if (edgeDistance < attackRange) {
 				float length;
 
-				if (Mathf.Abs(targetToAttackerSin) > Mathf.Abs(targetToAttackerCos)) {
-					length = attackerTargetDistance * targetToAttackerSin;
-				} else {
+				if (Mathf.Abs(targetToAttackerCos) > Mathf.Abs(targetToAttackerSin)) {
 					length = attackerTargetDistance * targetToAttackerCos;
+				} else {
+					length = attackerTargetDistance * targetToAttackerSin;
 				}
 
 				// Dividing by whichever of cos and sin is larger keeps the divisor at least about
