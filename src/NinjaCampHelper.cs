@@ -59,13 +59,13 @@ public class NinjaCampHelper
 	private void UpdateCooldownBar()
 	{
 		double gameTime = Main.getTime();
-		// Holds elapsed seconds, not a fraction; the slider value is elapsed capped at duration
-		// over duration, for example 30 of 120 gives 0.25.
-		double percent = gameTime - m_spawnStartTime;
+		// The slider value is elapsed capped at duration over duration, for example 30 of 120
+		// gives 0.25.
+		double elapsed = gameTime - m_spawnStartTime;
 		double duration = Config().duration;
 		
-		m_overlay.UpdateProgressBarSlider((float)(Mathf.Min((float)percent, (float)duration) / duration));
-		m_overlay.UpdateProgressBarText (UIMarkup.GetTimeString(Mathf.Round((float)(duration - percent)), false));
+		m_overlay.UpdateProgressBarSlider((float)(Mathf.Min((float)elapsed, (float)duration) / duration));
+		m_overlay.UpdateProgressBarText (UIMarkup.GetTimeString(Mathf.Round((float)(duration - elapsed)), false));
 	}
 	
 	public void Unselect()
@@ -152,7 +152,7 @@ public class NinjaCampHelper
 					
 					Util.EnableGameObject(m_guitarPick.gameObject);
 					
-					if ((hasSpaceForNinja))
+					if (hasSpaceForNinja)
 					{
 						m_guitarPick.ShowEnabledBackground();
 					}
@@ -164,7 +164,7 @@ public class NinjaCampHelper
 				//if the button is not shown
 				else
 				{
-					if ((hasSpaceForNinja))
+					if (hasSpaceForNinja)
 					{
 						m_hideDisabledPick = false;
 					}
@@ -257,10 +257,10 @@ public class NinjaCampHelper
 		int totalTroopPop = totalEnqueuePopulation + Main.GetInstance().troopMgr.GetTotalTroopPopulation(factory.CapStat());
 		// The whole grant must fit: for example 3 ninjas at cost 2 need 6 free slots over the
 		// enqueued plus existing population.
-		int emissaryCost = Config().amount * TroopConfig.GetQueueCost(TagEnum.event_ninja, ec.pm.GetTroopLevel(TagEnum.event_ninja));
+		int ninjaCost = Config().amount * TroopConfig.GetQueueCost(TagEnum.event_ninja, ec.pm.GetTroopLevel(TagEnum.event_ninja));
 		
 		//if adding the troops does not exceed the capacity
-		if (totalTroopPop + emissaryCost <= Main.GetInstance().troopMgr.GetTroopCapacity(factory.CapStat()))
+		if (totalTroopPop + ninjaCost <= Main.GetInstance().troopMgr.GetTroopCapacity(factory.CapStat()))
 			return true;
 		
 		return false;
@@ -289,12 +289,11 @@ public class NinjaCampHelper
 
 	public void FillInfoBarDataList(List<InfoBarData> infoBarDataList)
 	{
-		InfoBarData c;
-		c = new InfoBarData();
-		c.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc(Config().description);
-		c.title = UIMarkup.GetTimeString (Config().duration, false);
-		c.spriteId = "icon_action_duration";
-		infoBarDataList.Add (c);
+		InfoBarData infoBarData = new InfoBarData();
+		infoBarData.subtitle = Main.GetInstance().miscMessagesMgr.GetWithLoc(Config().description);
+		infoBarData.title = UIMarkup.GetTimeString (Config().duration, false);
+		infoBarData.spriteId = "icon_action_duration";
+		infoBarDataList.Add (infoBarData);
 	}
 	
 	public object GetSaveObject()
