@@ -17,8 +17,8 @@ public static class UpdateDelegate
 			updater = new GameObject("UpdateDelegate");
 			UpdateDelegateComponent component = updater.AddComponent<UpdateDelegateComponent>();
 
-			component.Updated = (Action<double>)OnUpdate;
-			component.FixedUpdated = (Action<double>)OnFixedUpdate;
+			component.Updated = OnUpdate;
+			component.FixedUpdated = OnFixedUpdate;
 		}
 	}
 	

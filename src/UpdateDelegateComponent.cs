@@ -11,7 +11,7 @@ public class UpdateDelegateComponent : MonoBehaviour
 	{
 		if (this.Updated != null)
 		{
-			this.Updated((double) Time.deltaTime);
+			this.Updated(Time.deltaTime);
 		}
 	}
 
@@ -19,7 +19,7 @@ public class UpdateDelegateComponent : MonoBehaviour
 	{
 		if (this.FixedUpdated != null)
 		{
-			this.FixedUpdated((double) Time.fixedDeltaTime);
+			this.FixedUpdated(Time.fixedDeltaTime);
 		}
 	}
 
