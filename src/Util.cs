@@ -56,7 +56,6 @@ public static partial class Util
 		public float sy;
 
 		public LineWalkInfo()
-			: base()
 		{
 		}
 	}
@@ -145,20 +144,20 @@ public static partial class Util
 	public static bool RemoveTreasurePassHashes(string[] hashes)
 	{
 		bool result = false;
-		List<string> list = new List<string>(hashes);
-		List<string> list2 = new List<string>();
+		List<string> hashList = new List<string>(hashes);
+		List<string> matchedKeys = new List<string>();
 		foreach (KeyValuePair<string, TreasurePassEventConfig> treasurePassEventConfig in Main.gameConfig.treasurePassEventConfigs)
 		{
-			if (list.Contains(treasurePassEventConfig.Value.dataHash))
+			if (hashList.Contains(treasurePassEventConfig.Value.dataHash))
 			{
-				list2.Add(treasurePassEventConfig.Key);
+				matchedKeys.Add(treasurePassEventConfig.Key);
 				GlobalVars.TreasurePassHashes.Remove(treasurePassEventConfig.Value.dataHash);
 				result = true;
 			}
 		}
 		// Keys are removed only after the loop, because changing a Dictionary while enumerating it
 		// throws.
-		foreach (string item in list2)
+		foreach (string item in matchedKeys)
 		{
 			Main.gameConfig.treasurePassEventConfigs.Remove(item);
 		}
