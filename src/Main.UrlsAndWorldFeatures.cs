@@ -360,9 +360,9 @@ public partial class Main : MonoBehaviour {
 
 		public static FuzzingCoefficients mainCoefficients = new FuzzingCoefficients
 				{
-						random = 123456789,
-						xor1 = 0xEA7691BC,
-						xor2 = 0x3254BBEC
+						random = FAKE_RANDOM,
+						xor1 = XOR1,
+						xor2 = XOR2
 				}; 
 
 		public static bool fuzzedMemoryModified = false;
